@@ -1,0 +1,138 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DalriVan
+{
+    /// <summary>
+    /// Round radar in the bottom-left corner (top-left and smaller on mobile): the baked map
+    /// texture inside a circular mask with the player arrow, objective, waypoint and route.
+    /// </summary>
+    public class Minimap : MonoBehaviour
+    {
+        public PlayerController player;
+        RectTransform _root, _content, _blipLayer, _me, _obj, _wp, _north;
+        RawImage _img, _regionImg, _hubImg;
+        Text _street;
+        CanvasGroup _cg;
+
+        // Routes are drawn like the map: world positions -> radar pixels via a rotation.
+        readonly List<RectTransform> _segs = new List<RectTransform>();
+        const float Radius = 105f;                       // visible radar radius, px
+
+        float _friendT;
+        readonly List<Image> _enemyPool = new List<Image>();
+        readonly List<Image> _friendPool = new List<Image>();
+        readonly List<NpcBase> _friends = new List<NpcBase>();
+
+        float MetersVisible = 55f;
+        bool _ready;
+
+        // Radar frame: map uv of the centre, pixels per metre, heading rotation and content size.
+        struct RadarFrame
+        {
+            public Vector2 uv;
+            public float pxPerM;
+            public Quaternion rot;
+            public Vector2 size;
+        }
+
+        public static Minimap Create(Transform hudRoot, PlayerController p)
+        {
+            var go = new GameObject("Minimapa", typeof(RectTransform));
+            go.transform.SetParent(hudRoot, false);
+            var m = go.AddComponent<Minimap>();
+            m.player = p;
+            return m;
+        }
+
+        IEnumerator Start()
+        {
+            _root = (RectTransform)transform;
+            float size = 210f;
+            if (Settings.IsMobile)
+            {
+                // Clear of the action wheel, objective banner, wanted stars and HP/AP.
+                _root.anchorMin = _root.anchorMax = new Vector2(0, 1);
+                _root.pivot = new Vector2(0, 1);
+                _root.anchoredPosition = new Vector2(16, -124);
+                _root.localScale = Vector3.one * 0.75f;
+            }
+            else
+            {
+                _root.anchorMin = _root.anchorMax = new Vector2(0, 0);
+                _root.pivot = new Vector2(0, 0);
+                _root.anchoredPosition = new Vector2(18, 34);
+            }
+            _root.sizeDelta = new Vector2(size, size);
+
+            // dark ring backing + clipped map
+            MapData.Icon(transform, MapData.Circle, new Color(0, 0, 0, 0.75f), size + 10, "obrub");
+            var clip = MapData.Icon(transform, MapData.Circle, Color.white, size, "maska");
+            clip.gameObject.AddComponent<Mask>().showMaskGraphic = false;
+            MapData.Icon(clip.transform, MapData.Circle, new Color(0.12f, 0.16f, 0.11f), size, "pozadina");
+
+            _content = UiKit.Rect(clip.transform, "sadrzaj", new Vector2(.5f, .5f), new Vector2(.5f, .5f), Vector2.zero, Vector2.zero);
+            _img = _content.gameObject.AddComponent<RawImage>();
+            _img.raycastTarget = false;
+            _regionImg = MapData.Layer(_content, "regija");
+            _hubImg = MapData.Layer(_content, "pocetna_zona");
+
+            for (int i = 0; i < 120; i++)
+            {
+                var seg = UiKit.Rect(_content, "ruta", Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero);
+                var si = seg.gameObject.AddComponent<Image>(); si.raycastTarget = false;
+                seg.gameObject.SetActive(false);
+                _segs.Add(seg);
+            }
+            _blipLayer = UiKit.Rect(transform, "oznake", new Vector2(.5f, .5f), new Vector2(.5f, .5f), Vector2.zero, Vector2.zero);
+            // red ring around the radar
+            MapData.Icon(transform, MapData.Ring, new Color(0.85f, 0.1f, 0.06f, 0.9f), size + 6, "prsten");
+            _obj = MapData.Icon(_blipLayer, MapData.Star, MapData.RouteObjective, 18, "cilj").rectTransform;
+            _wp = MapData.Icon(_blipLayer, MapData.Circle, MapData.RouteWaypoint, 13, "marker").rectTransform;
+            _me = MapData.Icon(_blipLayer, MapData.Arrow, Color.white, 20, "ja").rectTransform;
+            _north = MapData.Icon(_blipLayer, MapData.Circle, new Color(0.05f, 0.05f, 0.05f, 0.95f), 20, "sjever").rectTransform;
+            var nl = (RectTransform)UiKit.Label(_north.transform, "S", 13, Color.white, TextAnchor.MiddleCenter).transform;
+            nl.anchorMin = Vector2.zero; nl.anchorMax = Vector2.one; nl.offsetMax = nl.offsetMin = Vector2.zero;
+
+            // current street under the radar
+            _street = UiKit.Label(transform, "", 13, UiKit.TextC, TextAnchor.UpperCenter);
+            var sr = (RectTransform)_street.transform;
+            sr.anchorMin = new Vector2(0, 0); sr.anchorMax = new Vector2(1, 0);
+            sr.pivot = new Vector2(.5f, 1); sr.sizeDelta = new Vector2(80, 20);
+            sr.anchoredPosition = new Vector2(0, -2);
+            _street.gameObject.AddComponent<Shadow>().effectColor = Color.black;
+
+            if (MapData.Snapshot == null) yield return StartCoroutine(MapData.Build());
+            while (MapData.Snapshot == null) yield return null;
+            MapData.UpdateLayers(_img, _regionImg, _hubImg);
+            // baked PNG may use another size: map world meters onto pixels ourselves
+            _content.sizeDelta = new Vector2(MapData.World.width, MapData.World.height)
+                                 * (Radius / MetersVisible);
+            _ready = true;
+        }
+
+        Image Pool(List<Image> pool, int i, Color c, float size)
+        {
+            while (pool.Count <= i) pool.Add(MapData.Icon(_blipLayer, MapData.Dot, c, size, "tacka"));
+            pool[i].gameObject.SetActive(true);
+            return pool[i];
+        }
+
+        static Vector2 ToRadar(Vector3 w, ref RadarFrame f)
+        {
+            Vector2 d = (MapData.ToUv(w) - f.uv) * new Vector2(MapData.World.width, MapData.World.height) * f.pxPerM;
+            return (Vector2)(f.rot * (Vector3)d);
+        }
+
+        // Keeps a blip inside the radar circle, `margin` px from the rim.
+        internal static Vector2 ClampToRim(Vector2 v, float margin)
+        {
+            if (!(v.magnitude > Radius - margin)) return v;
+            return v.normalized * (Radius - margin);
+        }
+
+        static Vector2 ToContent(Vector3 w, ref RadarFrame f) => (MapData.ToUv(w) - f.uv) * f.size;
+    }
+}
