@@ -191,6 +191,15 @@ namespace DalriVan
                 p.y = hit.point.y;
             return p;
         }
+        // ruta ispita: prva oznaka, STOP, treća oznaka (krug oko polazišta), pa parking kraj polazišta
+        static List<Vector3> MakeRoute(Vector3 s)
+        {
+            var r = new List<Vector3>();
+            for (int i = 0; i < 3; i++)
+                r.Add(Ground(s + Quaternion.Euler(0f, i * 120f, 0f) * new Vector3(0f, 0f, 70f)));
+            r.Add(Ground(s + new Vector3(4f, 0f, 0f)));
+            return r;
+        }
         static string StageLabel(Exam e)
         {
             switch (e.stage)

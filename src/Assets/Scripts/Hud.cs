@@ -398,7 +398,7 @@ namespace DalriVan
         }
 
         // ---------- Dijalog ----------
-        public void StartDialog(string speaker, Dictionary<string, DialogNode> nodes, string start, Action onEnd)
+        public void StartDialog(string speaker, Dictionary<string, DialogNode> nodes, string start, Action onEnd = null)
         {
             _dialog = nodes;
             _dialogEnd = onEnd;
@@ -562,7 +562,7 @@ namespace DalriVan
             {
                 var q = QuestDB.Quests[id];
                 var st = GameState.GetQuest(id);
-                if (st == QuestState.Sakrivena)
+                if (st == QuestState.Zakljucana)
                 {
                     UiKit.Label(body, "??? — " + QuestDB.StateName(st), 19, UiKit.Muted);
                     continue;

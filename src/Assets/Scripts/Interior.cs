@@ -64,6 +64,21 @@ namespace DalriVan
             Audio.I.Play("vrata", 0.6f);
         }
 
+        public static void Exit(PlayerController p)
+        {
+            if (_root) Object.Destroy(_root);
+            _root = null;
+            Inside = false;
+            Atmosphere.Indoors = false;
+            Teleport(p, ReturnPos + Vector3.up * 0.1f, ReturnYaw);
+            if (_pendingCar >= 0) // kupljeno auto ili auto za ispit čeka ispred vrata
+            {
+                LastCar = SpawnCar(_pendingCar, ReturnPos + Quaternion.Euler(0f, ReturnYaw, 0f) * Vector3.forward * 4f, ReturnYaw + 90f, true);
+                _pendingCar = -1;
+            }
+            Audio.I.Play("vrata", 0.6f);
+        }
+
         public static Transform SpawnCar(int type, Vector3 pos, float yaw, bool persistentRoot)
         {
             Transform parent = OpenWorld.I != null ? OpenWorld.I.VehiclesRoot : (GameController.I ? GameController.I.level.transform : null);

@@ -30,7 +30,7 @@ namespace DalriVan
             Drivable.Registry.Clear(); Interior.Reset(); Jobs.Reset(); Builder.ResetRegistry();
             lvl._low = Settings.Quality == 0 || Settings.IsMobile;
             UnityEngine.Random.InitState(1666);
-            lvl.atmosphere = Atmosphere.Create(root.transform, forceBright: false);
+            lvl.atmosphere = Atmosphere.Create(root.transform, menu: false);
             lvl.Ground(); lvl.StartHall(); lvl.Courtyard(); lvl.Garage(); lvl.Warehouse();
             lvl.OtherBuildings(); lvl.NorthRoad(); lvl.Perimeter(); lvl.Nature();
             lvl.Items(); lvl.Zones(); lvl.Details();

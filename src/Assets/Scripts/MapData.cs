@@ -221,5 +221,96 @@ namespace DalriVan
             seg.anchoredPosition = (a + b) / 2;
             seg.localRotation = Quaternion.Euler(0, 0, Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg);
         }
+
+        // Ime mjesta: najmanje imenovano područje huba koje sadrži tačku, inače ime iz otvorenog svijeta.
+        public static string LocationName(Vector3 p) =>
+            Areas.Where(a => a.r.Contains(new Vector2(p.x, p.z))).OrderBy(a => a.r.width * a.r.height).Select(a => a.name).FirstOrDefault()
+            ?? (OpenWorld.I != null ? OpenWorld.I.LocationName(p) : "Divljina");
+
+        // Ruta do markera, inače do cilja; preračunava se svakih pola sekunde ili odmah kad se traži.
+        public static void UpdateRoute(Vector3 from, bool force)
+        {
+            if (!force && Time.unscaledTime < _routeT) return;
+            _routeT = Time.unscaledTime + 0.5f;
+            Route.Clear();
+            RouteToWaypoint = HasWaypoint;
+            Vector3 to = Waypoint;
+            if (!HasWaypoint && !ObjectivePosition(out to, out _)) return;
+            Route.Add(from);
+            if (OpenWorld.I != null && RoadPath(from, to) is List<Vector3> road) Route.AddRange(road);
+            Route.Add(to);
+        }
+
+        // Najkraći put cestama (Dijkstra po naseljima i izlazima iz huba); null kad ceste ne skraćuju put.
+        static List<Vector3> RoadPath(Vector3 from, Vector3 to)
+        {
+            var roads = OpenWorld.I.Roads.Where(r => r.a >= 0 && r.b >= 0).ToList();
+            var node = new Dictionary<int, Vector3>();
+            foreach (var r in roads) { node[r.a] = r.pts[0]; node[r.b] = r.pts[r.pts.Count - 1]; }
+            if (node.Count == 0) return null;
+            float Flat(Vector3 a, Vector3 b) => Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
+            int s = node.Keys.OrderBy(k => Flat(node[k], from)).First();
+            int t = node.Keys.OrderBy(k => Flat(node[k], to)).First();
+            if (s == t || Flat(node[s], from) + Flat(node[t], to) > Flat(from, to)) return null;
+
+            var dist = node.Keys.ToDictionary(k => k, k => float.MaxValue);
+            var prev = new Dictionary<int, OpenWorld.Road>();
+            var open = new HashSet<int>(node.Keys);
+            dist[s] = 0f;
+            while (open.Count > 0)
+            {
+                int u = open.OrderBy(k => dist[k]).First();
+                if (u == t || dist[u] == float.MaxValue) break;
+                open.Remove(u);
+                foreach (var r in roads)
+                {
+                    if (r.a != u && r.b != u) continue;
+                    int v = r.a == u ? r.b : r.a;
+                    if (dist[u] + r.length < dist[v]) { dist[v] = dist[u] + r.length; prev[v] = r; }
+                }
+            }
+            if (!prev.ContainsKey(t)) return null;
+
+            // unazad od cilja do starta, pa okrenuti
+            var path = new List<Vector3>();
+            for (int v = t; v != s; )
+            {
+                var r = prev[v];
+                path.AddRange(r.b == v ? Enumerable.Reverse(r.pts) : r.pts);
+                v = r.a == v ? r.b : r.a;
+            }
+            path.Reverse();
+            return path;
+        }
+
+        // Snimak početne zone odozgo, nacrtan kodom iz renderera u hubu: niži prvo, viši svjetliji.
+        // Karte svijeta i regije (WorldTex, RegionTex) pravi OpenWorld.
+        public static System.Collections.IEnumerator Build()
+        {
+            if (Building) yield break;
+            Building = true;
+            yield return null;
+            int w = 1024, h = Mathf.RoundToInt(w * Hub.height / Hub.width);
+            float mpp = Hub.width / w;
+            var px = Enumerable.Repeat((Color32)new Color(0.30f, 0.36f, 0.26f), w * h).ToArray();
+            var parts = Object.FindObjectsByType<MeshRenderer>().Select(r => (r, b: r.bounds))
+                .Where(x => x.r.enabled && x.b.max.y > -10f   // enterijeri su duboko ispod huba
+                    && Hub.Contains(new Vector2(x.b.min.x, x.b.min.z)) && Hub.Contains(new Vector2(x.b.max.x, x.b.max.z)))
+                .OrderBy(x => x.b.max.y);
+            foreach (var (r, b) in parts)
+            {
+                Color c = (r.sharedMaterial ? r.sharedMaterial.color : Color.gray) * Mathf.Lerp(0.75f, 1.2f, Mathf.InverseLerp(0f, 12f, b.max.y));
+                c.a = 1f;
+                Color32 c32 = c;
+                int i0 = (int)((Hub.xMax - b.max.x) / mpp), i1 = Mathf.Min(w - 1, (int)((Hub.xMax - b.min.x) / mpp));
+                int j0 = (int)((Hub.yMax - b.max.z) / mpp), j1 = Mathf.Min(h - 1, (int)((Hub.yMax - b.min.z) / mpp));
+                for (int j = j0; j <= j1; j++)
+                    for (int i = i0; i <= i1; i++) px[j * w + i] = c32;
+            }
+            Snapshot = new Texture2D(w, h, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Bilinear };
+            Snapshot.SetPixels32(px);
+            Snapshot.Apply();
+            Building = false;
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace DalriVan
     /// </summary>
     public class Pedestrian : NpcBase
     {
-        public enum Kind { Prolaznik, Jutjuber, Tiktoker }
+        public enum Kind { Prolaznik, Jutjuber, Tiktoker, Prodavac, Prodavacica, Civil = Prolaznik }
         public Kind kind = Kind.Prolaznik;
         public bool phoneUser, bagCarrier, vip;
         public Vector3 home;

@@ -7,7 +7,7 @@ namespace DalriVan
     // --- Životinje ---
     public class Animal : Interactable
     {
-        public enum Kind { Macka, Pas, Golub, Jelen, Zec }
+        public enum Kind { Macka, Pas, Golub, Jelen, Zec, Jazavac, Porpa }
         public static readonly List<Animal> AllAnimals = new List<Animal>();
         protected override void OnEnable() { base.OnEnable(); AllAnimals.Add(this); }
         protected override void OnDisable() { base.OnDisable(); AllAnimals.Remove(this); }

@@ -79,6 +79,18 @@ namespace DalriVan
             if (_foto) Destroy(_foto.gameObject);
         }
 
+        /// <summary>Foto-način: kamera s camPos gleda u lookAt; igrač stoji `udaljen` metara iza nje, van kadra.</summary>
+        static void Foto(Vector3 lookAt, Vector3 camPos, float udaljen)
+        {
+            Vector3 nazad = camPos - lookAt; nazad.y = 0f;
+            Pogled(camPos + nazad.normalized * udaljen, Quaternion.LookRotation(-nazad).eulerAngles.y, 0f);
+            var pl = GameController.I ? GameController.I.player : null;
+            if (pl == null) return;
+            if (!_foto) _foto = new GameObject("Foto").transform;
+            _foto.SetPositionAndRotation(camPos, Quaternion.LookRotation(lookAt - camPos));
+            pl.SetCinematic(_foto);
+        }
+
         /// <summary>Zadrži životinju (mačka, pas, golub, jelen, zec) i uslikaj je.</summary>
         public static void PogledZivotinja(int k)
         {

@@ -65,7 +65,7 @@ namespace DalriVan
             return prefab != null;
         }
 
-        public void Set(float speed, bool grounded, float vSpeed, bool crouch)
+        public void Set(float speed, bool grounded, float vSpeed = 0f, bool crouch = false)
         {
             if (proc != null)
             {

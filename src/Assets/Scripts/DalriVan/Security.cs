@@ -68,6 +68,20 @@ namespace DalriVan
             return k != PlaceKind.None && k != PlaceKind.Stan;
         }
 
+        /// <summary>Ulazi u zgrade: vrata u centru (hub) i vrata svih naselja.</summary>
+        public static List<Item> All()
+        {
+            var list = Interactable.All.OfType<EnterDoor>()
+                .Where(d => Wanted(d.kind) && OpenWorld.HubDist(d.transform.position.x, d.transform.position.z) <= 0f)
+                .Select(d => new Item { name = d.placeName, pos = d.transform.position, kind = d.kind, townKind = TownKind.Grad }).ToList();
+            if (OpenWorld.I != null)
+                foreach (var t in OpenWorld.I.Towns)
+                    foreach (var pr in t.props)
+                        if (pr.door >= 0 && Wanted((PlaceKind)pr.door))
+                            list.Add(new Item { name = pr.doorName, pos = new Vector3(pr.doorPos.x, t.baseH, pr.doorPos.z), kind = (PlaceKind)pr.door, townKind = t.kind });
+            return list;
+        }
+
         /// <summary>Nearest place of one kind: name, position and neighbourhood.</summary>
         public static bool Nearest(PlaceKind k, Vector3 from, out Item it)
         {

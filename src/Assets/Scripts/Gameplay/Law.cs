@@ -39,6 +39,13 @@ namespace DalriVan
             _lastWhat = "";
         }
 
+        /// <summary>Ima li svjedoka: gradski dio huba i naselja (ne dvorište ni stara hala).</summary>
+        public static bool InSettlement(Vector3 p)
+        {
+            return MapData.Areas.First(a => a.name == "Centralni grad").r.Contains(new Vector2(p.x, p.z))
+                || (OpenWorld.I != null && OpenWorld.I.TownAt(p) != null);
+        }
+
         // ---------------- prekršaji ----------------
         public static void Report(string what, float heat, Vector3 pos)
         {

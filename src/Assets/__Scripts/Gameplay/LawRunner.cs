@@ -101,7 +101,7 @@ namespace DalriVan
             _hunters.RemoveAll(c => c == null || c.IsDead);
 
             bool seen = _cops.Any(c => c && (c.transform.position - at).sqrMagnitude < 28f * 28f
-                        && c.state != Enemy.State.Patrol);
+                        && c.state != Enemy.S.Patrola);
             Law.Tick(0.5f, seen, inside || Lab.Active);
 
             if (inside || Lab.Active) return;
@@ -131,7 +131,7 @@ namespace DalriVan
                     _carT = 30f;
                 }
                 foreach (var c in _cops)
-                    if (c && c.state == Enemy.State.Patrol && stars >= 2) c.Alert(at);
+                    if (c && c.state == Enemy.S.Patrola && stars >= 2) c.Alert(at);
             }
 
             // plaćenici / lovac na glavu
@@ -149,6 +149,23 @@ namespace DalriVan
                 foreach (var h in _hunters.ToList())
                     if (h && (h.transform.position - at).sqrMagnitude > 160f * 160f) Destroy(h.gameObject);
             }
+        }
+
+        /// <summary>Mjesto na tlu otprilike `dist` od tačke: pješak smije na neravno, auto treba ravno.</summary>
+        static bool Ground(Vector3 around, float dist, out Vector3 pos, bool pjesak)
+        {
+            for (int i = 0; i < 12; i++)
+            {
+                float a = Random.value * Mathf.PI * 2f;
+                pos = around + new Vector3(Mathf.Cos(a), 0f, Mathf.Sin(a)) * dist * Random.Range(0.85f, 1.15f);
+                if (!Physics.Raycast(pos + Vector3.up * 60f, Vector3.down, out var hit, 200f, -1, QueryTriggerInteraction.Ignore)) continue;
+                if (hit.normal.y < (pjesak ? 0.7f : 0.9f) || hit.point.y < OpenWorld.WaterLevel + 0.3f) continue; // ni zid ni voda
+                if (Mathf.Abs(hit.point.y - around.y) > (pjesak ? 6f : 3f)) continue;                            // ni krov
+                pos = hit.point + Vector3.up * 0.1f;
+                return true;
+            }
+            pos = around;
+            return false;
         }
 
         public void SpawnHunters(Vector3 around, int bounty)

@@ -26,7 +26,7 @@ namespace DalriVan
             go.transform.localPosition = new Vector3(x, 0f, 0f);
             go.transform.localScale = new Vector3(0.42f, 0.12f, 0.2f);
             var mr = go.GetComponent<MeshRenderer>();
-            mr.sharedMaterial = Mats.Solid(c, 0.7f, 0f, unlit: true);
+            mr.sharedMaterial = Mats.Solid(c, 0.7f, 0f, emissive: true);
             var l2 = new GameObject("svjetlo").AddComponent<Light>();
             l2.transform.SetParent(go.transform, false);
             l2.color = c;

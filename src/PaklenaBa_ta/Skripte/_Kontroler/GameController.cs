@@ -95,6 +95,7 @@ namespace DalriVan
         void Update()
         {
             if (Time.timeScale > 0) GameState.PlayTime += Time.unscaledDeltaTime;
+            Jobs.Tick(player); // poslovi i ispit iz vožnje
             if (Net.Active && player != null)
             {
                 _netT += Time.unscaledDeltaTime;

@@ -31,6 +31,66 @@ namespace DalriVan
         readonly List<(Image img, System.Func<Vector3?> target)> _blips = new List<(Image, System.Func<Vector3?>)>();
         readonly List<(RectTransform rt, Vector3 pos, float showAt)> _labels = new List<(RectTransform, Vector3, float)>();
 
+        void Start()
+        {
+            // pogled lijevo od legende: hvata klik, prevlačenje i točkić, reže kartu
+            _view = UiKit.Rect(transform, "pogled", Vector2.zero, Vector2.one, Vector2.zero, new Vector2(-260, 0));
+            _view.gameObject.AddComponent<Image>().color = new Color(0.05f, 0.06f, 0.05f);
+            _view.gameObject.AddComponent<Mask>();
+            _content = UiKit.Rect(_view, "karta", new Vector2(.5f, .5f), new Vector2(.5f, .5f), Vector2.zero, Vector2.zero);
+            _img = _content.gameObject.AddComponent<RawImage>();
+            _img.raycastTarget = false;
+            _regionImg = MapData.Layer(_content, "regija");
+            _hubImg = MapData.Layer(_content, "pocetna_zona");
+            _overlay = UiKit.Rect(_view, "oznake", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+            var w = MapData.World;
+            _base = new Vector2(w.width, w.height) * (540f / Mathf.Max(w.width, w.height));
+
+            for (int i = 0; i < 600; i++)
+            {
+                var seg = UiKit.Rect(_overlay, "ruta", Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero);
+                seg.gameObject.AddComponent<Image>().raycastTarget = false;
+                seg.gameObject.SetActive(false);
+                _routeSegs.Add(seg);
+            }
+
+            // natpis se vidi od zuma pri kojem mjesto od `metres` zauzme `px` piksela
+            float ShowAt(float metres, float px) => Mathf.Max(1f, px / (metres * _base.x / w.width));
+            void Name(string text, Vector3 pos, float showAt)
+            {
+                var t = UiKit.Label(_overlay, text, 14, UiKit.TextC, TextAnchor.MiddleCenter);
+                t.gameObject.AddComponent<Shadow>().effectColor = Color.black;
+                t.rectTransform.sizeDelta = new Vector2(200, 22);
+                _labels.Add((t.rectTransform, pos, showAt));
+            }
+            for (int i = 0; i < MapData.Areas.Length; i++)
+            {
+                var (name, r) = MapData.Areas[i];
+                Name(MapData.Known(name, i) ? name : "???", new Vector3(r.center.x, 0, r.center.y), ShowAt(r.width, 20f));
+            }
+            if (OpenWorld.I != null)
+                foreach (var t in OpenWorld.I.Towns) Name(t.name, new Vector3(t.c.x, t.baseH, t.c.y), ShowAt(t.R * 2f, 20f));
+            foreach (var p in Poi.All().Where(x => Poi.Shown.Contains(x.kind)))
+            {
+                var ic = MapData.Icon(_overlay, MapData.Diamond, Poi.Col(p.kind), 18, "mjesto");
+                var l = (RectTransform)UiKit.Label(ic.transform, Poi.Letter(p.kind), 9, Color.black, TextAnchor.MiddleCenter).transform;
+                l.anchorMin = Vector2.zero; l.anchorMax = Vector2.one; l.offsetMin = l.offsetMax = Vector2.zero;
+                _labels.Add((ic.rectTransform, p.pos, ShowAt(100f, 30f)));
+            }
+
+            // prijatelji i predmeti prate svoje objekte
+            foreach (var n in FindObjectsByType<NpcBase>().Where(MapData.IsFriend))
+                _blips.Add((MapData.Icon(_overlay, MapData.Circle, MapData.Friend, 12, "prijatelj"), () => n ? n.transform.position : (Vector3?)null));
+            foreach (var k in Interactable.All.OfType<Pickup>())
+                _blips.Add((MapData.Icon(_overlay, MapData.Diamond, new Color(0.95f, 0.85f, 0.3f), 11, "predmet"),
+                    () => k && k.gameObject.activeInHierarchy ? k.transform.position : (Vector3?)null));
+
+            _wp = MapData.Icon(_overlay, MapData.Circle, MapData.RouteWaypoint, 16, "marker").rectTransform;
+            _obj = MapData.Icon(_overlay, MapData.Star, MapData.RouteObjective, 24, "cilj").rectTransform;
+            _me = MapData.Icon(_overlay, MapData.Arrow, Color.white, 22, "ja").rectTransform;
+            BuildSidebar();
+        }
+
         void BuildSidebar()
         {
             var side = UiKit.Rect(transform, "legenda", new Vector2(1, 0), new Vector2(1, 1),

@@ -134,5 +134,71 @@ namespace DalriVan
         }
 
         static Vector2 ToContent(Vector3 w, ref RadarFrame f) => (MapData.ToUv(w) - f.uv) * f.size;
+
+        bool _hasObj;
+        Vector3 _objPos;
+
+        void Update()
+        {
+            if (_cg == null) _cg = gameObject.AddComponent<CanvasGroup>();
+            _cg.alpha = player && player.menuOpen ? 0f : 1f;     // sakriven dok je meni otvoren
+            if (!_ready || player == null || player.menuOpen) return;
+            Vector3 pp = player.transform.position;
+            MapData.UpdateRoute(pp, false);
+            MapData.UpdateLayers(_img, _regionImg, _hubImg);
+
+            // svakih pola sekunde: prijatelji, cilj i ime mjesta
+            _friendT -= Time.unscaledDeltaTime;
+            if (_friendT <= 0f)
+            {
+                _friendT = 0.5f;
+                _friends.Clear();
+                foreach (var n in FindObjectsByType<NpcBase>()) if (MapData.IsFriend(n)) _friends.Add(n);
+                _hasObj = MapData.ObjectivePosition(out _objPos, out _);
+                _street.text = MapData.LocationName(pp);
+            }
+
+            // radar se okreće s kamerom; karta se pomjeri tako da je igrač u sredini
+            float yaw = MapData.MapAngle(player.cam.transform.forward);
+            var f = new RadarFrame { uv = MapData.ToUv(pp), pxPerM = Radius / MetersVisible, rot = Quaternion.Euler(0, 0, -yaw) };
+            f.size = new Vector2(MapData.World.width, MapData.World.height) * f.pxPerM;
+            Vector2 mid = ToContent(MapData.FromUv(new Vector2(.5f, .5f)), ref f);   // središte karte od igrača
+            _content.localRotation = f.rot;
+            _content.anchoredPosition = (Vector2)(f.rot * (Vector3)mid);
+
+            var rc = MapData.RouteToWaypoint ? MapData.RouteWaypoint : MapData.RouteObjective;
+            for (int i = 0; i < _segs.Count; i++)
+            {
+                bool on = i + 1 < MapData.Route.Count;
+                _segs[i].gameObject.SetActive(on);
+                if (!on) continue;
+                MapData.Segment(_segs[i], ToContent(MapData.Route[i], ref f) - mid, ToContent(MapData.Route[i + 1], ref f) - mid, 4f);
+                _segs[i].GetComponent<Image>().color = rc;
+            }
+
+            int ne = 0, nf = 0;
+            foreach (var e in Enemy.All)
+            {
+                if (!e || e.IsDead) continue;
+                var v = ToRadar(e.transform.position, ref f);
+                if (v.magnitude < Radius - 4f) Pool(_enemyPool, ne++, MapData.EnemyC, 9f).rectTransform.anchoredPosition = v;
+            }
+            foreach (var n in _friends)
+            {
+                if (!n) continue;
+                var v = ToRadar(n.transform.position, ref f);
+                if (v.magnitude < Radius - 4f) Pool(_friendPool, nf++, MapData.Friend, 10f).rectTransform.anchoredPosition = v;
+            }
+            for (int i = ne; i < _enemyPool.Count; i++) _enemyPool[i].gameObject.SetActive(false);
+            for (int i = nf; i < _friendPool.Count; i++) _friendPool[i].gameObject.SetActive(false);
+
+            // cilj i marker ostaju na rubu kad su daleko
+            _obj.gameObject.SetActive(_hasObj);
+            if (_hasObj) _obj.anchoredPosition = ClampToRim(ToRadar(_objPos, ref f), 9f);
+            _wp.gameObject.SetActive(MapData.HasWaypoint);
+            if (MapData.HasWaypoint) _wp.anchoredPosition = ClampToRim(ToRadar(MapData.Waypoint, ref f), 7f);
+            _me.localRotation = Quaternion.Euler(0, 0, MapData.MapAngle(player.transform.forward) - yaw);
+            _north.anchoredPosition = (Vector2)(f.rot * Vector3.up) * (Radius - 10f);
+        }
     }
 }

@@ -46,7 +46,7 @@ namespace DalriVan
         {
             var root = new GameObject("MeniScena").transform;
             var b = new Builder(root);
-            Atmosphere.Create(root, intense: true);
+            Atmosphere.Create(root, menu: true);
             b.Box(new Vector3(0, -0.5f, 0), new Vector3(60, 1, 60), "asfalt", true);
             b.Building(-8, -14, 8, -6, 7f, "cigla", windowWalls: new[] { new[] { 8f, 3, 0, 3.2f } }, emissive: true);
             b.Barrel(new Vector3(3, 0, -2), "rdja");

@@ -1,0 +1,171 @@
+// Stand-in for the Unity engine: coroutines and what they can wait on (YieldInstruction, WaitForSeconds, AsyncOperation...).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float m_seconds;
+        public WaitForSeconds(float seconds) { m_seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        double m_until = -1;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (m_until < 0) m_until = Time.realtimeSinceStartupAsDouble + waitTime;
+                if (Time.realtimeSinceStartupAsDouble < m_until) return true;
+                m_until = -1;
+                return false;
+            }
+        }
+        public override void Reset() { m_until = -1; }
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> m_predicate;
+        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
+        public override bool keepWaiting => !m_predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> m_predicate;
+        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
+        public override bool keepWaiting => m_predicate();
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        bool m_isDone;
+        public AsyncOperation() { }
+        internal AsyncOperation(bool done) { m_isDone = done; progress = done ? 1f : 0f; }
+        public bool isDone => m_isDone;
+        public float progress { get; internal set; }
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+
+        Action<AsyncOperation> m_completed;
+        public event Action<AsyncOperation> completed
+        {
+            add { if (m_isDone) value?.Invoke(this); else m_completed += value; }
+            remove { m_completed -= value; }
+        }
+
+        /// <summary>Marks the operation done (progress 1) and raises completed; other subsystems call this.</summary>
+        internal void Complete()
+        {
+            if (m_isDone) return;
+            m_isDone = true; progress = 1f;
+            var c = m_completed; m_completed = null;
+            try { c?.Invoke(this); } catch (Exception e) { Engine.ReportException(e); }
+        }
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour m_owner;
+        internal readonly IEnumerator m_root;
+        readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
+        internal bool m_done;
+
+        enum Wait { Frame, Seconds, Custom, Other, AsyncOp, EndOfFrame }
+        Wait m_wait;
+        int m_waitFrame;            // no resumption in the frame the wait began
+        double m_until;
+        object m_waitOn;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            m_owner = owner; m_root = routine;
+            m_stack.Push(routine);
+        }
+
+        internal bool WaitsForEndOfFrame => m_wait == Wait.EndOfFrame;
+
+        internal void Stop()
+        {
+            m_done = true;
+            m_stack.Clear();
+            m_owner?.m_coroutines?.Remove(this);
+        }
+
+        /// <summary>Is the coroutine ready to go on in this phase of the frame?</summary>
+        internal bool Ready(bool endOfFrame)
+        {
+            if (m_done) return false;
+            if (endOfFrame != (m_wait == Wait.EndOfFrame)) return false;
+            if (m_wait == Wait.EndOfFrame) return true;
+            if (Time.frameCount <= m_waitFrame) return false;
+            switch (m_wait)
+            {
+                case Wait.Seconds: return Time.timeAsDouble >= m_until;
+                case Wait.Custom: return !((CustomYieldInstruction)m_waitOn).keepWaiting;
+                case Wait.Other: return ((Coroutine)m_waitOn).m_done;
+                case Wait.AsyncOp: return ((AsyncOperation)m_waitOn).isDone;
+                default: return true;
+            }
+        }
+
+        /// <summary>Runs the coroutine up to its next yield.</summary>
+        internal void Advance()
+        {
+            while (!m_done)
+            {
+                if (m_stack.Count == 0) { Finish(); return; }
+                var top = m_stack.Peek();
+                bool moved;
+                try { moved = top.MoveNext(); }
+                catch (Exception e) { Engine.ReportException(e); Finish(); return; }
+                if (m_done) return;             // stopped from inside
+                if (!moved) { m_stack.Pop(); continue; }
+                object y = top.Current;
+                m_waitFrame = Time.frameCount;
+                m_waitOn = null;
+                switch (y)
+                {
+                    case null: m_wait = Wait.Frame; return;
+                    case WaitForSeconds w: m_wait = Wait.Seconds; m_until = Time.timeAsDouble + w.m_seconds; return;
+                    case CustomYieldInstruction c:
+                        if (!c.keepWaiting) { m_wait = Wait.Frame; return; }
+                        m_wait = Wait.Custom; m_waitOn = c; return;
+                    case Coroutine co:
+                        if (co.m_done) { m_wait = Wait.Frame; return; }
+                        m_wait = Wait.Other; m_waitOn = co; return;
+                    case AsyncOperation op: m_wait = Wait.AsyncOp; m_waitOn = op; return;
+                    case WaitForEndOfFrame _: m_wait = Wait.EndOfFrame; return;
+                    case IEnumerator nested: m_stack.Push(nested); continue;
+                    default: m_wait = Wait.Frame; return;
+                }
+            }
+        }
+
+        void Finish()
+        {
+            m_done = true;
+            m_stack.Clear();
+            m_owner?.m_coroutines?.Remove(this);
+        }
+    }
+}

@@ -1,0 +1,87 @@
+// Stand-in for the Unity engine: JsonUtility, handed on to System.Text.Json with public fields (and [SerializeField] ones) like Unity.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
+
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        static readonly JsonSerializerOptions s_compact = MakeOptions(false);
+        static readonly JsonSerializerOptions s_pretty = MakeOptions(true);
+
+        static JsonSerializerOptions MakeOptions(bool pretty)
+        {
+            var resolver = new DefaultJsonTypeInfoResolver();
+            resolver.Modifiers.Add(FieldsOnly);
+            return new JsonSerializerOptions
+            {
+                IncludeFields = true,
+                WriteIndented = pretty,
+                NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
+                TypeInfoResolver = resolver,
+            };
+        }
+
+        /// <summary>Unity serializes fields, not properties: public ones without [NonSerialized], and private ones with [SerializeField].</summary>
+        static void FieldsOnly(JsonTypeInfo ti)
+        {
+            if (ti.Kind != JsonTypeInfoKind.Object) return;
+            for (int i = ti.Properties.Count - 1; i >= 0; i--)
+            {
+                var member = ti.Properties[i].AttributeProvider as MemberInfo;
+                if (!(member is FieldInfo f) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsStatic) ti.Properties.RemoveAt(i);
+            }
+            for (var t = ti.Type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    var field = f;
+                    var p = ti.CreateJsonPropertyInfo(f.FieldType, f.Name);
+                    p.Get = o => field.GetValue(o);
+                    p.Set = (o, v) => field.SetValue(o, v);
+                    ti.Properties.Add(p);
+                }
+        }
+
+        public static string ToJson(object obj) => ToJson(obj, false);
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null) return "";
+            return JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? s_pretty : s_compact);
+        }
+
+        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
+
+        public static object FromJson(string json, Type type)
+        {
+            if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
+            try { return JsonSerializer.Deserialize(json, type, s_compact); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+        }
+
+        /// <summary>Overwrites the fields named in the JSON, leaving the others as they are.</summary>
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
+            if (string.IsNullOrEmpty(json)) return;
+            var ti = s_compact.GetTypeInfo(objectToOverwrite.GetType());
+            var props = new Dictionary<string, JsonPropertyInfo>();
+            foreach (var p in ti.Properties) props[p.Name] = p;
+            try
+            {
+                using var doc = JsonDocument.Parse(json);
+                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
+                foreach (var el in doc.RootElement.EnumerateObject())
+                {
+                    if (!props.TryGetValue(el.Name, out var p) || p.Set == null) continue;
+                    p.Set(objectToOverwrite, el.Value.Deserialize(p.PropertyType, s_compact));
+                }
+            }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+        }
+    }
+}
