@@ -26,18 +26,18 @@ static class Program
         Func<bool> busy = null; // naredba koja još traje
         while (!Engine.QuitRequested)
         {
-            if (busy == null || !busy())
-            {
-                busy = null;
-                if (Lines.TryTake(out var line)) busy = Command(line.Trim());
-                else if (_inputEnded && Lines.Count == 0 && !Application.isBatchMode) Application.Quit();
-            }
             int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
             double now = clock.Elapsed.TotalSeconds, wait = last + 1.0 / fps - now;
             if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
             now = clock.Elapsed.TotalSeconds;
             Engine.Frame((float)Math.Min(now - last, 1.0 / 3));
             last = now;
+            if (busy == null || !busy())
+            {
+                busy = null;
+                if (Lines.TryTake(out var line)) busy = Command(line.Trim());
+                else if (_inputEnded && Lines.Count == 0 && !Application.isBatchMode) Application.Quit();
+            }
         }
         return Engine.ExitCode;
     }

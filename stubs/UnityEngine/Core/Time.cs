@@ -27,8 +27,6 @@ namespace UnityEngine
         public static float timeScale { get => s_timeScale; set => s_timeScale = value < 0f ? 0f : value; }
         public static float fixedDeltaTime { get => s_fixedDeltaTime; set => s_fixedDeltaTime = value < 0.0001f ? 0.0001f : value; }
         public static float maximumDeltaTime { get => s_maximumDeltaTime; set => s_maximumDeltaTime = value; }
-        public static float captureDeltaTime { get; set; }
-        public static int captureFramerate { get; set; }
 
         internal static void Reset()
         {

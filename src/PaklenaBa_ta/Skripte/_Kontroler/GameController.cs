@@ -52,6 +52,7 @@ namespace DalriVan
             gameObject.AddComponent<LawRunner>();
             gameObject.AddComponent<Wildlife>();
             AgeGate.Create(gameObject);
+            if (System.IO.File.Exists(PlaytestRunner.RequestFile)) gameObject.AddComponent<PlaytestRunner>(); // automatski test
             if (Settings.IsMobile)
                 TouchControls.Create(hud);
             else
