@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: RectTransform (anchors, pivot, offsets; rect from the anchors, no layout) and RectTransformUtility.
+// Stand-in for the Unity engine: RectTransform (anchors, pivot, offsets; rect from the anchors or the plain layout of
+// its parent's layout group, a root canvas covers the screen) and RectTransformUtility.
 using System;
 
 namespace UnityEngine
@@ -53,9 +54,35 @@ namespace UnityEngine
         {
             get
             {
-                Vector2 size = Vector2.Scale(ParentSize, m_anchorMax - m_anchorMin) + m_sizeDelta;
+                Vector2 size = RootCanvas ? new Vector2(Screen.width, Screen.height) / CanvasScale : Place().size;
                 return new Rect(-m_pivot.x * size.x, -m_pivot.y * size.y, size.x, size.y);
             }
+        }
+
+        /// <summary>A root screen-space canvas: its rect is the screen (in canvas units).</summary>
+        bool RootCanvas => GetComponent<Canvas>() is Canvas c && c.isRootCanvas && c.renderMode != RenderMode.WorldSpace;
+
+        /// <summary>Screen pixels per canvas unit: the root canvas's scaleFactor (1 outside a screen-space canvas).</summary>
+        internal float CanvasScale
+        {
+            get
+            {
+                var c = GetComponentInParent<Canvas>();
+                c = c != null ? c.rootCanvas : null;
+                return c != null && c.renderMode != RenderMode.WorldSpace && c.scaleFactor > 0f ? c.scaleFactor : 1f;
+            }
+        }
+
+        /// <summary>This rect in the parent's rect (canvas units, from its bottom-left corner): the slot of the parent's
+        /// layout group when one places it, else from the anchors and offsets.</summary>
+        Rect Place()
+        {
+            Vector2 ps = ParentSize;
+            if (m_parent is RectTransform p && p.GetComponent<UI.HorizontalOrVerticalLayoutGroup>() is UI.HorizontalOrVerticalLayoutGroup g
+                && g.enabled && UI.HorizontalOrVerticalLayoutGroup.InLayout(this))
+                return g.Slot(this, ps);
+            Vector2 min = Vector2.Scale(ps, m_anchorMin) + offsetMin, max = Vector2.Scale(ps, m_anchorMax) + offsetMax;
+            return new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
         }
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
@@ -81,13 +108,14 @@ namespace UnityEngine
 
         public void ForceUpdateRectTransforms() { }
 
-        /// <summary>The rect in screen pixels (bottom-left origin), from the anchors up to the screen; scale and rotation are left out.</summary>
+        /// <summary>The rect in screen pixels (bottom-left origin), placed up to the screen; localScale and rotation are left out.</summary>
         internal Rect ScreenRect()
         {
+            if (RootCanvas) return new Rect(0, 0, Screen.width, Screen.height);
             Rect pr = m_parent is RectTransform p ? p.ScreenRect() : new Rect(0, 0, Screen.width, Screen.height);
-            Vector2 min = pr.min + Vector2.Scale(pr.size, m_anchorMin) + offsetMin;
-            Vector2 max = pr.min + Vector2.Scale(pr.size, m_anchorMax) + offsetMax;
-            return new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
+            Rect r = Place();
+            float s = CanvasScale;
+            return new Rect(pr.x + r.x * s, pr.y + r.y * s, r.width * s, r.height * s);
         }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)
@@ -120,7 +148,7 @@ namespace UnityEngine
             if (rect == null) return false;
             Rect r = rect.ScreenRect();
             Vector2 pivotPos = r.min + Vector2.Scale(r.size, rect.pivot);
-            localPoint = screenPoint - pivotPos;
+            localPoint = (screenPoint - pivotPos) / rect.CanvasScale;
             return true;
         }
 

@@ -90,7 +90,7 @@ namespace UnityEngine
 
         // Every active GameObject under an enabled root Canvas, with the CanvasGroup alpha above it:
         // canvases by sortingOrder, then depth-first by sibling index.
-        static List<(GameObject go, float alpha)> DrawOrder()
+        internal static List<(GameObject go, float alpha)> DrawOrder()
         {
             var roots = Object.FindObjectsByType<Canvas>(FindObjectsSortMode.InstanceID)
                 .Where(c => c != null && c.enabled && c.isRootCanvas && c.gameObject.activeInHierarchy)

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.UI layout and canvas helpers (layout groups, LayoutElement,
-// ContentSizeFitter, CanvasScaler, GraphicRaycaster, masks, Shadow/Outline). They keep values; no layout is computed.
+// ContentSizeFitter, CanvasScaler, GraphicRaycaster, masks, Shadow/Outline). They keep values; a horizontal or
+// vertical group only gives its children a plain slot (RectTransform.rect, for hit-testing); nothing else is laid out.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -32,6 +33,82 @@ namespace UnityEngine.UI
         public bool childScaleWidth { get; set; }
         public bool childScaleHeight { get; set; }
         public bool reverseArrangement { get; set; }
+
+        // ---- the plain layout: children one after another along the axis at their preferred sizes from the padding,
+        // placed by childAlignment; across, the inner size when expanded (flexible), else the preferred size up to it.
+        // Spare space along the axis is not handed out and nothing shrinks.
+
+        internal static bool InLayout(RectTransform rt) =>
+            rt.gameObject.activeSelf && !(rt.GetComponent<LayoutElement>() is LayoutElement le && le.enabled && le.ignoreLayout);
+
+        int MainAxis => this is VerticalLayoutGroup ? 1 : 0;
+
+        static float Preferred(RectTransform rt, int axis)
+        {
+            float min = 0f, pref = 0f;
+            if (rt.GetComponent<Text>() is Text t && t.enabled) pref = axis == 0 ? t.preferredWidth : t.preferredHeight;
+            if (rt.GetComponent<HorizontalOrVerticalLayoutGroup>() is HorizontalOrVerticalLayoutGroup g && g.enabled) pref = g.Size(axis);
+            if (rt.GetComponent<LayoutElement>() is LayoutElement le && le.enabled)
+            {
+                float m = axis == 0 ? le.minWidth : le.minHeight, p = axis == 0 ? le.preferredWidth : le.preferredHeight;
+                if (m >= 0f) min = m;
+                if (p >= 0f) pref = p;
+            }
+            return Mathf.Max(min, pref);
+        }
+
+        bool Controls(int axis) => axis == 0 ? childControlWidth : childControlHeight;
+        float ChildSize(RectTransform rt, int axis) => Controls(axis) ? Preferred(rt, axis) : rt.sizeDelta[axis];
+        float Pad(int axis) => axis == 0 ? padding.horizontal : padding.vertical;
+
+        System.Collections.Generic.List<RectTransform> Children()
+        {
+            var list = new System.Collections.Generic.List<RectTransform>();
+            for (int i = 0; i < transform.childCount; i++)
+                if (transform.GetChild(i) is RectTransform c && InLayout(c)) list.Add(c);
+            return list;
+        }
+
+        // The group's preferred size on an axis: the children's sizes summed along its axis, the largest across.
+        internal float Size(int axis)
+        {
+            var kids = Children();
+            float n = 0f;
+            foreach (var c in kids) n = axis == MainAxis ? n + ChildSize(c, axis) : Mathf.Max(n, ChildSize(c, axis));
+            if (axis == MainAxis && kids.Count > 1) n += spacing * (kids.Count - 1);
+            return n + Pad(axis);
+        }
+
+        internal Rect Slot(RectTransform child, Vector2 size)
+        {
+            int main = MainAxis, cross = 1 - main;
+            var kids = Children();
+            int index = kids.IndexOf(child);
+            float total = spacing * Mathf.Max(0, kids.Count - 1), before = 0f;
+            for (int i = 0; i < kids.Count; i++)
+            {
+                float s = ChildSize(kids[i], main);
+                if (i < index) before += s + spacing;
+                total += s;
+            }
+            Vector2 align = new Vector2((int)childAlignment % 3 * 0.5f, 1f - (int)childAlignment / 3 * 0.5f);   // 0 left/bottom, 1 right/top
+            Vector2 r = default, pos = default;
+
+            // along: from the left (horizontal) or the top (vertical)
+            r[main] = ChildSize(child, main);
+            float spare = size[main] - Pad(main) - total;
+            if (main == 0) pos.x = padding.left + spare * align.x + before;
+            else pos.y = size.y - padding.top - spare * (1f - align.y) - before - r.y;
+
+            // across
+            float inner = size[cross] - Pad(cross);
+            var le = child.GetComponent<LayoutElement>();
+            float flex = le != null && le.enabled ? (cross == 0 ? le.flexibleWidth : le.flexibleHeight) : -1f;
+            bool expand = cross == 0 ? childForceExpandWidth : childForceExpandHeight;
+            r[cross] = Controls(cross) ? (expand || flex > 0f ? inner : Mathf.Min(inner, Preferred(child, cross))) : child.sizeDelta[cross];
+            pos[cross] = (cross == 0 ? padding.left : padding.bottom) + (inner - r[cross]) * align[cross];
+            return new Rect(pos, r);
+        }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
