@@ -24,7 +24,7 @@ namespace DalriVan
         float _idleT;
         int _exitFrame = -10;
 
-        float _remoteT, _remoteYaw;
+        float _remoteT = -1f, _remoteYaw;
         Vector3 _remotePos;
 
         NavMeshObstacle _obs;
