@@ -75,6 +75,7 @@ namespace DalriVan
 
         private void Update()
         {
+            if (!_cam) return; // namjenski server ne gradi scenu menija
             _t += Time.deltaTime;
             _animT += Time.deltaTime;
             if (_animT > 7f && _lanrorio)
