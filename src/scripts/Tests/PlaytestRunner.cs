@@ -83,7 +83,10 @@ namespace DalriVan
         static void Foto(Vector3 lookAt, Vector3 camPos, float udaljen)
         {
             Vector3 nazad = camPos - lookAt; nazad.y = 0f;
-            Pogled(camPos + nazad.normalized * udaljen, Quaternion.LookRotation(-nazad).eulerAngles.y, 0f);
+            Vector3 stoji = camPos + nazad.normalized * udaljen; // na tlu, ne u visini kamere (pao bi)
+            if (OpenWorld.I) OpenWorld.I.Prewarm(stoji);
+            if (Physics.Raycast(stoji, Vector3.down, out var tlo, 1000f, ~0, QueryTriggerInteraction.Ignore)) stoji = tlo.point + Vector3.up * 0.1f;
+            Pogled(stoji, Quaternion.LookRotation(-nazad).eulerAngles.y, 0f);
             var pl = GameController.I ? GameController.I.player : null;
             if (pl == null) return;
             if (!_foto) _foto = new GameObject("Foto").transform;

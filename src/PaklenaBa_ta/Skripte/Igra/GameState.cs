@@ -216,7 +216,7 @@ namespace DalriVan
         // cilj, pa savjet (Mozak ga čita iz boje #BDB5A8), pa udaljenost
         public static string ObjectiveHud()
         {
-            Objective o = TekuciCilj();
+            Objective o = Jobs.Active != null ? null : TekuciCilj(); // posao/ispit je trenutni cilj
             bool ima = MapData.ObjectivePosition(out Vector3 poz, out string naziv);
             string s = o != null ? o.text : ima ? naziv : "Nemaš aktivan cilj. Razgovaraj s ljudima s uzvičnikom (!) ili otvori mapu (M).";
             if (o != null && o.hint != "") s += "\n<color=#BDB5A8>" + o.hint + "</color>";
@@ -238,6 +238,7 @@ namespace DalriVan
 
         public static void Save(int slot, Vector3 pos, float yaw)
         {
+            if (Interior.Inside) { pos = Interior.ReturnPos; yaw = Interior.ReturnYaw; } // u zgradi (hotel, lab) se snima mjesto ispred vrata
             var d = new SacuvanaIgra
             {
                 vrijeme = DateTime.Now.ToString("dd.MM.yyyy. HH:mm"),
