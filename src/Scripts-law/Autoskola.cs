@@ -191,14 +191,11 @@ namespace DalriVan
                 p.y = hit.point.y;
             return p;
         }
-        // ruta ispita: prva oznaka, STOP, treća oznaka (krug oko polazišta), pa parking kraj polazišta
+        // ruta ispita niz ulicu uz koju auto stoji: oznaka, STOP, nazad do oznake, parking kraj polazišta
         static List<Vector3> MakeRoute(Vector3 s)
         {
-            var r = new List<Vector3>();
-            for (int i = 0; i < 3; i++)
-                r.Add(Ground(s + Quaternion.Euler(0f, i * 120f, 0f) * new Vector3(0f, 0f, 70f)));
-            r.Add(Ground(s + new Vector3(4f, 0f, 0f)));
-            return r;
+            Vector3 f = E.car.forward; f.y = 0f; f.Normalize();
+            return new List<Vector3> { Ground(s + f * 50f), Ground(s + f * 100f), Ground(s + f * 50f), Ground(s + f * 4f) };
         }
         static string StageLabel(Exam e)
         {
