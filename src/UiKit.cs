@@ -17,14 +17,6 @@ namespace DalriVan
         static readonly Color PoljeC = new Color(0f, 0f, 0f, 0.55f);
 
         static Font _slova;
-        static Font Slova
-        {
-            get
-            {
-                if (_slova == null) _slova = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
-                return _slova;
-            }
-        }
 
         // Platno preko cijelog ekrana; veličina prati postavku „Veličina interfejsa“.
         public static Canvas MakeCanvas(string name, int sortOrder)
@@ -68,27 +60,24 @@ namespace DalriVan
 
         public static VerticalLayoutGroup VBox(Transform parent, float spacing, int padding = 0, string name = "kolona")
         {
-            var g = new GameObject(name, typeof(RectTransform));
-            g.transform.SetParent(parent, false);
-            var v = g.AddComponent<VerticalLayoutGroup>();
-            v.spacing = spacing;
+            var v = Niz<VerticalLayoutGroup>(parent, spacing, name, TextAnchor.UpperLeft);
             v.padding = new RectOffset(padding, padding, padding, padding);
-            v.childAlignment = TextAnchor.UpperLeft;
-            v.childControlWidth = v.childControlHeight = true;
-            v.childForceExpandWidth = v.childForceExpandHeight = false;
             return v;
         }
 
-        public static HorizontalLayoutGroup HBox(Transform parent, float spacing)
+        public static HorizontalLayoutGroup HBox(Transform parent, float spacing) => Niz<HorizontalLayoutGroup>(parent, spacing, "red", TextAnchor.MiddleLeft);
+
+        // kolona ili red: djeca u svojoj veličini, bez razvlačenja
+        static T Niz<T>(Transform parent, float spacing, string name, TextAnchor align) where T : HorizontalOrVerticalLayoutGroup
         {
-            var g = new GameObject("red", typeof(RectTransform));
+            var g = new GameObject(name, typeof(RectTransform));
             g.transform.SetParent(parent, false);
-            var h = g.AddComponent<HorizontalLayoutGroup>();
-            h.spacing = spacing;
-            h.childAlignment = TextAnchor.MiddleLeft;
-            h.childControlWidth = h.childControlHeight = true;
-            h.childForceExpandWidth = h.childForceExpandHeight = false;
-            return h;
+            var l = g.AddComponent<T>();
+            l.spacing = spacing;
+            l.childAlignment = align;
+            l.childControlWidth = l.childControlHeight = true;
+            l.childForceExpandWidth = l.childForceExpandHeight = false;
+            return l;
         }
 
         public static Text Label(Transform parent, string text, int size, Color? color = null, TextAnchor anchor = TextAnchor.UpperLeft)
@@ -96,7 +85,8 @@ namespace DalriVan
             var go = new GameObject("natpis", typeof(RectTransform));
             go.transform.SetParent(parent, false);
             var t = go.AddComponent<Text>();
-            t.font = Slova;
+            if (_slova == null) _slova = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
+            t.font = _slova;
             t.fontSize = size;
             t.color = color ?? TextC;
             t.alignment = anchor;
@@ -229,7 +219,7 @@ namespace DalriVan
             var staza = Rect(go.transform, "staza", Vector2.zero, Vector2.one, new Vector2(10, 0), new Vector2(-10, 0));
             var puno = Full(staza, "punjenje");
             puno.gameObject.AddComponent<Image>().color = Red;
-            var rucica = Rect(staza, "rucica", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+            var rucica = Full(staza, "rucica");
             rucica.sizeDelta = new Vector2(20, 10);
             var ri = rucica.gameObject.AddComponent<Image>();
             ri.color = TextC;

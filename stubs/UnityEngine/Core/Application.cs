@@ -4,10 +4,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-
-    public enum SystemLanguage { English = 10, SerboCroatian = 34, Unknown = 43 }
-
     public static class Application
     {
         static string s_persistent;
@@ -15,8 +11,6 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static bool isFocused => true;
         static int s_batch = -1;
         public static bool isBatchMode
         {
@@ -26,20 +20,10 @@ namespace UnityEngine
                 return s_batch == 1;
             }
         }
-        public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
-                                                 : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static string version => "1.0";
-        public static string unityVersion => "6000.0.0f1";
-        public static string productName => "DalriVan";
-        public static string companyName => "DalriVan";
-        public static string identifier => "com.DalriVan.DalriVan";
-        public static SystemLanguage systemLanguage => SystemLanguage.SerboCroatian;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
 
         public static string dataPath => Path.Combine(Directory.GetCurrentDirectory(), "DalriVan_Data");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), "DalriVan");
 
         /// <summary>$HOME/.config/unity3d/DalriVan/DalriVan, created when first asked for.</summary>
         public static string persistentDataPath
@@ -63,13 +47,11 @@ namespace UnityEngine
             Engine.SendQuit();
         }
 
-        public static void OpenURL(string url) { }
-
         public static event Action quitting;
         internal static void RaiseQuitting() { try { quitting?.Invoke(); } catch (Exception e) { Engine.ReportException(e); } }
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static class Cursor
     {
@@ -91,9 +73,6 @@ namespace UnityEngine
     {
         public static int width => 1920;
         public static int height => 1080;
-        public static float dpi => 96f;
-        public static Rect safeArea => new Rect(0, 0, width, height);
-        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static Resolution[] resolutions => new[]
         {
             new Resolution { width = 1280, height = 720, refreshRate = 60 },
@@ -102,11 +81,6 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen
-        {
-            get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
         public static int sleepTimeout { get; set; }
         /// <summary>The last size asked for by SetResolution (0 when never asked).</summary>
         internal static int s_requestedWidth, s_requestedHeight;
@@ -116,8 +90,6 @@ namespace UnityEngine
             s_requestedWidth = width; s_requestedHeight = height;
             fullScreenMode = fullscreenMode;
         }
-        public static void SetResolution(int width, int height, bool fullscreen)
-            => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
 
         internal static void Reset() { fullScreenMode = FullScreenMode.FullScreenWindow; s_requestedWidth = s_requestedHeight = 0; sleepTimeout = 0; }
     }
@@ -125,12 +97,7 @@ namespace UnityEngine
     public sealed class Display
     {
         public static Display main { get; } = new Display();
-        public static Display[] displays { get; } = { main };
         public int systemWidth => 1920;
         public int systemHeight => 1080;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
-        public bool active => true;
-        public void Activate() { }
     }
 }

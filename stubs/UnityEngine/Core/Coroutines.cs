@@ -14,7 +14,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -42,20 +41,6 @@ namespace UnityEngine
         public override void Reset() { m_until = -1; }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         bool m_isDone;
@@ -63,15 +48,8 @@ namespace UnityEngine
         internal AsyncOperation(bool done) { m_isDone = done; progress = done ? 1f : 0f; }
         public bool isDone => m_isDone;
         public float progress { get; internal set; }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
 
         Action<AsyncOperation> m_completed;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_isDone) value?.Invoke(this); else m_completed += value; }
-            remove { m_completed -= value; }
-        }
 
         /// <summary>Marks the operation done (progress 1) and raises completed; other subsystems call this.</summary>
         internal void Complete()
@@ -101,8 +79,6 @@ namespace UnityEngine
             m_owner = owner; m_root = routine;
             m_stack.Push(routine);
         }
-
-        internal bool WaitsForEndOfFrame => m_wait == Wait.EndOfFrame;
 
         internal void Stop()
         {

@@ -35,8 +35,6 @@ namespace UnityEngine
         }
 
         internal static bool HasScene(string name) => name != null && s_scenes.ContainsKey(name);
-        internal static int SceneIndex(string name) => name == null ? -1 : s_sceneOrder.IndexOf(name);
-        internal static string SceneNameAt(int index) => index >= 0 && index < s_sceneOrder.Count ? s_sceneOrder[index] : null;
         internal static void RequestSceneLoad(string name, AsyncOperation op) { s_pendingScene = name; s_pendingOp = op; }
 
         /// <summary>Loads a registered scene now: every object not kept by DontDestroyOnLoad is destroyed, then the scene's factory runs.</summary>
@@ -183,9 +181,6 @@ namespace UnityEngine
             Application.RaiseQuitting();
             PlayerPrefs.Flush();
         }
-
-        /// <summary>How many objects are alive (for tests and diagnostics).</summary>
-        public static int LiveObjectCount => Object.Registry.Count;
 
         // ---------- errors ----------
         internal static void ReportException(Exception e)
@@ -359,13 +354,6 @@ namespace UnityEngine
         {
             foreach (var e in s_invokes)
                 if (ReferenceEquals(e.owner, mb) && (name == null || e.name == name)) e.cancelled = true;
-        }
-
-        internal static bool IsInvoking(MonoBehaviour mb, string name)
-        {
-            foreach (var e in s_invokes)
-                if (!e.cancelled && ReferenceEquals(e.owner, mb) && (name == null || e.name == name)) return true;
-            return false;
         }
 
         static void RunInvokes()

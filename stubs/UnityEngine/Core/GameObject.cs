@@ -46,7 +46,6 @@ namespace UnityEngine
         public Transform transform => m_transform;
         public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy => m_activeInHierarchy;
-        public bool isStatic { get; set; }
         public int layer { get; set; }
         public string tag { get => m_tag; set => m_tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         public bool CompareTag(string tag) => m_tag == tag;
@@ -279,7 +278,6 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb && !mb.m_destroyed) any |= CallByName(mb, methodName, value);
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
@@ -317,19 +315,6 @@ namespace UnityEngine
                 return !fromRoot || t.m_parent == null;
             }, true);
             return found.Count > 0 ? found[0] : null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            var found = Registry.GameObjects(g => g.m_activeInHierarchy && g.m_tag == tag, true);
-            return found.Count > 0 ? found[0] : null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = Registry.GameObjects(g => g.m_activeInHierarchy && g.m_tag == tag, false);
-            l.Sort((a, b) => a.m_id.CompareTo(b.m_id));
-            return l.ToArray();
         }
     }
 

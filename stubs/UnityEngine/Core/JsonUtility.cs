@@ -62,26 +62,5 @@ namespace UnityEngine
             try { return JsonSerializer.Deserialize(json, type, s_compact); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
-
-        /// <summary>Overwrites the fields named in the JSON, leaving the others as they are.</summary>
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            if (string.IsNullOrEmpty(json)) return;
-            var ti = s_compact.GetTypeInfo(objectToOverwrite.GetType());
-            var props = new Dictionary<string, JsonPropertyInfo>();
-            foreach (var p in ti.Properties) props[p.Name] = p;
-            try
-            {
-                using var doc = JsonDocument.Parse(json);
-                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
-                foreach (var el in doc.RootElement.EnumerateObject())
-                {
-                    if (!props.TryGetValue(el.Name, out var p) || p.Set == null) continue;
-                    p.Set(objectToOverwrite, el.Value.Deserialize(p.PropertyType, s_compact));
-                }
-            }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
-        }
     }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public MonoBehaviour() { m_msgs = MessageTable.For(GetType()); }
 
-        public bool useGUILayout { get; set; } = true;
-
         internal enum Msg { Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit, Count }
 
         /// <summary>Calls a parameterless message if the type has it; exceptions are logged as Unity does.</summary>
@@ -56,25 +54,6 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var mi = MessageTable.FindMethod(GetType(), methodName, Type.EmptyTypes);
-            if (mi == null || !typeof(IEnumerator).IsAssignableFrom(mi.ReturnType)) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            return StartCoroutine((IEnumerator)mi.Invoke(this, null));
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null) return;
-            routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (routine == null || m_coroutines == null) return;
-            foreach (var co in m_coroutines.ToArray()) if (co.m_root == routine) co.Stop();
-        }
-
         public void StopAllCoroutines()
         {
             if (m_coroutines == null || m_coroutines.Count == 0) return;
@@ -84,13 +63,7 @@ namespace UnityEngine
 
         // ---------- Invoke ----------
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Engine.CancelInvokes(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
 
         /// <summary>The messages a MonoBehaviour type has, found once by name (private or public, inherited).</summary>
         internal sealed class MessageTable

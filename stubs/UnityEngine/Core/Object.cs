@@ -6,7 +6,7 @@ using System.Threading;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0 }
 
     public enum FindObjectsInactive { Exclude = 0, Include = 1 }
 
@@ -30,7 +30,6 @@ namespace UnityEngine
 
         public virtual string name { get => m_name; set => m_name = value ?? ""; }
 
-        public int GetInstanceID() => m_id;
         public override int GetHashCode() => m_id;
         public override bool Equals(object other)
         {
@@ -98,16 +97,7 @@ namespace UnityEngine
         }
 
         // ---------- Instantiate ----------
-        public static T Instantiate<T>(T original) where T : Object => (T)CloneObject(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)CloneObject(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)CloneObject(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)CloneObject(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)CloneObject(original, parent, true, position, rotation);
-        public static Object Instantiate(Object original) => CloneObject(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => CloneObject(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => CloneObject(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => CloneObject(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => CloneObject(original, parent, true, position, rotation);
 
         static Object CloneObject(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
         {
@@ -130,18 +120,9 @@ namespace UnityEngine
         public static T FindAnyObjectByType<T>() where T : Object => FindAnyObjectByType<T>(FindObjectsInactive.Exclude);
         public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
             => (T)Registry.FindOne(typeof(T), findObjectsInactive == FindObjectsInactive.Include, false);
-        public static Object FindAnyObjectByType(Type type) => Registry.FindOne(type, false, false);
-        public static Object FindAnyObjectByType(Type type, FindObjectsInactive findObjectsInactive) => Registry.FindOne(type, findObjectsInactive == FindObjectsInactive.Include, false);
-
-        public static T FindFirstObjectByType<T>() where T : Object => FindFirstObjectByType<T>(FindObjectsInactive.Exclude);
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-            => (T)Registry.FindOne(typeof(T), findObjectsInactive == FindObjectsInactive.Include, true);
-        public static Object FindFirstObjectByType(Type type) => Registry.FindOne(type, false, true);
-        public static Object FindFirstObjectByType(Type type, FindObjectsInactive findObjectsInactive) => Registry.FindOne(type, findObjectsInactive == FindObjectsInactive.Include, true);
 
         public static T[] FindObjectsByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => FindObjectsByType<T>(findObjectsInactive, FindObjectsSortMode.None);
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
         {
             var list = Registry.FindAll(typeof(T), findObjectsInactive == FindObjectsInactive.Include, sortMode == FindObjectsSortMode.InstanceID);
@@ -149,9 +130,6 @@ namespace UnityEngine
             for (int i = 0; i < arr.Length; i++) arr[i] = (T)list[i];
             return arr;
         }
-        public static Object[] FindObjectsByType(Type type, FindObjectsSortMode sortMode) => FindObjectsByType(type, FindObjectsInactive.Exclude, sortMode);
-        public static Object[] FindObjectsByType(Type type, FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode)
-            => Registry.FindAll(type, findObjectsInactive == FindObjectsInactive.Include, sortMode == FindObjectsSortMode.InstanceID).ToArray();
 
         /// <summary>Live objects, kept per exact type; Find* scan the sets of the types assignable to the asked one.</summary>
         internal static class Registry
@@ -262,11 +240,6 @@ namespace UnityEngine
                     }
                 }
                 return list;
-            }
-
-            internal static int Count
-            {
-                get { lock (Lock) { int n = 0; foreach (var s in s_byType.Values) n += s.Count; return n; } }
             }
         }
     }

@@ -51,14 +51,12 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue) { lock (s_lock) return Data.ints.TryGetValue(key, out var v) ? v : defaultValue; }
         public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) { lock (s_lock) return Data.floats.TryGetValue(key, out var v) ? v : defaultValue; }
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) { lock (s_lock) return Data.strings.TryGetValue(key, out var v) ? v : defaultValue; }
 
         public static bool HasKey(string key)
         {
             lock (s_lock) { var d = Data; return d.ints.ContainsKey(key) || d.floats.ContainsKey(key) || d.strings.ContainsKey(key); }
         }
-        public static void DeleteKey(string key) { lock (s_lock) { Remove(Data, key); s_dirty = true; } }
         public static void DeleteAll() { lock (s_lock) { var d = Data; d.ints.Clear(); d.floats.Clear(); d.strings.Clear(); s_dirty = true; } }
 
         public static void Save()

@@ -6,9 +6,6 @@ namespace UnityEngine
 {
     public sealed partial class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
         Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f);
         Vector2 m_anchoredPosition = Vector2.zero, m_sizeDelta = new Vector2(100f, 100f), m_pivot = new Vector2(0.5f, 0.5f);
 
@@ -17,11 +14,6 @@ namespace UnityEngine
         public Vector2 anchorMin { get => m_anchorMin; set { m_anchorMin = value; hasChanged = true; } }
         public Vector2 anchorMax { get => m_anchorMax; set { m_anchorMax = value; hasChanged = true; } }
         public Vector2 anchoredPosition { get => m_anchoredPosition; set { m_anchoredPosition = value; hasChanged = true; } }
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, localPosition.z);
-            set { anchoredPosition = new Vector2(value.x, value.y); var lp = localPosition; lp.z = value.z; localPosition = lp; }
-        }
         public Vector2 sizeDelta { get => m_sizeDelta; set { m_sizeDelta = value; hasChanged = true; } }
         public Vector2 pivot { get => m_pivot; set { m_pivot = value; hasChanged = true; } }
 
@@ -85,29 +77,6 @@ namespace UnityEngine
             return new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 ps = ParentSize;
-            Vector2 sd = m_sizeDelta;
-            if (i == 0) sd.x = size - ps.x * (m_anchorMax.x - m_anchorMin.x);
-            else sd.y = size - ps.y * (m_anchorMax.y - m_anchorMin.y);
-            sizeDelta = sd;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Left || edge == Edge.Right ? 0 : 1;
-            bool end = edge == Edge.Right || edge == Edge.Top;
-            float a = end ? 1f : 0f;
-            Vector2 aMin = m_anchorMin, aMax = m_anchorMax, ap = m_anchoredPosition, sd = m_sizeDelta;
-            if (axis == 0) { aMin.x = a; aMax.x = a; sd.x = size; ap.x = end ? -inset - size * (1f - m_pivot.x) : inset + size * m_pivot.x; }
-            else { aMin.y = a; aMax.y = a; sd.y = size; ap.y = end ? -inset - size * (1f - m_pivot.y) : inset + size * m_pivot.y; }
-            anchorMin = aMin; anchorMax = aMax; sizeDelta = sd; anchoredPosition = ap;
-        }
-
-        public void ForceUpdateRectTransforms() { }
-
         /// <summary>The rect in screen pixels (bottom-left origin), placed up to the screen; localScale and rotation are left out.</summary>
         internal Rect ScreenRect()
         {
@@ -116,13 +85,6 @@ namespace UnityEngine
             Rect r = Place();
             float s = CanvasScale;
             return new Rect(pr.x + r.x * s, pr.y + r.y * s, r.width * s, r.height * s);
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0); fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0); fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0);
         }
 
         public void GetWorldCorners(Vector3[] fourCornersArray)
@@ -151,9 +113,5 @@ namespace UnityEngine
             localPoint = (screenPoint - pivotPos) / rect.CanvasScale;
             return true;
         }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-            => rect != null && rect.ScreenRect().Contains(screenPoint);
     }
 }

@@ -23,12 +23,5 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object => null;
-        public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => null;
-        public static T[] LoadAll<T>(string path) where T : Object => Array.Empty<T>();
-        public static Object[] LoadAll(string path) => Array.Empty<Object>();
-        public static Object[] LoadAll(string path, Type systemTypeInstance) => Array.Empty<Object>();
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(true);
     }
 }

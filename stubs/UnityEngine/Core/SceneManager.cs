@@ -3,39 +3,22 @@ using System;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene
     {
         internal string m_name;
         public string name => m_name ?? "";
-        public bool isLoaded => m_name != null;
-        public bool IsValid() => m_name != null;
-        public int buildIndex => Engine.SceneIndex(m_name);
-        public string path => "Assets/Scenes/" + name + ".unity";
         public override string ToString() => name;
     }
 
     public static class SceneManager
     {
-        public static Scene GetActiveScene() => new Scene { m_name = Engine.SceneName };
-        public static int sceneCount => Engine.SceneName == null ? 0 : 1;
-
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (!Engine.HasScene(sceneName)) { Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings."); return; }
             Engine.RequestSceneLoad(sceneName, null);
-        }
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(Engine.SceneNameAt(sceneBuildIndex));
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            if (!Engine.HasScene(sceneName)) { Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings."); return null; }
-            var op = new AsyncOperation();
-            Engine.RequestSceneLoad(sceneName, op);
-            return op;
         }
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;

@@ -15,15 +15,8 @@ namespace UnityEngine
         public static float time => (float)(s_inFixedStep ? s_fixedTime : s_time);
         public static double timeAsDouble => s_inFixedStep ? s_fixedTime : s_time;
         public static float unscaledTime => (float)s_unscaledTime;
-        public static double unscaledTimeAsDouble => s_unscaledTime;
-        public static float fixedTime => (float)s_fixedTime;
-        public static double fixedTimeAsDouble => s_fixedTime;
-        public static float fixedUnscaledDeltaTime => s_fixedDeltaTime;
-        public static float timeSinceLevelLoad => (float)(s_time - s_levelLoadTime);
-        public static float realtimeSinceStartup => (float)s_realtime;
         public static double realtimeSinceStartupAsDouble => s_realtime;
         public static int frameCount => s_frameCount;
-        public static bool inFixedTimeStep => s_inFixedStep;
         public static float timeScale { get => s_timeScale; set => s_timeScale = value < 0f ? 0f : value; }
         public static float fixedDeltaTime { get => s_fixedDeltaTime; set => s_fixedDeltaTime = value < 0.0001f ? 0.0001f : value; }
         public static float maximumDeltaTime { get => s_maximumDeltaTime; set => s_maximumDeltaTime = value; }

@@ -17,8 +17,6 @@ namespace UnityEngine
     public enum WeightedMode
     {
         None = 0,
-        In = 1,
-        Out = 2,
         Both = 3,
     }
 
@@ -43,9 +41,6 @@ namespace UnityEngine
         public float value { get => m_Value; set => m_Value = value; }
         public float inTangent { get => m_InTangent; set => m_InTangent = value; }
         public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
-        public float inWeight { get => m_InWeight; set => m_InWeight = value; }
-        public float outWeight { get => m_OutWeight; set => m_OutWeight = value; }
-        public WeightedMode weightedMode { get => m_WeightedMode; set => m_WeightedMode = value; }
     }
 
     [Serializable]
@@ -71,46 +66,6 @@ namespace UnityEngine
         }
         public int length => _keys.Count;
         public Keyframe this[int index] => _keys[index];
-
-        public int AddKey(float time, float value)
-        {
-            int i = AddKey(new Keyframe(time, value));
-            if (i >= 0) SmoothTangents(i, 0f);
-            return i;
-        }
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < _keys.Count && _keys[i].time < key.time) i++;
-            if (i < _keys.Count && _keys[i].time == key.time) return -1;
-            _keys.Insert(i, key);
-            return i;
-        }
-        public int MoveKey(int index, Keyframe key)
-        {
-            _keys.RemoveAt(index);
-            int i = AddKey(key);
-            if (i < 0) { _keys.Insert(index, key); return index; }
-            return i;
-        }
-        public void RemoveKey(int index) => _keys.RemoveAt(index);
-        public void ClearKeys() => _keys.Clear();
-
-        // Catmull-Rom like tangent from the neighbours; weight 0 means fully smooth.
-        public void SmoothTangents(int index, float weight)
-        {
-            if (index < 0 || index >= _keys.Count) return;
-            Keyframe k = _keys[index];
-            float tangent = 0f;
-            if (_keys.Count > 1)
-            {
-                Keyframe a = _keys[Math.Max(0, index - 1)], b = _keys[Math.Min(_keys.Count - 1, index + 1)];
-                if (b.time != a.time) tangent = (b.value - a.value) / (b.time - a.time);
-            }
-            tangent *= 1f - weight;
-            k.inTangent = tangent; k.outTangent = tangent;
-            _keys[index] = k;
-        }
 
         public float Evaluate(float time)
         {
@@ -147,19 +102,6 @@ namespace UnityEngine
             float s2 = s * s, s3 = s2 * s;
             float m0 = k0.outTangent * dt, m1 = k1.inTangent * dt;
             return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * m0 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * m1;
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public bool Equals(AnimationCurve other)

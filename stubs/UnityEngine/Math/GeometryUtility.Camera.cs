@@ -5,13 +5,6 @@ namespace UnityEngine
 {
     public static partial class GeometryUtility
     {
-        public static Plane[] CalculateFrustumPlanes(Camera camera)
-        {
-            var planes = new Plane[6];
-            CalculateFrustumPlanes(camera, planes);
-            return planes;
-        }
-
         public static void CalculateFrustumPlanes(Camera camera, Plane[] planes)
             => CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix, planes);
     }

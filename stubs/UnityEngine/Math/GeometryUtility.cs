@@ -7,13 +7,6 @@ namespace UnityEngine
     {
         // Planes of the frustum of a world-to-clip matrix (projection * worldToCamera), normals pointing inwards,
         // in Unity's order: left, right, bottom, top, near, far.
-        public static Plane[] CalculateFrustumPlanes(Matrix4x4 worldToProjectionMatrix)
-        {
-            var planes = new Plane[6];
-            CalculateFrustumPlanes(worldToProjectionMatrix, planes);
-            return planes;
-        }
-
         public static void CalculateFrustumPlanes(Matrix4x4 worldToProjectionMatrix, Plane[] planes)
         {
             if (planes == null) throw new ArgumentNullException(nameof(planes));
@@ -52,15 +45,6 @@ namespace UnityEngine
                 if (s + r < 0f) return false;
             }
             return true;
-        }
-
-        public static Bounds CalculateBounds(Vector3[] positions, Matrix4x4 transform)
-        {
-            if (positions == null || positions.Length == 0) throw new ArgumentException("Zero-sized array is not allowed.");
-            Vector3 p = transform.MultiplyPoint3x4(positions[0]);
-            var b = new Bounds(p, Vector3.zero);
-            for (int i = 1; i < positions.Length; i++) b.Encapsulate(transform.MultiplyPoint3x4(positions[i]));
-            return b;
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     [Flags]
-    public enum CollisionFlags { None = 0, Sides = 1, CollidedSides = 1, Above = 2, CollidedAbove = 2, Below = 4, CollidedBelow = 4 }
+    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public class CharacterController : Collider
     {
@@ -16,21 +16,11 @@ namespace UnityEngine
         public float slopeLimit { get; set; } = 45f;
         public float stepOffset { get; set; } = 0.3f;
         public float skinWidth { get; set; } = 0.08f;
-        public float minMoveDistance { get; set; } = 0.001f;
-        public bool detectCollisions { get; set; } = true;
-        public bool enableOverlapRecovery { get; set; } = true;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
         public CollisionFlags collisionFlags { get; private set; }
 
         internal override Bounds WorldBounds(Matrix4x4 m) => CapsuleCollider.CapsuleBounds(m, m_center, m_radius, m_height, 1);
-
-        public bool SimpleMove(Vector3 speed)
-        {
-            speed.y = 0f;
-            Move(speed * Time.deltaTime + Physics.gravity * Time.deltaTime);
-            return isGrounded;
-        }
 
         /// <summary>Horizontal motion stops just before a non-trigger collider in the way (rays from the capsule at
         /// heights above stepOffset, one slide along the wall); then it stands on the ground found within stepOffset

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PhysicsMaterialCombine { Average = 0, Multiply = 1, Minimum = 2, Maximum = 3 }
+    public enum PhysicsMaterialCombine { Average = 0, Minimum = 2 }
 
     public class PhysicsMaterial : Object
     {
@@ -14,7 +14,6 @@ namespace UnityEngine
         public float staticFriction { get; set; } = 0.6f;
         public float bounciness { get; set; }
         public PhysicsMaterialCombine frictionCombine { get; set; }
-        public PhysicsMaterialCombine bounceCombine { get; set; }
     }
 
     /// <summary>A collider is part of the world while it is enabled and its GameObject is active.
@@ -47,8 +46,6 @@ namespace UnityEngine
         public bool isTrigger { get => m_isTrigger; set => m_isTrigger = value; }
         public PhysicsMaterial sharedMaterial { get; set; }
         public PhysicsMaterial material { get => sharedMaterial ?? (sharedMaterial = new PhysicsMaterial()); set => sharedMaterial = value; }
-        public float contactOffset { get; set; } = 0.01f;
-        public bool providesContacts { get; set; }
         public Rigidbody attachedRigidbody => m_gameObject == null ? null : GetComponentInParent<Rigidbody>();
 
         /// <summary>World-space bounds now (empty when disabled or inactive, as in Unity).</summary>
@@ -60,8 +57,6 @@ namespace UnityEngine
                 return WorldBounds(transform.localToWorldMatrix);
             }
         }
-
-        public Vector3 ClosestPoint(Vector3 position) { Fresh(); return Closest(position); }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -175,8 +170,6 @@ namespace UnityEngine
         public Vector3 center { get => m_center; set { m_center = value; ShapeChanged(); } }
         public float radius { get => m_radius; set { m_radius = value; ShapeChanged(); } }
         public float height { get => m_height; set { m_height = value; ShapeChanged(); } }
-        /// <summary>0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction { get => m_direction; set { m_direction = value; ShapeChanged(); } }
 
         internal override Bounds WorldBounds(Matrix4x4 m) => CapsuleBounds(m, m_center, m_radius, m_height, m_direction);
 
@@ -197,7 +190,6 @@ namespace UnityEngine
     {
         Mesh m_mesh;
         internal MeshShape m_shape;
-        public bool convex { get; set; }
         /// <summary>The mesh is taken (baked) when assigned, as in Unity.</summary>
         public Mesh sharedMesh
         {

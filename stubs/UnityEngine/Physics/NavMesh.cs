@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine.AI
 {
-    public enum NavMeshBuildSourceShape { Mesh = 0, Terrain = 1, Box = 2, Sphere = 3, Capsule = 4, ModifierBox = 5 }
-    public enum NavMeshCollectGeometry { RenderMeshes = 0, PhysicsColliders = 1 }
+    public enum NavMeshBuildSourceShape { Mesh = 0, Box = 2, Sphere = 3, Capsule = 4 }
+    public enum NavMeshCollectGeometry { PhysicsColliders = 1 }
 
     public struct NavMeshBuildSource
     {
@@ -15,15 +15,11 @@ namespace UnityEngine.AI
         public int area { get; set; }
         public Object sourceObject { get; set; }
         public Component component { get; set; }
-        public bool generateLinks { get; set; }
     }
 
     public struct NavMeshBuildMarkup
     {
-        public bool overrideArea { get; set; }
         public int area { get; set; }
-        public bool ignoreFromBuild { get; set; }
-        public Transform root { get; set; }
     }
 
     public struct NavMeshBuildSettings
@@ -70,7 +66,6 @@ namespace UnityEngine.AI
         public NavMeshData() { }
         public NavMeshData(int agentTypeID) { }
 
-        public Bounds sourceBounds => m_bounds;
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; } = Quaternion.identity;
 
@@ -182,7 +177,6 @@ namespace UnityEngine.AI
     {
         internal int m_id;
         public bool valid => m_id != 0 && NavMesh.IsLive(m_id);
-        public Object owner { get; set; }
         public void Remove() => NavMesh.RemoveNavMeshData(this);
     }
 
@@ -219,7 +213,6 @@ namespace UnityEngine.AI
             agentTypeID = agentTypeID, agentRadius = 0.5f, agentHeight = 2f, agentSlope = 45f, agentClimb = 0.75f,
             minRegionArea = 2f, voxelSize = 0.1666667f, tileSize = 256
         };
-        public static NavMeshBuildSettings CreateSettings() => GetSettingsByID(0);
 
         /// <summary>The navigation surface straight above or below the point nearest to it, within maxDistance.</summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)

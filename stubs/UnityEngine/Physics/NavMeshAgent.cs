@@ -5,8 +5,7 @@ namespace UnityEngine.AI
 {
     public enum ObstacleAvoidanceType
     {
-        NoObstacleAvoidance = 0, LowQualityObstacleAvoidance = 1, MedQualityObstacleAvoidance = 2,
-        GoodQualityObstacleAvoidance = 3, HighQualityObstacleAvoidance = 4
+        LowQualityObstacleAvoidance = 1, HighQualityObstacleAvoidance = 4
     }
 
     public enum NavMeshObstacleShape { Capsule = 0, Box = 1 }
@@ -38,7 +37,6 @@ namespace UnityEngine.AI
         public float height { get; set; } = 2f;
         public float baseOffset { get; set; }
         public bool autoBraking { get; set; } = true;
-        public bool autoRepath { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool updatePosition { get; set; } = true;
         public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
@@ -50,7 +48,6 @@ namespace UnityEngine.AI
         public bool hasPath => m_hasPath;
         public bool pathPending => false;
         public Vector3 destination { get => m_dest; set => SetDestination(value); }
-        public Vector3 nextPosition { get => transform.position; set => transform.position = value; }
         public float remainingDistance
         {
             get

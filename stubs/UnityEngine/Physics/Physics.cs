@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1 }
 
     public struct RaycastHit
     {
@@ -26,29 +26,6 @@ namespace UnityEngine
                 return rb != null ? rb.transform : m_Collider != null ? m_Collider.transform : null;
             }
         }
-        public int triangleIndex => m_Collider is MeshCollider ? m_Triangle : -1;
-    }
-
-    public struct LayerMask
-    {
-        int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
-        static readonly string[] s_names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_names.Length ? s_names[layer] : "";
-        public static int NameToLayer(string layerName)
-        {
-            if (string.IsNullOrEmpty(layerName)) return -1;
-            return Array.IndexOf(s_names, layerName);
-        }
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            if (layerNames != null) foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
-        }
     }
 
     /// <summary>Colliders on active objects are the world (see PhysicsWorld). Sphere casts are taken as rays;
@@ -62,8 +39,6 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesHitBackfaces { get; set; }
-        public static bool autoSyncTransforms { get; set; }
-        public static float defaultContactOffset { get; set; } = 0.01f;
 
         /// <summary>Every collider's cached placement is checked again at the next query.</summary>
         public static void SyncTransforms() => PhysicsWorld.SyncAll();
@@ -147,13 +122,6 @@ namespace UnityEngine
             bool any = s_found.Count > 0;
             s_found.Clear();
             return any;
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            var list = new List<Collider>();
-            PhysicsWorld.Overlap(position, position, radius, layerMask, queryTriggerInteraction, list, false);
-            return list.ToArray();
         }
     }
 }

@@ -10,21 +10,17 @@ namespace UnityEngine
     public enum RigidbodyConstraints
     {
         None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64
     }
 
-    public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
+    public enum RigidbodyInterpolation { None = 0, Interpolate = 1 }
 
-    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
+    public enum CollisionDetectionMode { Discrete = 0, ContinuousDynamic = 2 }
 
     public struct ContactPoint
     {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
-        public float separation { get; set; }
-        public Collider thisCollider { get; set; }
-        public Collider otherCollider { get; set; }
     }
 
     /// <summary>Kept for OnCollisionEnter's signature; the stand-in raises no collision callbacks.</summary>
@@ -33,8 +29,6 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; set; }
         public Collider collider { get; set; }
         public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
-        public int contactCount => contacts.Length;
-        public ContactPoint GetContact(int index) => contacts[index];
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public GameObject gameObject => collider != null ? collider.gameObject : null;
         public Transform transform => collider != null ? collider.transform : null;
@@ -42,17 +36,13 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        Vector3 m_force, m_accel, m_torque;
-        bool m_sleeping;
+        Vector3 m_force, m_accel;
 
         public float mass { get; set; } = 1f;
         public float linearDamping { get; set; }
         public float angularDamping { get; set; } = 0.05f;
-        public float drag { get => linearDamping; set => linearDamping = value; }
-        public float angularDrag { get => angularDamping; set => angularDamping = value; }
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
         public Vector3 linearVelocity { get; set; }
         public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 angularVelocity { get; set; }
@@ -61,7 +51,6 @@ namespace UnityEngine
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 centerOfMass { get; set; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
 
         public Vector3 position { get => transform.position; set { transform.position = value; Moved(); } }
         public Quaternion rotation { get => transform.rotation; set { transform.rotation = value; Moved(); } }
@@ -70,7 +59,6 @@ namespace UnityEngine
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
-            m_sleeping = false;
             switch (mode)
             {
                 case ForceMode.Force: m_force += force; break;
@@ -80,24 +68,6 @@ namespace UnityEngine
             }
         }
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
-
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            m_sleeping = false;
-            switch (mode)
-            {
-                case ForceMode.Force: m_torque += torque / Math.Max(mass, 1e-6f); break;
-                case ForceMode.Acceleration: m_torque += torque; break;
-                case ForceMode.Impulse: angularVelocity += torque / Math.Max(mass, 1e-6f); break;
-                case ForceMode.VelocityChange: angularVelocity += torque; break;
-            }
-        }
-
-        public void Sleep() { m_sleeping = true; linearVelocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() => m_sleeping = false;
-        public bool IsSleeping() => m_sleeping;
 
         readonly List<Collider> m_cols = new List<Collider>();
 
@@ -110,12 +80,12 @@ namespace UnityEngine
         internal override void EngineFixedUpdate()
         {
             float dt = Time.fixedDeltaTime;
-            if (isKinematic || dt <= 0f) { m_force = m_accel = m_torque = Vector3.zero; return; }
+            if (isKinematic || dt <= 0f) { m_force = m_accel = Vector3.zero; return; }
             var v = linearVelocity + (m_force / Math.Max(mass, 1e-6f) + m_accel) * dt;
             if (useGravity) v += Physics.gravity * dt;
             v *= Mathf.Clamp01(1f - linearDamping * dt);
-            var w = (angularVelocity + m_torque * dt) * Mathf.Clamp01(1f - angularDamping * dt);
-            m_force = m_accel = m_torque = Vector3.zero;
+            var w = angularVelocity * Mathf.Clamp01(1f - angularDamping * dt);
+            m_force = m_accel = Vector3.zero;
             if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
 
             var cs = constraints;

@@ -5,14 +5,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorUpdateMode { Normal = 0, Fixed = 1, UnscaledTime = 2 }
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorUpdateMode { Normal = 0, UnscaledTime = 2 }
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1 }
 
     public enum HumanBodyBones
     {
-        Hips = 0, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head,
-        LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand,
-        LeftToes, RightToes, LeftEye, RightEye, Jaw
+        Head = 10
     }
 
     public class RuntimeAnimatorController : Object { }
@@ -54,7 +52,6 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value) => _ints[StringToHash(name)] = value;
         public void SetInteger(int id, int value) => _ints[id] = value;
-        public int GetInteger(int id) => _ints.TryGetValue(id, out var v) ? v : 0;
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => _triggers.Add(id);
@@ -71,7 +68,6 @@ namespace UnityEngine
         public string name { get; set; }
         public float speed { get; set; } = 1f;
         public float time { get; set; }
-        public float weight { get; set; }
         public float length { get; set; }
         public bool enabled { get; set; }
         public WrapMode wrapMode { get; set; }
@@ -87,11 +83,9 @@ namespace UnityEngine
         public bool isPlaying => _playing != null;
         public AnimationState this[string name] => _states.Find(s => s.name == name);
         public IEnumerator GetEnumerator() => _states.GetEnumerator();
-        public int GetClipCount() => _states.Count;
 
         public bool Play(string animation) { if (this[animation] == null) return false; _playing = animation; return true; }
         public void CrossFade(string animation, float fadeLength = 0.3f) { if (this[animation] != null) _playing = animation; }
         public void Stop() => _playing = null;
-        public bool IsPlaying(string name) => _playing == name;
     }
 }

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1 }
 
     public sealed class AudioClip : Object
     {
@@ -26,14 +26,6 @@ namespace UnityEngine
             Array.Copy(data, 0, _data, start, Math.Min(data.Length, _data.Length - start));
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            if (data == null || start < 0 || start >= _data.Length) return false;
-            Array.Copy(_data, start, data, 0, Math.Min(data.Length, _data.Length - start));
-            return true;
-        }
     }
 
     public sealed class AudioSource : Behaviour
@@ -44,14 +36,10 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public AudioRolloffMode rolloffMode { get; set; } = AudioRolloffMode.Logarithmic;
-        public float dopplerLevel { get; set; } = 1f;
-        public int priority { get; set; } = 128;
 
         /// <summary>Playing from Play until Stop, or until the clip's end when it does not loop.</summary>
         public bool isPlaying => _playing;
@@ -59,9 +47,6 @@ namespace UnityEngine
 
         public void Play() { if (!clip) return; time = 0f; _playing = true; }
         public void Stop() { _playing = false; time = 0f; }
-        public void Pause() => _playing = false;
-        public void UnPause() { if (clip) _playing = true; }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 
         /// <summary>Audio runs on real time: the clip's position advances with unscaled time and pitch.</summary>
         internal override void EngineUpdate()

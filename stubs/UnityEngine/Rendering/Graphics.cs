@@ -12,7 +12,6 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; }
         public bool receiveShadows { get; set; }
         public int layer { get; set; }
-        public Camera camera { get; set; }
     }
 
     public static class Graphics

@@ -19,7 +19,6 @@ namespace UnityEngine
         }
 
         public bool isSupported => true;
-        public int maximumLOD { get; set; } = -1;
 
         /// <summary>Stable id per property name (FNV-1a of the name).</summary>
         public static int PropertyToID(string name)
@@ -38,7 +37,7 @@ namespace UnityEngine
     }
 
     [Flags]
-    public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, AnyEmissive = 3, EmissiveIsBlack = 4 }
+    public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, EmissiveIsBlack = 4 }
 
     public class Material : Object
     {
@@ -75,10 +74,8 @@ namespace UnityEngine
         public int renderQueue { get; set; } = 2000;
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
         public bool enableInstancing { get; set; }
-        public string[] shaderKeywords { get => new List<string>(_keywords).ToArray(); set { _keywords.Clear(); if (value != null) _keywords.UnionWith(value); } }
 
         public Color color { get => GetColor("_BaseColor"); set { SetColor("_BaseColor", value); SetColor("_Color", value); } }
-        public Texture mainTexture { get => GetTexture("_BaseMap"); set { SetTexture("_BaseMap", value); SetTexture("_MainTex", value); } }
 
         public void CopyPropertiesFromMaterial(Material m)
         {
@@ -105,11 +102,9 @@ namespace UnityEngine
 
         public void SetInt(string name, int value) => SetFloat(name, value);
         public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) { _vectors[nameID] = value; _props.Add(nameID); }
-        public Vector4 GetVector(string name) => _vectors.TryGetValue(Shader.PropertyToID(name), out var v) ? v : Vector4.zero;
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) { _textures[nameID] = value; _props.Add(nameID); }
@@ -117,7 +112,5 @@ namespace UnityEngine
         public Texture GetTexture(int nameID) => _textures.TryGetValue(nameID, out var t) ? t : null;
 
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 }

@@ -24,15 +24,6 @@ namespace UnityEngine
 
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = Copy(value); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = Copy(value); }
-        public Vector4[] tangents { get => (Vector4[])_tangents.Clone(); set => _tangents = Copy(value); }
-        public Color[] colors { get => (Color[])_colors.Clone(); set => _colors = Copy(value); }
-        public Color32[] colors32
-        {
-            get { var c = new Color32[_colors.Length]; for (int i = 0; i < c.Length; i++) c[i] = _colors[i]; return c; }
-            set { _colors = new Color[value == null ? 0 : value.Length]; for (int i = 0; i < _colors.Length; i++) _colors[i] = value[i]; }
-        }
-        public Vector2[] uv { get => (Vector2[])_uvs[0].Clone(); set => _uvs[0] = Copy(value); }
-        public Vector2[] uv2 { get => (Vector2[])_uvs[1].Clone(); set => _uvs[1] = Copy(value); }
 
         /// <summary>Every submesh's indices one after another.</summary>
         public int[] triangles
@@ -58,7 +49,6 @@ namespace UnityEngine
         public void SetVertices(Vector3[] inVertices) => _vertices = Copy(inVertices);
         public void SetNormals(List<Vector3> inNormals) => _normals = inNormals.ToArray();
         public void SetNormals(Vector3[] inNormals) => _normals = Copy(inNormals);
-        public void SetTangents(List<Vector4> inTangents) => _tangents = inTangents.ToArray();
         public void SetColors(List<Color> inColors) => _colors = inColors.ToArray();
         public void SetColors(Color[] inColors) => _colors = Copy(inColors);
         public void SetUVs(int channel, List<Vector2> uvs) => _uvs[channel] = uvs.ToArray();
@@ -78,9 +68,6 @@ namespace UnityEngine
             _subMeshes[submesh] = Copy(triangles);
             if (calculateBounds) RecalculateBounds();
         }
-
-        public int[] GetTriangles(int submesh) => (int[])_subMeshes[submesh].Clone();
-        public int[] GetIndices(int submesh) => GetTriangles(submesh);
 
         public void RecalculateBounds()
         {
@@ -137,29 +124,6 @@ namespace UnityEngine
                 result[i] = new Vector4(t.x, t.y, t.z, w);
             }
             _tangents = result;
-        }
-
-        public void Clear(bool keepVertexLayout = true)
-        {
-            _vertices = new Vector3[0]; _normals = new Vector3[0]; _tangents = new Vector4[0]; _colors = new Color[0];
-            for (int i = 0; i < _uvs.Length; i++) _uvs[i] = new Vector2[0];
-            _subMeshes = new[] { new int[0] };
-            _bounds = new Bounds();
-        }
-
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-
-        /// <summary>A copy with the same data (what MeshFilter.mesh hands out).</summary>
-        internal Mesh Duplicate()
-        {
-            var m = new Mesh { name = name, indexFormat = indexFormat };
-            m._vertices = Copy(_vertices); m._normals = Copy(_normals); m._tangents = Copy(_tangents); m._colors = Copy(_colors);
-            for (int i = 0; i < _uvs.Length; i++) m._uvs[i] = Copy(_uvs[i]);
-            m._subMeshes = new int[_subMeshes.Length][];
-            for (int i = 0; i < _subMeshes.Length; i++) m._subMeshes[i] = Copy(_subMeshes[i]);
-            m._bounds = _bounds;
-            return m;
         }
     }
 }

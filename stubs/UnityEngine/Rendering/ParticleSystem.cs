@@ -4,19 +4,18 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, ConeVolume = 8, Circle = 10, SingleSidedEdge = 12, Donut = 17, Rectangle = 18 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1 }
+    public enum ParticleSystemShapeType { Sphere = 0, Cone = 4, Box = 5 }
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoConstants = 3 }
+    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2 }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
         public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
         public float velocityScale { get; set; }
         public float lengthScale { get; set; } = 2f;
-        public Mesh mesh { get; set; }
     }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
@@ -24,8 +23,8 @@ namespace UnityEngine
     {
         // Module values (the module structs read and write these).
         float _duration = 5f;
-        bool _loop = true, _size3D, _playOnAwake = true, _emissionOn = true, _colorOn, _sizeOn, _forceOn;
-        MinMaxCurve _lifetime = 5f, _speed = 5f, _size = 1f, _sizeX = 1f, _sizeY = 1f, _sizeZ = 1f, _rate = 10f, _lifeSize = 1f, _gravity, _fx, _fy, _fz;
+        bool _loop = true, _size3D, _emissionOn = true, _colorOn, _sizeOn, _forceOn;
+        MinMaxCurve _lifetime = 5f, _speed = 5f, _size = 1f, _sizeX = 1f, _sizeY = 1f, _sizeZ = 1f, _rate = 10f, _lifeSize = 1f, _gravity, _fx;
         MinMaxGradient _startColor = Color.white, _lifeColor = Color.white;
         int _maxParticles = 1000;
         ParticleSystemSimulationSpace _space;
@@ -39,19 +38,15 @@ namespace UnityEngine
 
         public bool isPlaying => _playing;
         public bool isStopped => !_playing;
-        public bool isEmitting => _playing && _emissionOn;
         public float time { get => _time; set => _time = value; }
         public int particleCount { get; private set; }
 
         public void Play(bool withChildren = true) { if (!_playing) _time = 0f; _playing = true; }
-        public void Pause(bool withChildren = true) => _playing = false;
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             _playing = false;
             if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) { particleCount = 0; _time = 0f; }
         }
-        public void Clear(bool withChildren = true) => particleCount = 0;
-        public void Emit(int count) => particleCount = Math.Min(_maxParticles, particleCount + Math.Max(0, count));
 
         /// <summary>Time runs while playing; a system that does not loop stops once its duration and
         /// its particles' longest life are over.</summary>
@@ -75,7 +70,6 @@ namespace UnityEngine
             internal MainModule(ParticleSystem ps) { s = ps; }
             public float duration { get => s._duration; set => s._duration = value; }
             public bool loop { get => s._loop; set => s._loop = value; }
-            public bool playOnAwake { get => s._playOnAwake; set => s._playOnAwake = value; }
             public MinMaxCurve startLifetime { get => s._lifetime; set => s._lifetime = value; }
             public MinMaxCurve startSpeed { get => s._speed; set => s._speed = value; }
             public MinMaxCurve startSize { get => s._size; set => s._size = value; }
@@ -95,9 +89,7 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem ps) { s = ps; }
             public bool enabled { get => s._emissionOn; set => s._emissionOn = value; }
             public MinMaxCurve rateOverTime { get => s._rate; set => s._rate = value; }
-            public int burstCount => s._bursts.Length;
             public void SetBursts(Burst[] bursts) => s._bursts = bursts == null ? new Burst[0] : (Burst[])bursts.Clone();
-            public int GetBursts(Burst[] bursts) { Array.Copy(s._bursts, bursts, Math.Min(bursts.Length, s._bursts.Length)); return s._bursts.Length; }
         }
 
         public struct ShapeModule
@@ -134,8 +126,6 @@ namespace UnityEngine
             internal ForceOverLifetimeModule(ParticleSystem ps) { s = ps; }
             public bool enabled { get => s._forceOn; set => s._forceOn = value; }
             public MinMaxCurve x { get => s._fx; set => s._fx = value; }
-            public MinMaxCurve y { get => s._fy; set => s._fy = value; }
-            public MinMaxCurve z { get => s._fz; set => s._fz = value; }
         }
 
         public struct MinMaxCurve
@@ -187,9 +177,6 @@ namespace UnityEngine
             public Burst(float _time, short _count) : this(_time, new MinMaxCurve(_count)) { }
             public Burst(float _time, short _minCount, short _maxCount) : this(_time, new MinMaxCurve(_minCount, _maxCount)) { }
             public Burst(float _time, MinMaxCurve _count) { time = _time; count = _count; cycleCount = 1; repeatInterval = 0.01f; }
-
-            public short minCount => (short)count.constantMin;
-            public short maxCount => (short)count.constantMax;
         }
     }
 }

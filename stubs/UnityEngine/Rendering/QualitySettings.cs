@@ -3,27 +3,23 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
+    public enum ShadowQuality { Disable = 0, All = 2 }
     public enum AnisotropicFiltering { Disable = 0, Enable = 1, ForceEnable = 2 }
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+    public enum FullScreenMode { FullScreenWindow = 1, Windowed = 3 }
+    public enum FogMode { ExponentialSquared = 3 }
 
     public static class QualitySettings
     {
         static int _level = 5;
 
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        public static int GetQualityLevel() => _level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => _level = Mathf.Clamp(index, 0, names.Length - 1);
 
         public static int vSyncCount { get; set; } = 1;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
-        public static float shadowDistance { get; set; } = 150f;
         public static float lodBias { get; set; } = 2f;
-        public static int antiAliasing { get; set; }
         public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.Enable;
         public static int globalTextureMipmapLimit { get; set; }
-        public static int pixelLightCount { get; set; } = 4;
         /// <summary>Null: the default pipeline of GraphicsSettings is used.</summary>
         public static RenderPipelineAsset renderPipeline { get; set; }
     }
@@ -42,8 +38,6 @@ namespace UnityEngine
         public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f);
         public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
         public static float fogDensity { get; set; } = 0.01f;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
         public static float reflectionIntensity { get; set; } = 1f;
     }
 }

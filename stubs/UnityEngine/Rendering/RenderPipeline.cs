@@ -8,8 +8,8 @@ using UnityEngine.Rendering.Universal;
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
+    public enum ShadowCastingMode { Off = 0, On = 1, ShadowsOnly = 3 }
+    public enum AmbientMode { Skybox = 0, Trilight = 1 }
 
     public abstract class RenderPipelineAsset : ScriptableObject { }
 
@@ -31,9 +31,6 @@ namespace UnityEngine.Rendering
     public class Volume : MonoBehaviour
     {
         public bool isGlobal = true;
-        public float weight = 1f;
-        public float priority;
-        public float blendDistance;
         public VolumeProfile sharedProfile;
         public VolumeProfile profile { get => sharedProfile; set => sharedProfile = value; }
     }
@@ -53,19 +50,11 @@ namespace UnityEngine.Rendering
 
         public bool Has<T>() where T : VolumeComponent => components.Exists(c => c is T);
 
-        public bool TryGet<T>(out T component) where T : VolumeComponent
-        {
-            component = (T)components.Find(c => c is T);
-            return component != null;
-        }
-
         public void Remove<T>() where T : VolumeComponent => components.RemoveAll(c => c is T);
     }
 
     public class VolumeComponent : ScriptableObject
     {
-        public bool active = true;
-
         /// <summary>Every VolumeParameter field of the component.</summary>
         public IEnumerable<VolumeParameter> parameters
         {

@@ -14,9 +14,6 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
 
-        /// <summary>Nothing is culled: visible while enabled on an active object.</summary>
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
-
         /// <summary>World bounds: the mesh's bounds through the transform, else a point at the transform.</summary>
         public Bounds bounds
         {
@@ -84,21 +81,8 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         Mesh _mesh;
-        bool _own;
 
-        public Mesh sharedMesh { get => _mesh; set { _mesh = value; _own = false; } }
-
-        /// <summary>As in Unity: the first read gives this filter its own copy of the shared mesh.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (_mesh && !_own) { _mesh = _mesh.Duplicate(); _mesh.name += " Instance"; }
-                _own = true;
-                return _mesh;
-            }
-            set { _mesh = value; _own = true; }
-        }
+        public Mesh sharedMesh { get => _mesh; set => _mesh = value; }
     }
 
     public sealed class LineRenderer : Renderer
@@ -111,15 +95,12 @@ namespace UnityEngine
             set { var p = new Vector3[Math.Max(0, value)]; Array.Copy(_positions, p, Math.Min(p.Length, _positions.Length)); _positions = p; }
         }
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
-        public void SetPositions(Vector3[] positions) { positionCount = positions.Length; positions.CopyTo(_positions, 0); }
 
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
     }
 
@@ -131,9 +112,6 @@ namespace UnityEngine
         public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public float minVertexDistance { get; set; } = 0.1f;
         public bool emitting { get; set; } = true;
-        public bool autodestruct { get; set; }
-        public void Clear() { }
     }
 }

@@ -2,8 +2,8 @@
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAlignment { Left, Center }
+    public enum FontStyle { Normal, Bold, Italic }
 
     public class Font : Object
     {
@@ -22,7 +22,6 @@ namespace UnityEngine
         public TextAlignment alignment { get; set; } = TextAlignment.Left;
         public float characterSize { get; set; } = 1f;
         public float lineSpacing { get; set; } = 1f;
-        public float offsetZ { get; set; }
         public bool richText { get; set; } = true;
     }
 }

@@ -2,17 +2,15 @@
 // components; values kept, nothing rendered).
 namespace UnityEngine.Rendering.Universal
 {
-    public enum AntialiasingMode { None = 0, FastApproximateAntialiasing = 1, SubpixelMorphologicalAntiAliasing = 2, TemporalAntiAliasing = 3 }
-    public enum UpscalingFilterSelection { Auto = 0, Linear = 1, Point = 2, FSR = 3, STP = 4 }
-    public enum TonemappingMode { None = 0, Neutral = 1, ACES = 2 }
+    public enum AntialiasingMode { None = 0, FastApproximateAntialiasing = 1, SubpixelMorphologicalAntiAliasing = 2 }
+    public enum UpscalingFilterSelection { Auto = 0 }
+    public enum TonemappingMode { None = 0, ACES = 2 }
 
     public class UniversalRenderPipelineAsset : RenderPipelineAsset
     {
         public float renderScale { get; set; } = 1f;
         public int msaaSampleCount { get; set; } = 1;
         public UpscalingFilterSelection upscalingFilter { get; set; } = UpscalingFilterSelection.Auto;
-        public float shadowDistance { get; set; } = 50f;
-        public bool supportsHDR { get; set; } = true;
     }
 
     public class UniversalAdditionalCameraData : MonoBehaviour
@@ -54,7 +52,6 @@ namespace UnityEngine.Rendering.Universal
         public FloatParameter postExposure = new FloatParameter(0f);
         public ClampedFloatParameter contrast = new ClampedFloatParameter(0f, -100f, 100f);
         public ColorParameter colorFilter = new ColorParameter(Color.white);
-        public ClampedFloatParameter hueShift = new ClampedFloatParameter(0f, -180f, 180f);
         public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
     }
 
@@ -74,6 +71,5 @@ namespace UnityEngine.Rendering.Universal
     public sealed class FilmGrain : VolumeComponent
     {
         public ClampedFloatParameter intensity = new ClampedFloatParameter(0f, 0f, 1f);
-        public ClampedFloatParameter response = new ClampedFloatParameter(0.8f, 0f, 1f);
     }
 }

@@ -1,22 +1,13 @@
-// Stand-in for the Unity engine: Canvas, CanvasGroup, RenderMode, RectOffset and the text wrap modes.
+// Stand-in for the Unity engine: Canvas, CanvasGroup, RenderMode and RectOffset.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-    public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-    public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
+    public enum RenderMode { ScreenSpaceOverlay = 0, WorldSpace = 2 }
 
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder;
-        public bool overrideSorting;
-        public bool pixelPerfect;
-        public Camera worldCamera;
-        public float planeDistance = 100f;
         public float scaleFactor = 1f;
-        public float referencePixelsPerUnit = 100f;
-        public string sortingLayerName = "Default";
-        public int sortingLayerID;
 
         Canvas Parent() { var p = transform.parent; return p != null ? p.GetComponentInParent<Canvas>() : null; }
         public bool isRootCanvas => Parent() == null;

@@ -78,14 +78,6 @@ namespace UnityEngine
                 lines += wordWrap ? Math.Max(1, (line.Length + perLine - 1) / perLine) : 1;
             return lines * lineHeight + padding.vertical;
         }
-
-        public Vector2 CalcSize(GUIContent content)
-        {
-            var lines = Plain(content.text).Split('\n');
-            int n = 0;
-            foreach (var l in lines) n = Math.Max(n, l.Length);
-            return new Vector2(n * Size * 0.5f + padding.horizontal, lines.Length * lineHeight + padding.vertical);
-        }
     }
 
     public sealed class GUISkin
@@ -94,8 +86,6 @@ namespace UnityEngine
         public GUIStyle box = Make("box", Color.white, TextAnchor.UpperCenter, true);
         public GUIStyle label = Make("label", Color.white, TextAnchor.UpperLeft, true);
         public GUIStyle button = Make("button", Color.white, TextAnchor.MiddleCenter, false);
-        public GUIStyle textField = Make("textfield", Color.white, TextAnchor.UpperLeft, false);
-        public GUIStyle textArea = Make("textarea", Color.white, TextAnchor.UpperLeft, true);
         public GUIStyle toggle = Make("toggle", Color.white, TextAnchor.UpperLeft, false);
         public GUIStyle window = Make("window", Color.white, TextAnchor.UpperCenter, false);
 

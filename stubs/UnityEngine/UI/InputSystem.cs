@@ -27,7 +27,6 @@ namespace UnityEngine.InputSystem
     public abstract class InputControl
     {
         public string name { get; internal set; }
-        public string displayName => name;
         public InputDevice device { get; internal set; }
         public override string ToString() => name;
     }
@@ -37,11 +36,7 @@ namespace UnityEngine.InputSystem
         public abstract TValue ReadValue();
     }
 
-    public abstract class InputDevice : InputControl
-    {
-        public bool added => true;
-        public int deviceId => 1;
-    }
+    public abstract class InputDevice : InputControl { }
 
     // Keeps the frame the input state belongs to and applies what the Engine entry queued.
     internal static class InputState
@@ -187,21 +182,8 @@ namespace UnityEngine.InputSystem
 
         public KeyControl this[Key key] => _keys[(int)key];
 
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
-        public KeyControl tabKey => this[Key.Tab];
-        public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl backspaceKey => this[Key.Backspace];
-        public KeyControl leftShiftKey => this[Key.LeftShift];
         public KeyControl rightShiftKey => this[Key.RightShift];
-        public KeyControl leftCtrlKey => this[Key.LeftCtrl];
         public KeyControl rightCtrlKey => this[Key.RightCtrl];
-        public KeyControl wKey => this[Key.W];
-        public KeyControl aKey => this[Key.A];
-        public KeyControl sKey => this[Key.S];
-        public KeyControl dKey => this[Key.D];
-        public KeyControl eKey => this[Key.E];
-        public KeyControl digit1Key => this[Key.Digit1];
     }
 
     public class Pointer : InputDevice
@@ -243,7 +225,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl startButton { get; } = new ButtonControl { name = "start" };
         public ButtonControl selectButton { get; } = new ButtonControl { name = "select" };
         public ButtonControl leftStickButton { get; } = new ButtonControl { name = "leftStickPress" };
-        public ButtonControl rightStickButton { get; } = new ButtonControl { name = "rightStickPress" };
         public StickControl leftStick { get; } = new StickControl { name = "leftStick" };
         public StickControl rightStick { get; } = new StickControl { name = "rightStick" };
         public DpadControl dpad { get; } = new DpadControl { name = "dpad" };
@@ -256,7 +237,6 @@ namespace UnityEngine.InputSystem.EnhancedTouch
     {
         public static bool enabled { get; private set; }
         public static void Enable() => enabled = true;
-        public static void Disable() => enabled = false;
     }
 
     public class Finger
@@ -274,6 +254,5 @@ namespace UnityEngine.InputSystem.EnhancedTouch
         public Vector2 screenPosition { get; internal set; }
         public Vector2 delta { get; internal set; }
         public TouchPhase phase { get; internal set; }
-        public int touchId => finger != null ? finger.index : 0;
     }
 }

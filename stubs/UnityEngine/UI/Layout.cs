@@ -14,7 +14,6 @@ namespace UnityEngine.UI
         public float preferredHeight { get; set; } = -1f;
         public float flexibleWidth { get; set; } = -1f;
         public float flexibleHeight { get; set; } = -1f;
-        public int layoutPriority { get; set; } = 1;
     }
 
     public abstract class LayoutGroup : UIBehaviour
@@ -30,9 +29,6 @@ namespace UnityEngine.UI
         public bool childForceExpandHeight { get; set; } = true;
         public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
 
         // ---- the plain layout: children one after another along the axis at their preferred sizes from the padding,
         // placed by childAlignment; across, the inner size when expanded (flexible), else the preferred size up to it.
@@ -114,50 +110,23 @@ namespace UnityEngine.UI
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
-    public class GridLayoutGroup : LayoutGroup
-    {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
-
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
-        public Vector2 spacing { get; set; }
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get; set; } = 2;
-    }
-
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
-        public FitMode horizontalFit { get; set; }
+        public enum FitMode { Unconstrained = 0, PreferredSize = 2 }
         public FitMode verticalFit { get; set; }
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
+        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1 }
         public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-        public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
 
         public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode { get; set; } = ScreenMatchMode.MatchWidthOrHeight;
         public float matchWidthOrHeight { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public float dynamicPixelsPerUnit { get; set; } = 1f;
-        public Unit physicalUnit { get; set; } = Unit.Points;
-        public float fallbackScreenDPI { get; set; } = 96f;
-        public float defaultSpriteDPI { get; set; } = 96f;
 
         // Each frame, as Unity does, gives its canvas the scale for the screen.
         internal override void EngineUpdate()
@@ -178,12 +147,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : BaseRaycaster
-    {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; } = BlockingObjects.None;
-    }
+    public class GraphicRaycaster : BaseRaycaster { }
 
     public class Mask : UIBehaviour
     {
@@ -191,15 +155,12 @@ namespace UnityEngine.UI
         public Graphic graphic => GetComponent<Graphic>();
     }
 
-    public class RectMask2D : UIBehaviour { }
-
     public abstract class BaseMeshEffect : UIBehaviour { }
 
     public class Shadow : BaseMeshEffect
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-        public bool useGraphicAlpha { get; set; } = true;
     }
 
     public class Outline : Shadow { }

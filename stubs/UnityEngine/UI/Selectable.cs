@@ -7,38 +7,9 @@ using UnityEngine.InputSystem;
 
 namespace UnityEngine.UI
 {
-    public struct ColorBlock
-    {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color(1f, 1f, 1f, 1f),
-            highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-            pressedColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 1f),
-            selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-            disabledColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 0.5f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f,
-        };
-    }
-
-    public struct Navigation
-    {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
-        public Mode mode { get; set; }
-        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
-    }
-
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
-
         public bool interactable { get; set; } = true;
-        public Transition transition { get; set; } = Transition.ColorTint;
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Graphic targetGraphic { get; set; }
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
@@ -82,66 +53,22 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ToggleGroup : UIBehaviour
-    {
-        readonly List<Toggle> _toggles = new List<Toggle>();
-        public bool allowSwitchOff { get; set; }
-
-        internal void Register(Toggle t) { if (!_toggles.Contains(t)) _toggles.Add(t); }
-        internal void Unregister(Toggle t) => _toggles.Remove(t);
-        public bool AnyTogglesOn() => _toggles.Exists(t => t.isOn);
-        internal bool AnyOtherOn(Toggle t) => _toggles.Exists(o => o != t && o.isOn);
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = allowSwitchOff; allowSwitchOff = true;
-            foreach (var t in _toggles.ToArray())
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-            allowSwitchOff = old;
-        }
-        internal void NotifyToggleOn(Toggle on, bool sendCallback)
-        {
-            foreach (var t in _toggles.ToArray())
-                if (t != on && t.isOn)
-                {
-                    if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-                }
-        }
-    }
-
     public class Toggle : Selectable, IPointerClickHandler
     {
-        public enum ToggleTransition { None = 0, Fade = 1 }
         public class ToggleEvent : UnityEvent<bool> { }
 
         bool _isOn;
-        ToggleGroup _group;
         Graphic _graphic;
 
-        public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public Graphic graphic { get => _graphic; set { _graphic = value; ShowGraphic(); } }
 
-        public ToggleGroup group
-        {
-            get => _group;
-            set
-            {
-                if (_group != null) _group.Unregister(this);
-                _group = value;
-                if (_group != null) { _group.Register(this); if (_isOn) _group.NotifyToggleOn(this, true); }
-            }
-        }
-
         public bool isOn { get => _isOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         void Set(bool value, bool sendCallback)
         {
             if (_isOn == value) return;
-            // In a group that may not be switched off, the toggle that is on stays on.
-            if (!value && _group != null && !_group.allowSwitchOff && _group.isActiveAndEnabled && !_group.AnyOtherOn(this)) return;
             _isOn = value;
-            if (_isOn && _group != null && _group.isActiveAndEnabled) _group.NotifyToggleOn(this, sendCallback);
             ShowGraphic();
             if (sendCallback) onValueChanged.Invoke(_isOn);
         }
@@ -159,33 +86,22 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
+        public enum Direction { LeftToRight = 0 }
         public class SliderEvent : UnityEvent<float> { }
 
         float _min, _max = 1f, _value;
-        bool _whole;
 
         public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
-        public Direction direction { get; set; } = Direction.LeftToRight;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public float minValue { get => _min; set { if (_min == value) return; _min = value; Set(_value, true); } }
         public float maxValue { get => _max; set { if (_max == value) return; _max = value; Set(_value, true); } }
-        public bool wholeNumbers { get => _whole; set { if (_whole == value) return; _whole = value; Set(_value, true); } }
-        public virtual float value { get => _whole ? Mathf.Round(_value) : _value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(_min, _max) ? 0f : Mathf.InverseLerp(_min, _max, value);
-            set => this.value = Mathf.Lerp(_min, _max, value);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+        public virtual float value { get => _value; set => Set(value, true); }
 
         float Clamp(float v)
         {
-            v = Mathf.Clamp(v, _min, _max);
-            return _whole ? Mathf.Round(v) : v;
+            return Mathf.Clamp(v, _min, _max);
         }
 
         protected virtual void Set(float input, bool sendCallback)
@@ -199,10 +115,8 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
+        public enum ContentType { Standard = 0, Password = 7, Pin = 8 }
+        public enum LineType { SingleLine = 0, MultiLineNewline = 2 }
         public class OnChangeEvent : UnityEvent<string> { }
         public class SubmitEvent : UnityEvent<string> { }
         public class EndEditEvent : UnityEvent<string> { }
@@ -218,17 +132,9 @@ namespace UnityEngine.UI
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public ContentType contentType { get; set; } = ContentType.Standard;
         public LineType lineType { get; set; } = LineType.SingleLine;
-        public InputType inputType { get; set; } = InputType.Standard;
-        public CharacterValidation characterValidation { get; set; } = CharacterValidation.None;
         public bool readOnly { get; set; }
         public char asteriskChar { get; set; } = '*';
-        public Color caretColor { get; set; } = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        public Color selectionColor { get; set; } = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
-        public float caretBlinkRate { get; set; } = 0.85f;
-        public int caretWidth { get; set; } = 1;
         public int caretPosition { get; set; }
-        public bool multiLine => lineType != LineType.SingleLine;
-        public bool isFocused => _focused && isActiveAndEnabled;
         public bool wasCanceled { get; private set; }
 
         public int characterLimit
@@ -239,7 +145,6 @@ namespace UnityEngine.UI
         public Text textComponent { get => _textComponent; set { _textComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get => _placeholder; set { _placeholder = value; UpdateLabel(); } }
         public string text { get => _text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         void SetText(string value, bool sendCallback)
         {
@@ -269,13 +174,6 @@ namespace UnityEngine.UI
             wasCanceled = false;
             _original = _text;
             Select();
-        }
-
-        public void DeactivateInputField()
-        {
-            if (!_focused) return;
-            _focused = false;
-            onEndEdit.Invoke(_text);
         }
 
         // Typed in by Engine.Type: the new text, then the end of the edit.
@@ -310,8 +208,6 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-        public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         Vector2 _normalized = new Vector2(0f, 1f);
@@ -320,31 +216,8 @@ namespace UnityEngine.UI
         public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-
-        public Vector2 normalizedPosition
-        {
-            get => _normalized;
-            set { if (_normalized == value) return; _normalized = value; onValueChanged.Invoke(value); }
-        }
-        public float horizontalNormalizedPosition
-        {
-            get => _normalized.x;
-            set => normalizedPosition = new Vector2(value, _normalized.y);
-        }
-        public float verticalNormalizedPosition
-        {
-            get => _normalized.y;
-            set => normalizedPosition = new Vector2(_normalized.x, value);
-        }
-        public void StopMovement() => velocity = Vector2.zero;
     }
 }

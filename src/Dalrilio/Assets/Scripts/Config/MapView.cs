@@ -42,7 +42,7 @@ namespace DalriVan
             _img.raycastTarget = false;
             _regionImg = MapData.Layer(_content, "regija");
             _hubImg = MapData.Layer(_content, "pocetna_zona");
-            _overlay = UiKit.Rect(_view, "oznake", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+            _overlay = UiKit.Full(_view, "oznake");
             var w = MapData.World;
             _base = new Vector2(w.width, w.height) * (540f / Mathf.Max(w.width, w.height));
 
