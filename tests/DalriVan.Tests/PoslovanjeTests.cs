@@ -1,4 +1,4 @@
-// Usluge u gradu (JOBS 27: hotel — zdravlje, potraga očišćena, igra sačuvana).
+// Usluge u gradu (JOBS 27: hotel — soba, zdravlje, potraga očišćena, igra sačuvana).
 using System.Linq;
 using DalriVan;
 using UnityEngine;
@@ -14,12 +14,13 @@ public class PoslovanjeTests
         var vrata = Interactable.All.OfType<EnterDoor>().First(d => d.placeName == "Hotel Bosna");
         vrata.Interact(p);
         Igra.Sekunde(0.5f);
+        Assert.Equal("Hotel Bosna", MapData.LocationName(p.transform.position));
         GameState.Money = 100;
         GameState.Damage(50f);
         Law.Escalate(3);
         Interactable.All.OfType<Clerk>().First(c => c.prompt == "Iznajmi sobu").Interact(p);
         Engine.Run(1, Igra.Korak);
-        Igra.Klik("45 KM");
+        Igra.Klik("Soba — 45 KM");
         Assert.Equal(55, GameState.Money);
         Assert.Equal(GameState.MaxHealth, GameState.Health);
         Assert.Equal(0, Law.Stars);

@@ -181,6 +181,12 @@ public class SvijetTests
         Assert.Equal("Kotlovnica", MapData.LocationName(new Vector3(-26, 0, 3)));   // najmanje područje koje je sadrži
         var grad = Svijet.Towns.First(t => t.kind == TownKind.Grad);
         Assert.Equal(grad.name, MapData.LocationName(new Vector3(grad.c.x, 0, grad.c.y)));
+        // u gradu su prodavci obični prolaznici, ne influenceri bez imena
+        Svijet.FastTravel(new Vector3(grad.c.x, 0, grad.c.y), grad.name);
+        Igra.Sekunde(1.5f);
+        var ljudi = Object.FindObjectsByType<Pedestrian>(FindObjectsSortMode.None).Where(x => x.transform.parent.name == "Zivot_" + grad.name).ToArray();
+        Assert.NotEmpty(ljudi);
+        Assert.All(ljudi, x => Assert.False(string.IsNullOrEmpty(x.Who)));
         Assert.Equal("Otvoreno more", MapData.LocationName(new Vector3(11800, 0, 11800)));
     }
 }

@@ -222,8 +222,8 @@ namespace DalriVan
             seg.localRotation = Quaternion.Euler(0, 0, Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg);
         }
 
-        // Ime mjesta: najmanje imenovano područje huba koje sadrži tačku, inače ime iz otvorenog svijeta.
-        public static string LocationName(Vector3 p) =>
+        // Ime mjesta: u zgradi njeno ime; inače najmanje imenovano područje huba koje sadrži tačku, inače ime iz otvorenog svijeta.
+        public static string LocationName(Vector3 p) => Interior.Inside ? Interior.Name :
             Areas.Where(a => a.r.Contains(new Vector2(p.x, p.z))).OrderBy(a => a.r.width * a.r.height).Select(a => a.name).FirstOrDefault()
             ?? (OpenWorld.I != null ? OpenWorld.I.LocationName(p) : "Divljina");
 

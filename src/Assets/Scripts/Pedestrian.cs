@@ -12,7 +12,7 @@ namespace DalriVan
     /// </summary>
     public class Pedestrian : NpcBase
     {
-        public enum Kind { Prolaznik, Jutjuber, Tiktoker, Prodavac, Prodavacica, Civil = Prolaznik }
+        public enum Kind { Prolaznik, Jutjuber, Tiktoker, Prodavac = Prolaznik, Prodavacica = Prolaznik, Civil = Prolaznik }
         public Kind kind = Kind.Prolaznik;
         public bool phoneUser, bagCarrier, vip;
         public Vector3 home;

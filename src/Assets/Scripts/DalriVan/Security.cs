@@ -339,8 +339,8 @@ namespace DalriVan
             var w = h.OpenWindow("hotel", new Vector2(720f, 600f), name.ToUpperInvariant(), true);
             UiKit.Label(w, $"Novac: {GameState.Money} KM   ·   Zdravlje: {GameState.Health:0}/{GameState.MaxHealth:0}", 19, Money);
             UiKit.Label(w, "Dobrodošli! U sobi se odmorite, sakrijete od policije i plaćenika, a igra se sačuva.", 16, UiKit.Muted);
-            Room("", 45, false);
-            Room("", 90, true);
+            Room("Soba", 45, false);
+            Room("Apartman s doručkom", 90, true);
             UiKit.Btn(w, "Zatvori", () => h.Close(true), 200f, 44f, 19);
 
             void Room(string text, int price, bool apartment)
