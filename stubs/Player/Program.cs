@@ -64,9 +64,20 @@ static class Program
                 float until = Time.unscaledTime + Num(rest);
                 return () => Time.unscaledTime < until;
             case "click":
-                var label = Engine.Click(rest);
+                int nth = 1, hash = rest.LastIndexOf(" #");   // "click Kupi #3": treće dugme s tim natpisom
+                if (hash > 0 && int.TryParse(rest.Substring(hash + 2), out nth)) rest = rest.Substring(0, hash);
+                else nth = 1;
+                var label = Engine.Click(rest, nth);
                 Console.WriteLine(label != null ? "clicked: " + label : "no button: " + rest);
                 return null;
+            case "slide":
+                int at = rest.LastIndexOf('=');
+                var row = at < 0 ? null : Engine.Slide(rest.Substring(0, at), Num(rest.Substring(at + 1)));
+                Console.WriteLine(row != null ? "slid: " + row : "no slider: " + rest);
+                return null;
+            case "touch":
+                if (a.Length < 4) { Console.WriteLine("touch X Y DX DY [S]"); return null; }
+                return Swipe(new Vector2(Num(a[0]), Num(a[1])), new Vector2(Num(a[2]), Num(a[3])), a.Length > 4 ? Num(a[4]) : 0f);
             case "type":
                 int eq = rest.IndexOf('=');
                 if (eq < 0 || !Engine.Type(rest.Substring(0, eq), rest.Substring(eq + 1))) Console.WriteLine("no field: " + rest);
@@ -89,6 +100,22 @@ static class Program
         }
         Console.WriteLine("unknown command: " + line);
         return null;
+    }
+
+    // Prst dolje na tački, pomjeren za offset kroz S sekundi, pa podignut (Began, Moved…, Ended).
+    static Func<bool> Swipe(Vector2 from, Vector2 by, float seconds)
+    {
+        Engine.Finger(0, from, true);
+        float start = Time.unscaledTime;
+        int step = 0;   // 0 pomjera se, 1 podignut, 2 gotovo
+        return () =>
+        {
+            if (step == 2) return false;
+            float k = seconds > 0f ? Mathf.Clamp01((Time.unscaledTime - start) / seconds) : 1f;
+            Engine.Finger(0, from + by * k, step == 0);
+            if (step == 1 || k >= 1f) step++;
+            return true;
+        };
     }
 
     // Drži tipku ili dugme S sekundi (bar jedan frame), pa ga pusti.

@@ -266,6 +266,14 @@ public class IgracTests
         Assert.Contains("se protegla", Engine.ScreenText());
     }
 
+    // prst dolje, pomjeren kroz sekundu, podignut
+    static void Prst(Vector2 od, Vector2 pomak)
+    {
+        Engine.Finger(0, od, true); Engine.Run(1, Igra.Korak);
+        Engine.Finger(0, od + pomak, true); Igra.Sekunde(1f);
+        Engine.Finger(0, od + pomak, false); Engine.Run(1, Igra.Korak);
+    }
+
     [Fact]
     public void DodirneKontrolePokazujuDugmadKojaRade()
     {
@@ -293,6 +301,14 @@ public class IgracTests
             Assert.Equal(1, p.attackCount);
             Igra.Klik("VATRA");                             // pločica moći
             Assert.True(p.powers.energy < 90f);
+
+            // palac lijevo, pomjeren gore: igrač hoda naprijed; prevlačenje desno okreće kameru
+            Vector3 od = p.transform.position, naprijed = p.transform.forward, pogled = Camera.main.transform.forward;
+            Prst(new Vector2(400, 300), new Vector2(0, 150));
+            Assert.True(Vector3.Dot(p.transform.position - od, naprijed) > 1f, p.transform.position.ToString());
+            Assert.Equal(Vector2.zero, Controls.TouchMove);     // prst podignut: stoji
+            Prst(new Vector2(1400, 500), new Vector2(300, 0));
+            Assert.True(Vector3.Dot(pogled, Camera.main.transform.forward) < 0.98f);
             Igra.Klik("TORBA");
             Assert.True(GameController.I.hud.MenuOpen);
         }

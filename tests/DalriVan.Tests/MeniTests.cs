@@ -5,15 +5,10 @@ using System.Threading;
 using DalriVan;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 using Xunit;
 
 public class MeniTests
 {
-    // klizač u redu s tim natpisom
-    static Slider Klizac(string natpis) => Object.FindObjectsByType<Slider>()
-        .First(s => s.transform.parent.GetComponentsInChildren<Text>().Any(t => t.text == natpis));
-
     static void Tipka(Key k) { Engine.PressKey(k); Engine.Run(2, Igra.Korak); }
 
     [Fact]
@@ -25,7 +20,7 @@ public class MeniTests
         {
             Igra.Klik("POSTAVKE");
             Igra.Klik("Zvuk");
-            Klizac("Muzika").value = 0.25f;
+            Assert.Equal("Muzika", Engine.Slide("Muzika", 0.25f));
             Assert.Equal(0.25f, Settings.VolMusic);
             Assert.False(PlayerPrefs.HasKey("vol_muzika"));   // sprema tek NAZAD
             Igra.Klik("Kontrole");

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the entry's input feed (keys, mouse), applied at the start of the next frame.
+// Stand-in for the Unity engine: the entry's input feed (keys, mouse, touch), applied at the start of the next frame.
 using UnityEngine.InputSystem;
 
 namespace UnityEngine
@@ -27,6 +27,9 @@ namespace UnityEngine
             InputState.Queue(b, down);
             if (button == 0) InputState.Queue(m.press, down);
         }
+
+        /// Finger `index` is down (or lifted) at the screen point from the next frame on.
+        public static void Finger(int index, Vector2 position, bool down) => InputState.SetFinger(index, position, down);
 
         /// Scrolls the mouse wheel for the next frame (positive is up).
         public static void Scroll(float amount) => InputState.AddScroll(new Vector2(0f, amount));

@@ -10,34 +10,60 @@ namespace UnityEngine
 {
     public static partial class Engine
     {
-        /// Clicks the first active, interactable Button whose label is (else contains) the text, case-insensitive;
-        /// else arms the IMGUI GUI.Button drawn last frame with that text (it returns true in the next OnGUI);
-        /// else flips the Toggle with that label. Exact matches come before containing ones.
+        /// Clicks the nth (from 1) active, interactable Button whose label is (else contains) the text, case-insensitive,
+        /// counted in drawing order; else arms the IMGUI GUI.Button drawn last frame with that text (it returns true
+        /// in the next OnGUI); else flips the Toggle with that label. Exact matches come before containing ones.
         /// Returns the label clicked, or null.
-        public static string Click(string text)
+        public static string Click(string text, int nth = 1)
         {
             if (text == null) return null;
             text = text.Trim();
             var nodes = DrawOrder();
             foreach (bool exact in new[] { true, false })
             {
+                int left = nth;
                 foreach (var (go, _) in nodes)
                 {
                     var b = go.GetComponent<Button>();
                     if (b == null || !b.enabled || !b.IsInteractable()) continue;
                     string label = ButtonLabel(b);
-                    if (label != null && Matches(label, text, exact)) { b.onClick.Invoke(); return label; }
+                    if (label != null && Matches(label, text, exact) && --left == 0) { b.onClick.Invoke(); return label; }
                 }
-                foreach (var d in GUI.LastFrame)
-                    if (d.kind == "button" && d.enabled && Matches(d.text, text, exact)) { GUI.Arm(d.text); return d.text; }
+                var drawn = GUI.LastFrame;
+                for (int i = 0; i < drawn.Count; i++)
+                {
+                    var d = drawn[i];
+                    if (d.kind == "button" && d.enabled && Matches(d.text, text, exact) && --left == 0)
+                    {
+                        GUI.Arm(d.text, Enumerable.Range(0, i).Count(j => drawn[j].kind == "button" && drawn[j].enabled && drawn[j].text == d.text));
+                        return d.text;
+                    }
+                }
                 foreach (var (go, _) in nodes)
                 {
                     var t = go.GetComponent<Toggle>();
                     if (t == null || !t.enabled || !t.IsInteractable()) continue;
-                    string label = ToggleLabel(t, text, exact);
-                    if (label != null) { t.isOn = !t.isOn; return label; }
+                    string label = RowLabel(t, text, exact);
+                    if (label != null && --left == 0) { t.isOn = !t.isOn; return label; }
                 }
             }
+            return null;
+        }
+
+        /// Moves the first active, interactable Slider whose row label is (else contains) the text to the value,
+        /// as a drag would: the value is clamped and onValueChanged runs. Returns the label, or null.
+        public static string Slide(string label, float value)
+        {
+            label = (label ?? "").Trim();
+            var nodes = DrawOrder();
+            foreach (bool exact in new[] { true, false })
+                foreach (var (go, _) in nodes)
+                {
+                    var s = go.GetComponent<Slider>();
+                    if (s == null || !s.enabled || !s.IsInteractable()) continue;
+                    string found = RowLabel(s, label, exact);
+                    if (found != null) { s.value = value; return found; }
+                }
             return null;
         }
 
@@ -118,12 +144,12 @@ namespace UnityEngine
             return null;
         }
 
-        // A toggle's label: a Text in its children (not its check mark), else a Text on a sibling (a row's label).
-        static string ToggleLabel(Toggle toggle, string text, bool exact)
+        // A toggle's or slider's label: a Text in its children (not a toggle's check mark), else a Text on a sibling (a row's label).
+        static string RowLabel(Selectable control, string text, bool exact)
         {
-            foreach (var t in toggle.GetComponentsInChildren<Text>())
-                if (t != toggle.graphic && t.enabled && Matches(t.text, text, exact)) return t.text;
-            var p = toggle.transform.parent;
+            foreach (var t in control.GetComponentsInChildren<Text>())
+                if (t != (control as Toggle)?.graphic && t.enabled && Matches(t.text, text, exact)) return t.text;
+            var p = control.transform.parent;
             if (p == null) return null;
             for (int i = 0; i < p.childCount; i++)
             {

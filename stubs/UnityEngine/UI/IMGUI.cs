@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: immediate-mode GUI (GUI, GUIStyle, GUIStyleState, GUIContent, GUISkin).
 // Nothing is drawn: each frame's labels, boxes and buttons are recorded for Engine.ScreenText,
-// and GUI.Button returns true once after Engine.Click armed its text.
+// and GUI.Button returns true once after Engine.Click armed its text (the nth button drawn with it).
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -100,6 +100,7 @@ namespace UnityEngine
         static List<Drawn> _frame = new List<Drawn>();
         static List<Drawn> _last = new List<Drawn>();
         static string _armed;
+        static int _armedSkip;
         static GUISkin _defaultSkin;
         static GUISkin _skin;
 
@@ -147,7 +148,7 @@ namespace UnityEngine
         }
 
         internal static IReadOnlyList<Drawn> LastFrame => _last;
-        internal static void Arm(string text) => _armed = text;
+        internal static void Arm(string text, int skip) { _armed = text; _armedSkip = skip; }
 
         static void Record(string kind, string text, Rect rect)
         {
@@ -173,7 +174,7 @@ namespace UnityEngine
         static bool DoButton(Rect position, string text)
         {
             Record("button", text, position);
-            if (!enabled || _armed == null || text != _armed) return false;
+            if (!enabled || _armed == null || text != _armed || _armedSkip-- > 0) return false;
             _armed = null;
             changed = true;
             return true;

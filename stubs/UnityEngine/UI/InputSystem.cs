@@ -44,8 +44,12 @@ namespace UnityEngine.InputSystem
         internal static int frame;
         static List<(ButtonControl c, bool down)> _pending = new List<(ButtonControl, bool)>();
         static Vector2 _delta, _scroll;
+        static readonly Dictionary<int, (Vector2 pos, bool down)> _fingers = new Dictionary<int, (Vector2, bool)>();   // as the entry set them
+        static readonly Dictionary<int, Vector2> _onScreen = new Dictionary<int, Vector2>();                      // fingers down last frame
+        internal static readonly List<EnhancedTouch.Touch> touches = new List<EnhancedTouch.Touch>();
 
         internal static void Queue(ButtonControl c, bool down) => _pending.Add((c, down));
+        internal static void SetFinger(int index, Vector2 pos, bool down) => _fingers[index] = (pos, down);
         internal static void AddDelta(Vector2 d) => _delta += d;
         internal static void AddScroll(Vector2 s) => _scroll += s;
 
@@ -76,6 +80,18 @@ namespace UnityEngine.InputSystem
             m.position.value += _delta;
             m.scroll.value = _scroll;
             _delta = _scroll = Vector2.zero;
+
+            // touches: Began when a finger comes down, Moved or Stationary while it stays, Ended the frame it is lifted
+            touches.Clear();
+            foreach (var (f, (pos, down)) in new List<KeyValuePair<int, (Vector2, bool)>>(_fingers))
+            {
+                bool was = _onScreen.TryGetValue(f, out var last);
+                if (!down) _fingers.Remove(f);
+                if (!was && !down) continue;
+                var phase = !was ? TouchPhase.Began : !down ? TouchPhase.Ended : pos != last ? TouchPhase.Moved : TouchPhase.Stationary;
+                touches.Add(new EnhancedTouch.Touch { finger = new EnhancedTouch.Finger { index = f }, screenPosition = pos, delta = was ? pos - last : Vector2.zero, phase = phase });
+                if (down) _onScreen[f] = pos; else _onScreen.Remove(f);
+            }
         }
 
         // Called by Engine.Frame at the very end: motion lasts one frame.
@@ -91,6 +107,7 @@ namespace UnityEngine.InputSystem
         {
             _pending.Clear();
             _delta = _scroll = Vector2.zero;
+            _fingers.Clear(); _onScreen.Clear(); touches.Clear();
             Keyboard.current = new Keyboard();
             Mouse.current = new Mouse();
         }
@@ -244,11 +261,10 @@ namespace UnityEngine.InputSystem.EnhancedTouch
         public int index { get; internal set; }
     }
 
-    // There is no touch screen: activeTouches is always empty.
+    // The touches of this frame, fed by Engine.Finger.
     public struct Touch
     {
-        static readonly Touch[] None = new Touch[0];
-        public static IReadOnlyList<Touch> activeTouches => None;
+        public static IReadOnlyList<Touch> activeTouches => InputState.touches;
 
         public Finger finger { get; internal set; }
         public Vector2 screenPosition { get; internal set; }
