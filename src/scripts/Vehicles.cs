@@ -83,7 +83,7 @@ namespace DalriVan
             Audio.I.Play3D("vrata", transform.position, 0.6f, 1.2f);
         }
 
-        static bool FreeSpot(Vector3 pos) => !Physics.CheckCapsule(pos + Vector3.up * 0.4f, pos + Vector3.up * 1.5f, 0.35f, ~0, QueryTriggerInteraction.Ignore);
+        static bool FreeSpot(Vector3 pos) => !Physics.CheckCapsule(pos + Vector3.up * 0.5f, pos + Vector3.up * 1.5f, 0.35f, ~0, QueryTriggerInteraction.Ignore);
 
         void EnsureEngine()
         {

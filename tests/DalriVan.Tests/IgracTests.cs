@@ -77,6 +77,29 @@ public class IgracTests
     }
 
     [Fact]
+    public void IgracPlivaDoObaleIIzlaziNaTlo()
+    {
+        var p = Igra.Nova().player;
+        // od mora na jugu prema sjeveru: obala je gdje je tlo iznad visine plivanja
+        float z = -8600f;
+        while (OpenWorld.I.Height(-200, z) < OpenWorld.WaterLevel - 1.15f) z += 1f;
+        Assert.True(OpenWorld.I.FastTravel(new Vector3(-200, 0, z - 12f), "more"));
+        Igra.Sekunde(1.5f);
+        Assert.True(p.Swimming);
+
+        p.SetView(0f);                                  // licem prema obali
+        Engine.HoldKey(Key.W, true);
+        Igra.Sekunde(8f);
+        Engine.HoldKey(Key.W, false);
+        Engine.Run(2, Igra.Korak);
+        Vector3 q = p.transform.position;
+        Assert.False(p.Swimming);
+        Assert.True(p.cc.isGrounded);
+        Assert.True(q.z > z + 5f, q.ToString());        // hoda dalje po obali
+        Assert.Equal(OpenWorld.I.Height(q.x, q.z), q.y, 1);
+    }
+
+    [Fact]
     public void Upozorenje18ZaustavljaVrijemeDokSeNePrihvati()
     {
         Igra.Meni();
@@ -245,6 +268,7 @@ public class IgracTests
         Assert.DoesNotContain(" km/h", Engine.ScreenText());
         Igra.Sekunde(1f);
         Assert.True(p.cc.isGrounded);
+        Assert.True(p.transform.position.y < auto.transform.position.y + 0.5f, p.transform.position.ToString());   // pored auta, ne na krovu
         Assert.Equal(0, Engine.ErrorCount);
     }
 

@@ -62,22 +62,19 @@ namespace UnityEngine
                     dy = Math.Max(0f, up.m_Distance - 0.05f - skinWidth);
                     flags |= CollisionFlags.Above;
                 }
-                pos.y += dy;
             }
-            else
+            // a ray down from the head: the first surface within stepOffset below the new bottom is stood on;
+            // moving up, only one above the new bottom (walkable ground or a step moved into is climbed, as in Unity)
+            axis.y = top - 0.05f;
+            float low = bottom + dy - (dy > 0f ? 0f : stepOffset + skinWidth);
+            if (PhysicsWorld.Ray(axis, Vector3.down, axis.y - low, Physics.AllLayers, QueryTriggerInteraction.Ignore, t, out var g)
+                && g.m_Point.y >= low)
             {
-                // a ray down from the head: the first surface within stepOffset below the new bottom is stood on
-                axis.y = top - 0.05f;
-                float reach = (axis.y - bottom) - dy + stepOffset + skinWidth;
-                if (PhysicsWorld.Ray(axis, Vector3.down, reach, Physics.AllLayers, QueryTriggerInteraction.Ignore, t, out var g)
-                    && g.m_Point.y >= bottom + dy - stepOffset - skinWidth)
-                {
-                    pos.y += g.m_Point.y - bottom;
-                    grounded = true;
-                    flags |= CollisionFlags.Below;
-                }
-                else pos.y += dy;
+                pos.y += g.m_Point.y - bottom;
+                grounded = true;
+                flags |= CollisionFlags.Below;
             }
+            else pos.y += dy;
 
             t.position = pos;
             float dt = Time.deltaTime;

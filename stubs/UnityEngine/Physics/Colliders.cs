@@ -173,12 +173,14 @@ namespace UnityEngine
 
         internal override Bounds WorldBounds(Matrix4x4 m) => CapsuleBounds(m, m_center, m_radius, m_height, m_direction);
 
+        /// <summary>As in Unity: the radius scales by the larger of the two axes across the capsule, the height by the axis along it.</summary>
         internal static Bounds CapsuleBounds(Matrix4x4 m, Vector3 center, float radius, float height, int direction)
         {
-            float r = Math.Abs(radius), half = Math.Max(0f, Math.Abs(height) * 0.5f - r);
-            var axis = Vector3.zero; axis[Mathf.Clamp(direction, 0, 2)] = 1f;
-            Vector3 a = m.MultiplyPoint3x4(center + axis * half), b = m.MultiplyPoint3x4(center - axis * half);
-            float rw = r * Geo.MaxScale(m);
+            int d = Mathf.Clamp(direction, 0, 2);
+            Vector3 axis = Geo.Column(m, d);
+            float rw = Math.Abs(radius) * Math.Max(Geo.Column(m, (d + 1) % 3).magnitude, Geo.Column(m, (d + 2) % 3).magnitude);
+            float half = Math.Max(0f, Math.Abs(height) * 0.5f * axis.magnitude - rw);
+            Vector3 c = m.MultiplyPoint3x4(center), a = c + axis.normalized * half, b = c - axis.normalized * half;
             var bb = new Bounds(a, Vector3.zero);
             bb.Encapsulate(b);
             bb.Expand(2f * rw);
