@@ -45,7 +45,6 @@ namespace UnityEngine.InputSystem
         static List<(ButtonControl c, bool down)> _pending = new List<(ButtonControl, bool)>();
         static Vector2 _delta, _scroll;
         static readonly Dictionary<int, (Vector2 pos, bool down)> _fingers = new Dictionary<int, (Vector2, bool)>();   // as the entry set them
-        static readonly Dictionary<int, Vector2> _onScreen = new Dictionary<int, Vector2>();                      // fingers down last frame
         internal static readonly List<EnhancedTouch.Touch> touches = new List<EnhancedTouch.Touch>();
 
         internal static void Queue(ButtonControl c, bool down) => _pending.Add((c, down));
@@ -82,15 +81,15 @@ namespace UnityEngine.InputSystem
             _delta = _scroll = Vector2.zero;
 
             // touches: Began when a finger comes down, Moved or Stationary while it stays, Ended the frame it is lifted
+            var onScreen = new Dictionary<int, Vector2>();   // fingers down last frame, where they were
+            foreach (var x in touches) if (x.phase != TouchPhase.Ended) onScreen[x.finger.index] = x.screenPosition;
             touches.Clear();
-            foreach (var (f, (pos, down)) in new List<KeyValuePair<int, (Vector2, bool)>>(_fingers))
+            foreach (var (f, (pos, down)) in _fingers)
             {
-                bool was = _onScreen.TryGetValue(f, out var last);
-                if (!down) _fingers.Remove(f);
+                bool was = onScreen.TryGetValue(f, out var last);
                 if (!was && !down) continue;
                 var phase = !was ? TouchPhase.Began : !down ? TouchPhase.Ended : pos != last ? TouchPhase.Moved : TouchPhase.Stationary;
                 touches.Add(new EnhancedTouch.Touch { finger = new EnhancedTouch.Finger { index = f }, screenPosition = pos, delta = was ? pos - last : Vector2.zero, phase = phase });
-                if (down) _onScreen[f] = pos; else _onScreen.Remove(f);
             }
         }
 
@@ -107,7 +106,7 @@ namespace UnityEngine.InputSystem
         {
             _pending.Clear();
             _delta = _scroll = Vector2.zero;
-            _fingers.Clear(); _onScreen.Clear(); touches.Clear();
+            _fingers.Clear(); touches.Clear();
             Keyboard.current = new Keyboard();
             Mouse.current = new Mouse();
         }
