@@ -1,6 +1,7 @@
 // Pomoćnik testova: scene kao u Playeru (stubs/Player), svježe stanje, frameovi s fiksnim korakom.
 using System;
 using System.IO;
+using System.Threading;
 using DalriVan;
 using UnityEngine;
 using Xunit;
@@ -25,6 +26,8 @@ static class Igra
     public static void Cisto()
     {
         Engine.Reset();
+        // pozadinski rad prošle igre (segmenti svijeta, karta) se završi prije sljedećeg testa
+        while (ThreadPool.PendingWorkItemCount > 0) Thread.Sleep(10);
         PlayerPrefs.DeleteAll();
         for (int s = 1; s <= 3; s++) File.Delete(GameState.SlotPath(s));
         GameState.NewGame();

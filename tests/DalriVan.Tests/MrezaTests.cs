@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -49,10 +48,11 @@ public class MrezaTests
             Assert.Contains("Ti si domaćin. Prijatelji se spajaju na:", Engine.ScreenText());
             using var gost = new UdpClient(0);
             void Salji(string m) { var b = Encoding.UTF8.GetBytes(m); gost.Send(b, b.Length, new IPEndPoint(IPAddress.Loopback, 47792)); }
+            // paket čeka slobodnu nit bazena (uz pozadinsko računanje svijeta), pa se čeka u sličicama:
+            // 10 s igre, koliko i domaćin čeka tihog gosta
             void Cekaj(System.Func<bool> uslov)
             {
-                var sat = Stopwatch.StartNew();
-                while (!uslov() && sat.ElapsedMilliseconds < 5000) Engine.Frame(Igra.Korak);
+                for (int i = 0; i < 600 && !uslov(); i++) Engine.Frame(Igra.Korak);
                 Assert.True(uslov());
             }
 
