@@ -26,11 +26,16 @@ static class Igra
     public static void Cisto()
     {
         Engine.Reset();
-        // pozadinski rad prošle igre (segmenti svijeta, karta) se završi prije sljedećeg testa
-        while (ThreadPool.PendingWorkItemCount > 0) Thread.Sleep(10);
+        Pozadina();
         PlayerPrefs.DeleteAll();
         for (int s = 1; s <= 3; s++) File.Delete(GameState.SlotPath(s));
         GameState.NewGame();
+    }
+
+    /// <summary>Čeka da se pozadinski rad igre (segmenti svijeta, karta) završi: zauzima bazen niti, pa i mrežne pakete.</summary>
+    public static void Pozadina()
+    {
+        while (ThreadPool.PendingWorkItemCount > 0) Thread.Sleep(10);
     }
 
     public static void Meni()

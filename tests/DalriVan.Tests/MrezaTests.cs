@@ -46,9 +46,9 @@ public class MrezaTests
             Engine.Run(3, Igra.Korak);
             Engine.Click("IMAM 18+");
             Assert.Contains("Ti si domaćin. Prijatelji se spajaju na:", Engine.ScreenText());
+            Igra.Pozadina();
             using var gost = new UdpClient(0);
             void Salji(string m) { var b = Encoding.UTF8.GetBytes(m); gost.Send(b, b.Length, new IPEndPoint(IPAddress.Loopback, 47792)); }
-            // paket čeka slobodnu nit bazena (uz pozadinsko računanje svijeta), pa se čeka u sličicama:
             // 10 s igre, koliko i domaćin čeka tihog gosta
             void Cekaj(System.Func<bool> uslov)
             {
