@@ -18,6 +18,9 @@ static class Igra
         string dom = Path.Combine(Path.GetTempPath(), "dalrivan-testovi-" + Environment.ProcessId);
         Directory.CreateDirectory(dom);
         Environment.SetEnvironmentVariable("HOME", dom);
+        // svaka igra računa svijet u bazenu niti, a rad prošlih igara traje i u sljedećem testu:
+        // bez čekanja na nove niti mrežni paketi ne stoje iza njega
+        ThreadPool.SetMinThreads(32, 32);
         Engine.RegisterScene("Meni", () => new GameObject("Meni").AddComponent<MainMenu>());
         Engine.RegisterScene("Igra", () => new GameObject("Igra").AddComponent<GameController>());
     }
@@ -26,16 +29,9 @@ static class Igra
     public static void Cisto()
     {
         Engine.Reset();
-        Pozadina();
         PlayerPrefs.DeleteAll();
         for (int s = 1; s <= 3; s++) File.Delete(GameState.SlotPath(s));
         GameState.NewGame();
-    }
-
-    /// <summary>Čeka da se pozadinski rad igre (segmenti svijeta, karta) završi: zauzima bazen niti, pa i mrežne pakete.</summary>
-    public static void Pozadina()
-    {
-        while (ThreadPool.PendingWorkItemCount > 0) Thread.Sleep(10);
     }
 
     public static void Meni()

@@ -46,7 +46,6 @@ public class MrezaTests
             Engine.Run(3, Igra.Korak);
             Engine.Click("IMAM 18+");
             Assert.Contains("Ti si domaćin. Prijatelji se spajaju na:", Engine.ScreenText());
-            Igra.Pozadina();
             using var gost = new UdpClient(0);
             void Salji(string m) { var b = Encoding.UTF8.GetBytes(m); gost.Send(b, b.Length, new IPEndPoint(IPAddress.Loopback, 47792)); }
             // 10 s igre, koliko i domaćin čeka tihog gosta
