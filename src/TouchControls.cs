@@ -119,7 +119,7 @@ namespace DalriVan
 
         void Update()
         {
-            if (hud.MenuOpen) { ResetStick(); return; }
+            if (hud.MenuOpen) { ResetStick(); _camFinger = -1; return; }
             // pretvorba iz stvarnih piksela u jedinice platna
             float scale = _rt.rect.width / Screen.width;
             foreach (var t in Touch.activeTouches)

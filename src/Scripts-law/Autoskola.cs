@@ -132,7 +132,7 @@ namespace DalriVan
                 int fee = GameState.Flag("au_voznja_pao") ? PriceRetakeDrive : 0;
                 UiKit.Btn(w, fee > 0 ? $"Kreni na vožnju (ponovno) — {fee} KM" : "Kreni na praktični ispit", () =>
                 {
-                    if (fee > 0 && !GameState.SpendMoney(fee)) return;
+                    if (fee > 0 && Jobs.Active == null && !GameState.SpendMoney(fee)) return;
                     StartExam(p); h.Close();
                 }, 520, 42, 18);
             }

@@ -180,6 +180,7 @@ namespace DalriVan
                         if (_obs) _obs.enabled = true;  // navigacija ga zaobilazi
                     }
                 }
+                else if (_obs) _obs.enabled = true;  // mrežne pozicije više ne stižu: opet parkiran
                 return;
             }
             bool uiOpen = driver.menuOpen;

@@ -165,6 +165,25 @@ public class IgracTests
     }
 
     [Fact]
+    public void KomandantovUdarPogadjaSamoUCrvenomKrugu()
+    {
+        var p = Igra.Nova().player;
+        var k = Enemy.All.First(x => x.boss);
+        Stavi(p, k.transform.position + k.transform.forward * 1.5f, k.transform.position);
+        for (int i = 0; i < 600 && !Engine.ScreenText().Contains("KOMANDANT sprema udar"); i++)
+        { GameState.Health = GameState.MaxHealth; Engine.Frame(Igra.Korak); }
+        Assert.Equal(Enemy.S.Napad, k.state);
+        // igrač izađe iz kruga, a Komandant krene za njim
+        var krug = k.transform.position;
+        foreach (var e in Enemy.All) e.Stun(3f);
+        Stavi(p, krug + Vector3.right * 6f, krug);
+        k.agent.Warp(krug + Vector3.right * 4.5f);
+        GameState.Health = GameState.MaxHealth;
+        Igra.Sekunde(1.3f);
+        Assert.Equal(GameState.MaxHealth, GameState.Health);
+    }
+
+    [Fact]
     public void SmrtNudiUcitavanjeBudjenjeUHaliIMeni()
     {
         var gc = Igra.Nova();
@@ -175,6 +194,8 @@ public class IgracTests
         string ekran = Engine.ScreenText();
         Assert.Contains("PAO SI…", ekran);
         Assert.Contains("Učitaj posljednju poziciju", ekran);
+        Tipka(Key.Escape);                              // pauza ne zatvara ekran smrti
+        Assert.Contains("PAO SI…", Engine.ScreenText());
 
         Igra.Klik("Probudi se ponovo u hali");
         Engine.Run(2, Igra.Korak);
@@ -269,6 +290,13 @@ public class IgracTests
         Igra.Sekunde(1f);
         Assert.True(p.cc.isGrounded);
         Assert.True(p.transform.position.y < auto.transform.position.y + 0.5f, p.transform.position.ToString());   // pored auta, ne na krovu
+
+        // auto koji pomjera mreža navigacija ne zaobilazi; kad pozicije prestanu, opet je prepreka
+        var prepreka = auto.GetComponent<UnityEngine.AI.NavMeshObstacle>();
+        auto.ApplyRemote(auto.transform.position, auto.transform.eulerAngles.y);
+        Assert.False(prepreka.enabled);
+        Igra.Sekunde(1.5f);
+        Assert.True(prepreka.enabled);
         Assert.Equal(0, Engine.ErrorCount);
     }
 

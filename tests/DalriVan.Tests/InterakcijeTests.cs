@@ -85,6 +85,24 @@ public class InterakcijeTests
     }
 
     [Fact]
+    public void TerminalLaboratorijePlacaJednomIPamtiPosljednjuOdluku()
+    {
+        Igra.Nova();
+        GameState.SetFlag("lab_dr_pobijedjen");
+        int km = GameState.Money;
+        foreach (var izbor in new[] { "UGASI Signal", "ZADRŽI Signal" })
+        {
+            Lab.Enter(Igrac);
+            PritisniEKod(Mjesto("lab_terminal"), 0f, Lab.Origin.y);
+            Igra.Klik(izbor);
+            Igra.Klik("Nastavi igru");
+        }
+        Assert.Equal(km + 500, GameState.Money);
+        Assert.Equal("zadrzan", GameState.Decisions["signal"]);
+        Assert.False(GameState.Flag("signal_ugasen"));
+    }
+
+    [Fact]
     public void ZakljucanaVrataOdbijajuBezKljucaAOtvarajuSeSKljucem()
     {
         Igra.Nova();

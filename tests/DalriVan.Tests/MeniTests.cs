@@ -98,6 +98,14 @@ public class MeniTests
         Assert.True(Horns.Enabled);
         Assert.Equal(1, PlayerPrefs.GetInt("rogovi"));
         Assert.NotNull(GameObject.Find("Rogovi"));
+        foreach (var rog in GameObject.Find("Rogovi").GetComponentsInChildren<MeshFilter>())
+        {
+            // oba roga: lica gledaju van, kamo i normale
+            var m = rog.sharedMesh; var v = m.vertices; var n = m.normals; var t = m.triangles;
+            float van = 0f;
+            for (int i = 0; i < t.Length; i += 3) van += Vector3.Dot(Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]), n[t[i]]);
+            Assert.True(van > 0f, rog.name);
+        }
         Igra.Klik("Rogovi: UKLJUČENI");
         Assert.Equal(0, PlayerPrefs.GetInt("rogovi"));
         Assert.Null(GameObject.Find("Rogovi"));

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using DalriVan;
 using Xunit;
 
 public class PlayerTests
@@ -26,5 +28,19 @@ public class PlayerTests
         Assert.Contains("scene: Igra", izlaz);
         Assert.Contains("TRENUTNI CILJ", izlaz);
         Assert.Contains("Pritisni E kod predmeta i ljudi", izlaz);
+    }
+
+    // Automatski test (DevPilot/test_zahtjev.txt) ide dalje i kad u igri nema Mirze ni stražara.
+    [Fact]
+    public void AutomatskiTestIdeDaljeBezMirzeIStrazara()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(PlaytestRunner.RequestFile));
+        File.WriteAllText(PlaytestRunner.RequestFile, "");
+        try { Igra.Nova(); }
+        finally { File.Delete(PlaytestRunner.RequestFile); }
+        UnityEngine.Object.Destroy(UnityEngine.Object.FindAnyObjectByType<NpcMirza>().gameObject);
+        foreach (var e in Enemy.All.ToList()) UnityEngine.Object.Destroy(e.gameObject);
+        Igra.Sekunde(30f);
+        Assert.True(UnityEngine.Engine.ErrorCount == 0, UnityEngine.Engine.LastError);
     }
 }

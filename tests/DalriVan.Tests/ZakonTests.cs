@@ -105,6 +105,16 @@ public class ZakonTests
 
         for (int pokusaj = 0; pokusaj < 2; pokusaj++)
         {
+            if (pokusaj == 1)
+            {
+                // uz drugi posao ispit ne počinje i ponovna vožnja se ne naplaćuje
+                Jobs.Active = new Jobs.Job { type = "dostava", label = "Dostava", target = Vector3.one * 9999f };
+                instruktor();
+                Igra.Klik("Kreni na vožnju (ponovno) — 40 KM");
+                Assert.Equal(120, GameState.Money);
+                Assert.Contains("Prvo završi ili otkaži trenutni posao", Engine.ScreenText());
+                Jobs.Active = null;
+            }
             instruktor();
             Igra.Klik(pokusaj == 0 ? "Kreni na praktični ispit" : "Kreni na vožnju (ponovno) — 40 KM");
             Interactable.All.OfType<ExitDoor>().First().Interact(p);

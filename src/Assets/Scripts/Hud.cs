@@ -290,7 +290,7 @@ namespace DalriVan
             if (Controls.Pressed("chat") && Net.Active) { OpenChat(); return; }
             if (Controls.Pressed("pauza"))
             {
-                if (_overlay != null) Close();
+                if (_overlay != null && overlayName != "death") Close();
                 else Toggle("pause");
             }
             else if (Controls.Pressed("inventar")) Toggle("inventory");

@@ -47,7 +47,7 @@ namespace DalriVan
             I = this;
             On = PlayerPrefs.GetInt("mozak_on", 0) == 1;
         }
-        void OnDestroy() { if (I == this) I = null; Kill(); }
+        void OnDestroy() { if (I == this) I = null; Kill(); if (_bg) Destroy(_bg); }
 
         void Start()
         {

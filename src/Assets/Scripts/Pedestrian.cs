@@ -361,7 +361,7 @@ namespace DalriVan
                 }
                 else
                 {
-                    _m = M.Bijeg;
+                    _m = M.Bijeg; _timer = 0f;
                     Vector3 away = transform.position - from; away.y = 0;
                     if (away.sqrMagnitude < 0.01f) away = transform.forward;
                     if (NavMesh.SamplePosition(transform.position + away.normalized * 9f, out NavMeshHit hit, 5f, -1)) MoveTo(hit.position, 4.3f);
@@ -371,6 +371,7 @@ namespace DalriVan
                 return;
             }
 
+            if (_m == M.Bijeg && (_timer -= dt) > 0f) { Finish(dt, 0, 0); return; }   // sklanja se od auta
             if (_m == M.Bijeg || _m == M.SnimaOpasnost) { _m = M.Cekanje; _wait = Random.Range(1f, 3f); }
 
             // Influenceri izvlače telefon čim ugledaju igrača.

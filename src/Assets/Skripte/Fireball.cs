@@ -53,7 +53,7 @@ namespace DalriVan
             float step = 22f * Time.deltaTime;
             _life -= Time.deltaTime;
             if (Physics.SphereCast(transform.position, 0.2f, _dir, out RaycastHit hit, step, ~0, QueryTriggerInteraction.Ignore)
-                && !hit.collider.transform.IsChildOf(_owner.transform))
+                && !(_owner && hit.collider.transform.IsChildOf(_owner.transform)))
             {
                 transform.position = hit.point;
                 var enemy = hit.collider.GetComponentInParent<Enemy>();

@@ -88,8 +88,8 @@ namespace DalriVan
                     int a = r * (seg + 1) + s, b = a + seg + 1;
                     if (side > 0)
                     {
-                        tris.Add(a); tris.Add(b); tris.Add(a + 1);
-                        tris.Add(a + 1); tris.Add(b); tris.Add(b + 1);
+                        tris.Add(a); tris.Add(a + 1); tris.Add(b);
+                        tris.Add(a + 1); tris.Add(b + 1); tris.Add(b);
                     }
                     else
                     {

@@ -293,7 +293,7 @@ namespace DalriVan
                     for (int i = 0; i < n; i++) if (inTree[i]) for (int j = 0; j < n; j++) if (!inTree[j])
                     {
                         float d = Vector2.Distance(Towns[i].c, Towns[j].c);
-                        if (d < best) { best = d; bi = i; bj = j; }
+                        if (d < best && MakeRoad(H + i, H + j) != null) { best = d; bi = i; bj = j; }
                     }
                     if (bj < 0) break;
                     inTree[bj] = true;

@@ -361,7 +361,7 @@ namespace DalriVan
                             en.Configure(i == 0 ? "Teški" : i == 1 ? "Lovac" : "Stražar");
                             j.bandits.Add(en);
                         }
-                        if (j.bandits.Count == 0) { j.spawned = false; j.navOp = null; }
+                        if (j.bandits.Count == 0) { j.spawned = false; j.navOp = null; Cleanup(j); }
                         else GameState.Say("Razbojnici su ispred tebe!");
                     }
                     if (j.spawned && j.bandits.Count > 0 && j.bandits.All(e => e == null || e.IsDead)) Complete();

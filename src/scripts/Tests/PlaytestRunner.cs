@@ -377,18 +377,21 @@ namespace DalriVan
             // ===== Razgovor =====
             var mirza = Object.FindAnyObjectByType<NpcMirza>();
             Check("Prijateljski NPC postoji", mirza != null, "");
-            yield return Teleport(mirza.transform.position + new Vector3(1.5f, 0, 0));
-            InteractWith(mirza.GetComponent<MirzaTalk>());
-            yield return Frames(2);
-            Check("Razgovor počinje (filmska kamera, kontrole zaključane)", g.hud.overlayName == "dialog" && p.controlsLocked, "");
+            if (mirza)
+            {
+                yield return Teleport(mirza.transform.position + new Vector3(1.5f, 0, 0));
+                InteractWith(mirza.GetComponent<MirzaTalk>());
+                yield return Frames(2);
+                Check("Razgovor počinje (filmska kamera, kontrole zaključane)", g.hud.overlayName == "dialog" && p.controlsLocked, "");
 
-            var dlg = mirza.BuildDialog();
-            dlg["sta"].options[0].action();       // pitaj šta se dešava
-            dlg["posao"].options[0].action();     // prihvati posao
-            g.hud.ShowNode("Mirza", "");
-            yield return Frames(2);
-            Check("Misija prihvaćena", GameState.GetQuest("glavna_1") == QuestState.Aktivna, "");
-            Check("Kontrole vraćene nakon razgovora", !p.controlsLocked, "");
+                var dlg = mirza.BuildDialog();
+                dlg["sta"].options[0].action();       // pitaj šta se dešava
+                dlg["posao"].options[0].action();     // prihvati posao
+                g.hud.ShowNode("Mirza", "");
+                yield return Frames(2);
+                Check("Misija prihvaćena", GameState.GetQuest("glavna_1") == QuestState.Aktivna, "");
+                Check("Kontrole vraćene nakon razgovora", !p.controlsLocked, "");
+            }
 
             // ===== Zaključana vrata (bez ključa) =====
             var door = Find<Door>(x => x.uid == "skladiste");
@@ -399,34 +402,37 @@ namespace DalriVan
             // ===== Borba (stražar u skladištu) =====
             var guard = Object.FindAnyObjectByType<Enemy>();
             Check("Neprijatelj postoji", guard != null, "");
-            int tries = 0;
-            while (tries < 3 && guard.state == Enemy.S.Patrola)
+            if (guard)
             {
-                yield return Teleport(guard.transform.position + guard.transform.forward * 3f);
-                yield return Seconds(1.5f);
-                tries++;
-            }
-            Check("Neprijatelj primjećuje igrača", guard.state != Enemy.S.Patrola, guard.state.ToString());
+                int tries = 0;
+                while (tries < 3 && guard.state == Enemy.S.Patrola)
+                {
+                    yield return Teleport(guard.transform.position + guard.transform.forward * 3f);
+                    yield return Seconds(1.5f);
+                    tries++;
+                }
+                Check("Neprijatelj primjećuje igrača", guard.state != Enemy.S.Patrola, guard.state.ToString());
 
-            int hits = 0;
-            while (guard != null && !guard.IsDead && hits < 12)
-            {
-                // okreni se prema neprijatelju i teleportuj ispred njega
-                var to = guard.transform.position - p.transform.position; to.y = 0;
-                float yaw = Quaternion.LookRotation(to).eulerAngles.y;
-                p.SetView(yaw);
-                p.transform.rotation = Quaternion.Euler(0, yaw, 0);
-                p.cc.enabled = false;
-                p.transform.position = guard.transform.position - to.normalized * 1f;
-                p.cc.enabled = true;
-                GameState.Health = GameState.MaxHealth;
-                p.stamina = 100;
+                int hits = 0;
+                while (guard != null && !guard.IsDead && hits < 12)
+                {
+                    // okreni se prema neprijatelju i teleportuj ispred njega
+                    var to = guard.transform.position - p.transform.position; to.y = 0;
+                    float yaw = Quaternion.LookRotation(to).eulerAngles.y;
+                    p.SetView(yaw);
+                    p.transform.rotation = Quaternion.Euler(0, yaw, 0);
+                    p.cc.enabled = false;
+                    p.transform.position = guard.transform.position - to.normalized * 1f;
+                    p.cc.enabled = true;
+                    GameState.Health = GameState.MaxHealth;
+                    p.stamina = 100;
 
-                p.Attack();
-                hits++;
-                yield return Seconds(0.65f);
+                    p.Attack();
+                    hits++;
+                    yield return Seconds(0.65f);
+                }
+                Check("Borba: stražar poražen", guard == null || guard.IsDead, hits + " udaraca");
             }
-            Check("Borba: stražar poražen", guard == null || guard.IsDead, hits + " udaraca");
 
             // ===== Moć: haker ometa stražara =====
             var gh = new GameObject("TestStrazar");
@@ -772,7 +778,7 @@ namespace DalriVan
             File.Delete(GameState.SlotPath(3));
 
             // ===== Glavna misija: dokumenti =====
-            mirza.FinishMain(false);
+            if (mirza) mirza.FinishMain(false);
             Check("Glavna misija završena, odluka sačuvana",
                 GameState.GetQuest("glavna_1") == QuestState.Zavrsena && GameState.Decisions["dokumenti"] == "zadrzao", "");
             Check("Mirza daje ključ kapije", GameState.Has("kljuc_kapije", 1), "");
@@ -800,7 +806,7 @@ namespace DalriVan
             // ===== Sporedne misije: Radio u mraku =====
             var battsList = Object.FindObjectsByType<Pickup>().Where(x => x && x.itemId == "baterija").ToList();
             Check("Misija Radio u mraku: u svijetu ima bar 3 baterije", battsList.Count >= 3, battsList.Count + " kom");
-            if (GameState.GetQuest("sporedna_baterije") == QuestState.Dostupna)
+            if (mirza && GameState.GetQuest("sporedna_baterije") == QuestState.Dostupna)
                 mirza.BuildDialog()["radio"].options[0].action();
             foreach (var b in battsList.Take(3))
             {
@@ -809,6 +815,7 @@ namespace DalriVan
                 InteractWith(pkb);
                 yield return Frames(2);
             }
+            if (mirza)
             {
                 var dlg2 = mirza.BuildDialog();
                 Check("Mirza nudi predaju baterija", GameState.Has("baterija", 3) &&

@@ -72,7 +72,7 @@ namespace DalriVan
                     case "interakcija": return g.buttonWest.wasPressedThisFrame;
                     case "inventar": return g.selectButton.wasPressedThisFrame;
                     case "pauza": return g.startButton.wasPressedThisFrame;
-                    case "napad": return g.rightTrigger.wasPressedThisFrame;
+                    case "napad": if (g.rightTrigger.wasPressedThisFrame) return true; break;
                     case "moc_vatra": return g.rightShoulder.wasPressedThisFrame;
                     case "moc_krug": return g.leftShoulder.wasPressedThisFrame;
                     case "moc_um": return g.dpad.up.wasPressedThisFrame;

@@ -94,7 +94,7 @@ namespace DalriVan
             if (PlayerPrefs.GetInt("rez_v2", 0) == 0)
             {
                 PlayerPrefs.SetInt("rez_v2", 1);
-                if (!Application.isMobilePlatform && RenderScale < 1f) RenderScale = 1f;
+                if (!Application.isMobilePlatform && RenderScale < 1f) PlayerPrefs.SetFloat("rezolucija", RenderScale = 1f);
             }
             OnlineName = PlayerPrefs.GetString("online_ime", OnlineName);
             OnlineIp = PlayerPrefs.GetString("online_ip", "");

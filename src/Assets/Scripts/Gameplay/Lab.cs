@@ -320,9 +320,9 @@ namespace DalriVan
         {
             var h = GameController.I ? GameController.I.hud : null;
             GameState.Decisions["signal"] = off ? "ugasen" : "zadrzan";
-            if (off) GameState.SetFlag("signal_ugasen");
+            if (off) GameState.SetFlag("signal_ugasen"); else GameState.Flags.Remove("signal_ugasen");
             GameState.SetFlag("poglavlje_3");
-            GameState.AddMoney(500, "Laboratorija 7");
+            if (!GameState.Flag("kraj_igre")) GameState.AddMoney(500, "Laboratorija 7");
             GameState.Flags.Add("kraj_igre");
             if (h == null) return;
             var c = h.OpenWindow("kraj", new Vector2(760, 560), "KRAJ POGLAVLJA", true);

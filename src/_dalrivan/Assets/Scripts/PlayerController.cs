@@ -275,7 +275,7 @@ namespace DalriVan
         void Footsteps(float hs)
         {
             if (!cc.isGrounded || hs < 0.5f) { _stepDist = 0f; return; }
-            _stepDist += hs * Time.deltaTime;
+            _stepDist += hs * Time.deltaTime * Powers.PlayerTimeFactor;
             float stride = hs < 3f ? 0.75f : 1.3f;
             if (_stepDist < stride) return;
             _stepDist = 0f;
@@ -341,7 +341,7 @@ namespace DalriVan
             if (_attackCd > 0f || stamina < 5f || dead) return;
             _attackCd = 0.55f * (powers ? powers.AttackCooldownMultiplier : 1f);
             attackCount++;
-            stamina -= 10f;
+            stamina = Mathf.Max(0, stamina - 10f);
             // Face the direction you're swinging
             if (new Vector3(velocity.x, 0, velocity.z).magnitude < 0.3f)
                 transform.rotation = Quaternion.Euler(0, _yaw, 0);

@@ -210,7 +210,7 @@ namespace DalriVan
         // ------- click: set / remove waypoint -------
         public void OnPointerClick(PointerEventData e)
         {
-            if (_dragged) { _dragged = false; return; }
+            if (_dragged) { _dragged = false; if (e.dragging) return; }
             if (_base == Vector2.zero) return;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(_view, e.position, e.pressEventCamera, out var lp);
             Vector2 uv = (lp - _pan) / (_base * _zoom) + new Vector2(0.5f, 0.5f);

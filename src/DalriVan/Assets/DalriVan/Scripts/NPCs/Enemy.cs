@@ -259,7 +259,7 @@ namespace DalriVan
             if (!IsDead)
             {
                 Powers.ExplodeVisual(transform.position + Vector3.up * 0.3f, 4f, true);
-                if (player && Vector3.Distance(player.transform.position, transform.position) < 4.2f)
+                if (player && Vector3.Distance(player.transform.position, ring.transform.position) < 4.2f)
                     player.TakeDamage(damage * 1.6f, transform.position);
             }
             Destroy(ring);

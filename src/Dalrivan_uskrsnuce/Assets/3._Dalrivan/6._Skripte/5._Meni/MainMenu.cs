@@ -427,7 +427,7 @@ namespace DalriVan
         private void StartOnline()
         {
             int latest = GameState.LatestSlot();
-            if (latest > 0) GameState.Apply(GameState.ReadSlot(latest).data);
+            if (latest > 0 && GameState.ReadSlot(latest) is { ok: true } r) GameState.Apply(r.data);
             else GameState.NewGame();
             SceneManager.LoadScene("Igra");
         }
