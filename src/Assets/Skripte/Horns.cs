@@ -86,16 +86,9 @@ namespace DalriVan
                 for (int s = 0; s < seg; s++)
                 {
                     int a = r * (seg + 1) + s, b = a + seg + 1;
-                    if (side > 0)
-                    {
-                        tris.Add(a); tris.Add(a + 1); tris.Add(b);
-                        tris.Add(a + 1); tris.Add(b + 1); tris.Add(b);
-                    }
-                    else
-                    {
-                        tris.Add(a); tris.Add(a + 1); tris.Add(b);
-                        tris.Add(a + 1); tris.Add(b + 1); tris.Add(b);
-                    }
+                    // the ring frame keeps its handedness on both sides, so one winding serves both horns
+                    tris.Add(a); tris.Add(a + 1); tris.Add(b);
+                    tris.Add(a + 1); tris.Add(b + 1); tris.Add(b);
                 }
             var mesh = new Mesh { name = "Rog" };
             mesh.SetVertices(verts);
