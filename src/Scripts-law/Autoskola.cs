@@ -21,27 +21,27 @@ namespace DalriVan
         public static bool Licensed => GameState.Flag("vozacka_B");
         static Hud H => GameController.I ? GameController.I.hud : null;
 
-        public static readonly Q[] Bank = {
-            new Q("Najveća dopuštena brzina u naselju (ako znak ne kaže drugačije) je:", 1, "40 km/h","50 km/h","60 km/h","70 km/h"),
-            new Q("Najveća dopuštena brzina na putu izvan naselja je:", 2, "60 km/h","70 km/h","80 km/h","100 km/h"),
-            new Q("Najveća dopuštena brzina na autoputu je:", 3, "100 km/h","110 km/h","120 km/h","130 km/h"),
-            new Q("Dopuštena koncentracija alkohola u krvi za iskusnog vozača je do:", 1, "0,0 ‰","0,3 ‰","0,8 ‰","1,2 ‰"),
-            new Q("Crveno svjetlo na semaforu znači:", 0, "Stani i čekaj zeleno","Uspori i prođi ako je slobodno","Prođi uz trubljenje","Samo skreni desno"),
-            new Q("Znak STOP obavezuje vozača da:", 2, "uspori na 10 km/h","pogleda lijevo i prođe","se potpuno zaustavi i propusti vozila","upali žmigavac"),
-            new Q("Sigurnosni pojas je obavezan:", 3, "samo vozaču","vozaču i suvozaču","samo van naselja","svim putnicima u vozilu"),
-            new Q("Na raskrsnici bez znakova prednost ima vozilo koje dolazi:", 1, "s lijeve strane","s desne strane","najbrže","iz veće ulice"),
-            new Q("Telefon tokom vožnje smiješ koristiti:", 2, "ako je razgovor kratak","u gradskoj vožnji","samo s handsfree uređajem","kad nema saobraćaja"),
-            new Q("Pješak je stupio na obilježeni pješački prijelaz. Vozač mora:", 0, "propustiti pješaka","pritisnuti sirenu","ubrzati da prođe prvi","prijeći preko znaka"),
-            new Q("Zbog magle ili noći obavezno je:", 1, "dugo svjetlo uvijek","upaljena odgovarajuća svjetla","samo pozicijska svjetla","vožnja bez svjetala"),
-            new Q("Kad ti se vozilo pokvari na putu, prvo:", 2, "izađeš i odeš po pomoć","ostaneš u vozilu","upališ sva četiri žmigavca i postaviš sigurnosni trougao","upališ samo kratka svjetla"),
-            new Q("Najmanja dopuštena dubina šare ljetne gume je:", 1, "0,5 mm","1,6 mm","3 mm","5 mm"),
-            new Q("Vozačku dozvolu B kategorije možeš dobiti najranije sa:", 3, "15 godina","16 godina","17 godina","18 godina"),
-            new Q("Sigurnosni razmak prema vozilu ispred treba biti takav da:", 0, "možeš bezbjedno zaustaviti vozilo","vidiš samo registarsku tablicu","je manji od 5 metara","ne zavisi od brzine"),
-            new Q("Znak „Ustupanje prvenstva prolaza“ (obrnuti trougao) znači da moraš:", 2, "stati uvijek","ubrzati","propustiti vozila na glavnom putu","skrenuti desno"),
+        public static readonly Question[] Bank = {
+            new Question("Najveća dopuštena brzina u naselju (ako znak ne kaže drugačije) je:", 1, "40 km/h","50 km/h","60 km/h","70 km/h"),
+            new Question("Najveća dopuštena brzina na putu izvan naselja je:", 2, "60 km/h","70 km/h","80 km/h","100 km/h"),
+            new Question("Najveća dopuštena brzina na autoputu je:", 3, "100 km/h","110 km/h","120 km/h","130 km/h"),
+            new Question("Dopuštena koncentracija alkohola u krvi za iskusnog vozača je do:", 1, "0,0 ‰","0,3 ‰","0,8 ‰","1,2 ‰"),
+            new Question("Crveno svjetlo na semaforu znači:", 0, "Stani i čekaj zeleno","Uspori i prođi ako je slobodno","Prođi uz trubljenje","Samo skreni desno"),
+            new Question("Znak STOP obavezuje vozača da:", 2, "uspori na 10 km/h","pogleda lijevo i prođe","se potpuno zaustavi i propusti vozila","upali žmigavac"),
+            new Question("Sigurnosni pojas je obavezan:", 3, "samo vozaču","vozaču i suvozaču","samo van naselja","svim putnicima u vozilu"),
+            new Question("Na raskrsnici bez znakova prednost ima vozilo koje dolazi:", 1, "s lijeve strane","s desne strane","najbrže","iz veće ulice"),
+            new Question("Telefon tokom vožnje smiješ koristiti:", 2, "ako je razgovor kratak","u gradskoj vožnji","samo s handsfree uređajem","kad nema saobraćaja"),
+            new Question("Pješak je stupio na obilježeni pješački prijelaz. Vozač mora:", 0, "propustiti pješaka","pritisnuti sirenu","ubrzati da prođe prvi","prijeći preko znaka"),
+            new Question("Zbog magle ili noći obavezno je:", 1, "dugo svjetlo uvijek","upaljena odgovarajuća svjetla","samo pozicijska svjetla","vožnja bez svjetala"),
+            new Question("Kad ti se vozilo pokvari na putu, prvo:", 2, "izađeš i odeš po pomoć","ostaneš u vozilu","upališ sva četiri žmigavca i postaviš sigurnosni trougao","upališ samo kratka svjetla"),
+            new Question("Najmanja dopuštena dubina šare ljetne gume je:", 1, "0,5 mm","1,6 mm","3 mm","5 mm"),
+            new Question("Vozačku dozvolu B kategorije možeš dobiti najranije sa:", 3, "15 godina","16 godina","17 godina","18 godina"),
+            new Question("Sigurnosni razmak prema vozilu ispred treba biti takav da:", 0, "možeš bezbjedno zaustaviti vozilo","vidiš samo registarsku tablicu","je manji od 5 metara","ne zavisi od brzine"),
+            new Question("Znak „Ustupanje prvenstva prolaza“ (obrnuti trougao) znači da moraš:", 2, "stati uvijek","ubrzati","propustiti vozila na glavnom putu","skrenuti desno"),
         };
-        public class Q { public string q; public string[] a; public int ok; public Q(string q,int ok,params string[] a){this.q=q;this.a=a;this.ok=ok;} }
+        public class Question { public string q; public string[] a; public int ok; public Question(string q,int ok,params string[] a){this.q=q;this.a=a;this.ok=ok;} }
 
-        static List<Q> _test; static int _qi, _score; static bool _graded;
+        static List<Question> _test; static int _qi, _score; static bool _graded;
 
         public static void OpenTheory(bool graded)
         {

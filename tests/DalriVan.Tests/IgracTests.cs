@@ -138,9 +138,9 @@ public class IgracTests
         var p = Igra.Nova().player;
         var e = Enemy.All.First(x => x.uid == "strazar_garaza");
         Stavi(p, e.transform.position + e.transform.forward * 3f, e.transform.position);
-        var stanja = new System.Collections.Generic.HashSet<Enemy.S>();
+        var stanja = new System.Collections.Generic.HashSet<Enemy.State>();
         for (int i = 0; i < 90; i++) { Engine.Frame(Igra.Korak); stanja.Add(e.state); }
-        Assert.Contains(Enemy.S.Potjera, stanja);
+        Assert.Contains(Enemy.State.Potjera, stanja);
 
         int xp = GameState.Xp, km = GameState.Money;
         bool hoda = false;
@@ -156,7 +156,7 @@ public class IgracTests
             stanja.Add(e.state);
         }
         Assert.True(e.IsDead);
-        Assert.Contains(Enemy.S.Napad, stanja);
+        Assert.Contains(Enemy.State.Napad, stanja);
         Assert.True(GameState.Health < GameState.MaxHealth);   // i on je udarao
         Assert.Equal(xp + 40, GameState.Xp);
         Assert.True(GameState.Money > km);
@@ -172,7 +172,7 @@ public class IgracTests
         Stavi(p, k.transform.position + k.transform.forward * 1.5f, k.transform.position);
         for (int i = 0; i < 600 && !Engine.ScreenText().Contains("KOMANDANT sprema udar"); i++)
         { GameState.Health = GameState.MaxHealth; Engine.Frame(Igra.Korak); }
-        Assert.Equal(Enemy.S.Napad, k.state);
+        Assert.Equal(Enemy.State.Napad, k.state);
         // igrač izađe iz kruga, a Komandant krene za njim
         var krug = k.transform.position;
         foreach (var e in Enemy.All) e.Stun(3f);

@@ -170,7 +170,7 @@ namespace DalriVan
         {
             var hud = H; if (hud == null) return;
             var p = hud.OpenWindow("prodavnica", new Vector2(640, 600), title.ToUpperInvariant(), true);
-            UiKit.Label(p, $"Novac: {GameState.Money} KM   ·   Inventar: {GameState.InventoryWeight:0.0}/{25:0} kg", 19, Money);
+            UiKit.Label(p, $"Novac: {GameState.Money} KM   ·   Inventar: {GameState.InventoryWeight:0.0}/{GameState.MaxTezina:0} kg", 19, Money);
             foreach (var e in items)
             {
                 if (!ItemDB.Items.TryGetValue(e.item, out var it)) continue;

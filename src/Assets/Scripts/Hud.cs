@@ -475,7 +475,7 @@ namespace DalriVan
 
             if (tab == 0)
             {
-                UiKit.Label(body, $"Težina: {GameState.InventoryWeight:0.0} / {25:0} kg", 16, UiKit.Muted);
+                UiKit.Label(body, $"Težina: {GameState.InventoryWeight:0.0} / {GameState.MaxTezina:0} kg", 16, UiKit.Muted);
                 if (GameState.Inventory.Count == 0)
                     UiKit.Label(body, "Inventar je prazan. Predmeti u svijetu slabo svijetle — priđi i pritisni E.", 18, UiKit.Muted);
                 foreach (var id in GameState.Inventory.Keys.ToList())

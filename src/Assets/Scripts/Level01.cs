@@ -50,13 +50,13 @@ namespace DalriVan
         // --- Tlo ---
         void Ground()
         {
-            b.Box(new Vector3(0, -0.5f, 0), new Vector3(140, 1, 140), "trava", collider: true, mat2: "trava");
-            b.Box(new Vector3(-1, 0.01f, 0), new Vector3(52, 0.04f, 40), "beton", collider: true, mat2: "beton");
-            b.Box(new Vector3(0, 0.02f, -32), new Vector3(7, 0.04f, 26), "asfalt", collider: true, mat2: "beton"); // put do grada
-            b.Box(new Vector3(0, 0.02f, 21), new Vector3(6, 0.04f, 4), "beton", collider: true, mat2: "beton"); // prag kapije
+            b.Box(new Vector3(0, -0.5f, 0), new Vector3(140, 1, 140), "trava", collider: true, surface: "trava");
+            b.Box(new Vector3(-1, 0.01f, 0), new Vector3(52, 0.04f, 40), "beton", collider: true, surface: "beton");
+            b.Box(new Vector3(0, 0.02f, -32), new Vector3(7, 0.04f, 26), "asfalt", collider: true, surface: "beton"); // put do grada
+            b.Box(new Vector3(0, 0.02f, 21), new Vector3(6, 0.04f, 4), "beton", collider: true, surface: "beton"); // prag kapije
             // mrlje
             for (int i = 0; i < 14; i++) b.Box(new Vector3(UnityEngine.Random.Range(-24, 24f), 0.035f, UnityEngine.Random.Range(-18, 18f)),
-                new Vector3(UnityEngine.Random.Range(0.8f, 3f), 0.01f, UnityEngine.Random.Range(0.5f, 2f)), "beton_tamni", mat2: "", rotY: UnityEngine.Random.Range(0f, 180f));
+                new Vector3(UnityEngine.Random.Range(0.8f, 3f), 0.01f, UnityEngine.Random.Range(0.5f, 2f)), "beton_tamni", surface: "", rotY: UnityEngine.Random.Range(0f, 180f));
         }
 
         // [center, width, doorLo, doorHi]
@@ -72,9 +72,9 @@ namespace DalriVan
             // stubovi unutra
             foreach (float x in new[] { -6f, 0f, 6f })
                 foreach (float z in new[] { 27f, 33f })
-                    b.Box(new Vector3(x, 3.5f, z), new Vector3(0.5f, 7f, 0.5f), "beton", collider: true, mat2: "beton");
+                    b.Box(new Vector3(x, 3.5f, z), new Vector3(0.5f, 7f, 0.5f), "beton", collider: true, surface: "beton");
             // ležaj + stvari
-            b.Box(new Vector3(-7, 0.0f + 0.3f, 32), new Vector3(1, 0.25f, 2.1f), "metal_tamni", collider: true, mat2: "beton");
+            b.Box(new Vector3(-7, 0.0f + 0.3f, 32), new Vector3(1, 0.25f, 2.1f), "metal_tamni", collider: true, surface: "beton");
             b.Box(new Vector3(-7, 0.0f + 0.5f, 32), new Vector3(0.9f, 0.15f, 2f), "tkanina");
             b.Box(new Vector3(-7, 0.0f + 0.62f, 32.8f), new Vector3(0.6f, 0.1f, 0.35f), "tkanina");
             Usable.Create(transform, "krevet", new Vector3(-7, 0.5f, 32), "Odmori se (vraća zdravlje)", p =>
@@ -84,7 +84,7 @@ namespace DalriVan
             b.Barrel(new Vector3(10.5f, 0, 31), "rdja");
             b.Barrel(new Vector3(10.2f, 0, 32), "rdja");
             // šalter prema dvorištu (prepreka sa okvirom)
-            b.Box(new Vector3(0, 1.0f, 37.4f), new Vector3(8f, 2.0f, 0.8f), "metal_tamni", collider: true, mat2: "beton");
+            b.Box(new Vector3(0, 1.0f, 37.4f), new Vector3(8f, 2.0f, 0.8f), "metal_tamni", collider: true, surface: "beton");
             // unutrašnje svjetlo pulsira (neispravna instalacija)
             var bulb = b.PointLight(new Vector3(-3, 6f, 30), new Color(0.9f, 0.95f, 1f), 5f, 13f, shadow: true); bulb.gameObject.AddComponent<Flicker>();
             b.PointLight(new Vector3(-7, 1.5f, 33), new Color(1f, 0.6f, 0.3f), 2f, 7f);
@@ -127,7 +127,7 @@ namespace DalriVan
             b.LampPost(new Vector3(-3, 0, -18), 5f);
             // bačve, paleta, drvlje
             foreach (var p in new[] { new Vector3(12, 0, 14), new Vector3(12.7f, 0, 14.4f), new Vector3(-20, 0, 16) }) b.Barrel(p, "rdja");
-            b.Box(new Vector3(18, 1.3f, 15), new Vector3(6, 2.6f, 2.4f), "rdja", collider: true, mat2: "metal"); // kontejner
+            b.Box(new Vector3(18, 1.3f, 15), new Vector3(6, 2.6f, 2.4f), "rdja", collider: true, surface: "metal"); // kontejner
             b.Box(new Vector3(2, 0.08f, -4), new Vector3(1.2f, 0.16f, 1.2f), "drvo", collider: true); // palet
         }
 
@@ -137,9 +137,9 @@ namespace DalriVan
             b.Building(14, -6, 26, 6, 4.5f, "lim",
                 null, new[] { O(9, 1.2f, 0f, 2.2f) },
                 null, new[] { O(6, 4f, 0f, 2.6f) });
-            b.Box(new Vector3(14, 3.55f, 0), new Vector3(0.2f, 1.9f, 4), "rdja", collider: true, mat2: "metal");
-            b.Box(new Vector3(23.5f, 0.45f, 3.5f), new Vector3(2.5f, 0.9f, 1f), "drvo", collider: true, mat2: "beton"); // hrpa
-            b.Box(new Vector3(24.8f, 1.2f, -3), new Vector3(0.6f, 2.4f, 4), "metal_tamni", collider: true, mat2: "beton"); // ormar
+            b.Box(new Vector3(14, 3.55f, 0), new Vector3(0.2f, 1.9f, 4), "rdja", collider: true, surface: "metal");
+            b.Box(new Vector3(23.5f, 0.45f, 3.5f), new Vector3(2.5f, 0.9f, 1f), "drvo", collider: true, surface: "beton"); // hrpa
+            b.Box(new Vector3(24.8f, 1.2f, -3), new Vector3(0.6f, 2.4f, 4), "metal_tamni", collider: true, surface: "beton"); // ormar
             b.Car(new Vector3(19, 0, -2), 90, "auto");
             b.Barrel(new Vector3(25, 0, 5), "rdja");
             var bulb = b.PointLight(new Vector3(21, 4, 1), new Color(0.7f, 0.85f, 1f), 4f, 10f);
@@ -168,18 +168,18 @@ namespace DalriVan
             // regali s kutijama
             void Shelf(float x, float z)
             {
-                b.Box(new Vector3(x, 1.6f, z), new Vector3(7f, 3.2f, 1f), "metal_tamni", collider: true, mat2: "beton");
+                b.Box(new Vector3(x, 1.6f, z), new Vector3(7f, 3.2f, 1f), "metal_tamni", collider: true, surface: "beton");
                 foreach (float j in new[] { -2.5f, 0f, 2.5f })
                     b.Crate(new Vector3(x + j, 3.2f, z), 0.7f);
             }
             Shelf(-19, -21); Shelf(-19, -17);
-            b.Box(new Vector3(-14, 1f, -22.5f), new Vector3(1.4f, 2f, 1.4f), "drvo", collider: true, mat2: "beton");
+            b.Box(new Vector3(-14, 1f, -22.5f), new Vector3(1.4f, 2f, 1.4f), "drvo", collider: true, surface: "beton");
             // pregrada
             b.Wall(new Vector3(-12, 0, -24), 7, 3f, thick: 0.15f, mat: "beton", holes: new[] { O(4.5f, 1.2f, 0f, 2.2f) });
             b.Box(new Vector3(-8.5f, 0.45f, -22.5f), new Vector3(2f, 0.9f, 1f), "drvo", collider: true);
-            b.Box(new Vector3(-7, 1.0f, -19), new Vector3(0.6f, 2f, 1.4f), "metal_tamni", collider: true, mat2: "beton");
+            b.Box(new Vector3(-7, 1.0f, -19), new Vector3(0.6f, 2f, 1.4f), "metal_tamni", collider: true, surface: "beton");
             // generator
-            b.Box(new Vector3(-22.5f, 0.6f, -12), new Vector3(1.4f, 1.2f, 0.9f), "crvena", collider: true, mat2: "beton");
+            b.Box(new Vector3(-22.5f, 0.6f, -12), new Vector3(1.4f, 1.2f, 0.9f), "crvena", collider: true, surface: "beton");
             Usable.Create(transform, "generator", new Vector3(-22f, 0.9f, -12), "Pokreni generator", p =>
             { PowerWarehouse(true); GameState.AddXp(15, "zagonetka"); GameState.Say("Generator radi. Svjetla u skladištu su upaljena."); return true; }, oneTime: true);
             // mrtva svjetla
@@ -213,15 +213,15 @@ namespace DalriVan
             b.Building(-30, -2f, -22, 10f, 5f, "cigla", null, null, new[] { O(6, 1.4f, 0f, 2.2f) });
             b.Cylinder(new Vector3(-28, 9f, 8), 0.7f, 9f, "cigla", true);
             b.Barrel(new Vector3(-24, 0, 1), "rdja");
-            b.Box(new Vector3(-27, 1.2f, 4), new Vector3(3, 2.4f, 2), "rdja", collider: true, mat2: "metal"); // kontejner
+            b.Box(new Vector3(-27, 1.2f, 4), new Vector3(3, 2.4f, 2), "rdja", collider: true, surface: "metal"); // kontejner
             b.PointLight(new Vector3(-26, 2.5f, 4), new Color(1f, 0.4f, 0.2f), 3f, 6f);
         }
 
         // --- Sjeverni put + kapija ---
         void NorthRoad()
         {
-            b.Box(new Vector3(-3.6f, 1.6f, -44), new Vector3(0.4f, 3.2f, 0.4f), "beton", collider: true, mat2: "beton");
-            b.Box(new Vector3(3.6f, 1.6f, -44), new Vector3(0.4f, 3.2f, 0.4f), "beton", collider: true, mat2: "beton");
+            b.Box(new Vector3(-3.6f, 1.6f, -44), new Vector3(0.4f, 3.2f, 0.4f), "beton", collider: true, surface: "beton");
+            b.Box(new Vector3(3.6f, 1.6f, -44), new Vector3(0.4f, 3.2f, 0.4f), "beton", collider: true, surface: "beton");
             var kap = Door.Create(transform, "kapija_grada", new Vector3(0, 0, -44), 6.8f, 2.6f, "kljuc_kapije", false, new Color(0.18f, 0.19f, 0.2f));
             kap.lockedText = "Kapija je zaključana lancem. Mirza ima ključ — ili je otvori moću HAKER (1).";
             Sign("GRAD ↑\nZONA ZATVORENA", new Vector3(0, 3.3f, -43.8f), 0, new Color(0.9f, 0.2f, 0.15f), 0.06f);

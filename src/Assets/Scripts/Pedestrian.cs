@@ -16,8 +16,8 @@ namespace DalriVan
         public Kind kind = Kind.Prolaznik;
         public bool phoneUser, bagCarrier, vip;
         public Vector3 home;
-        enum M { Hodanje, Cekanje, Bijeg, SnimaIgraca, SnimaOpasnost, Ples, Pao, Razgovor }
-        M _m = M.Cekanje;
+        enum Mode { Hodanje, Cekanje, Bijeg, SnimaIgraca, SnimaOpasnost, Ples, Pao, Razgovor }
+        Mode _mode = Mode.Cekanje;
         float _wait, _timer, _noticeCd, _bubbleT, _lodT, _film, _dance;
         Vector3 _filmTarget, _tripodPos;
         Transform _hand, _lhand, _headBone, _phone, _stick, _bag, _tripod;
@@ -26,11 +26,11 @@ namespace DalriVan
         bool _visible = true;
 
         public static readonly List<Pedestrian> All = new List<Pedestrian>();
-        public bool Dancing => _m == M.Ples;
-        public bool FilmingPlayer => _m == M.SnimaIgraca;
+        public bool Dancing => _mode == Mode.Ples;
+        public bool FilmingPlayer => _mode == Mode.SnimaIgraca;
         /// <summary>Da li je oboren automobilom.</summary>
-        public bool KnockedDown => _m == M.Pao;
-        public bool Fleeing => _m == M.Bijeg;
+        public bool KnockedDown => _mode == Mode.Pao;
+        public bool Fleeing => _mode == Mode.Bijeg;
         public string Who => kind != Kind.Prolaznik ? handle : (male ? "Prolaznik" : "Prolaznica");
 
         static float _bangTime = -99f;
@@ -212,11 +212,11 @@ namespace DalriVan
             Vector3 head = _headBone ? _headBone.position + up * 0.07f : transform.position + up * 1.55f;
             if (_phone)
             {
-                bool show = _m != M.Ples && _m != M.Pao;
+                bool show = _mode != Mode.Ples && _mode != Mode.Pao;
                 _phone.gameObject.SetActive(show);
                 if (show)
                 {
-                    bool filming = _m == M.SnimaIgraca || _m == M.SnimaOpasnost;
+                    bool filming = _mode == Mode.SnimaIgraca || _mode == Mode.SnimaOpasnost;
                     if (kind == Kind.Jutjuber && !filming)
                     {
                         // Selfie snima NJEGA: štap ispružen gore-naprijed, telefon na vrhu
@@ -234,7 +234,7 @@ namespace DalriVan
             }
             if (_bag)
             {
-                _bag.gameObject.SetActive(_m != M.Pao);
+                _bag.gameObject.SetActive(_mode != Mode.Pao);
                 _bag.position = (_lhand ? _lhand.position : transform.position + up * 0.85f - transform.right * 0.3f) + up * 0.02f;
                 _bag.rotation = Quaternion.Euler(0, transform.eulerAngles.y + 90f, 0);
             }
@@ -285,13 +285,13 @@ namespace DalriVan
             float filmGoal = 0f, danceGoal = 0f;
 
             // Oboren: leži neko vrijeme, pa ustane i nastavi.
-            if (_m == M.Pao)
+            if (_mode == Mode.Pao)
             {
                 _timer -= dt;
                 if (_timer <= 0f)
                 {
                     anim.SetDead(false);
-                    _m = M.Cekanje; _wait = 1f;
+                    _mode = Mode.Cekanje; _wait = 1f;
                     Say("Uh… sve me boli.", 2.5f);
                 }
                 Finish(dt, 0f, 0f);
@@ -307,7 +307,7 @@ namespace DalriVan
                 float carSpeed = Mathf.Abs(w.Speed);
                 if (carSpeed > 5f && dir.magnitude < 2.1f)
                 {
-                    _m = M.Pao; _timer = 4f;
+                    _mode = Mode.Pao; _timer = 4f;
                     anim.SetDead(true);
                     Stop();
                     Law.Report(carSpeed > 12f ? "Udario si pješaka velikom brzinom" : "Udario si pješaka", 45f, transform.position);
@@ -324,7 +324,7 @@ namespace DalriVan
                     Vector3 to = Vector3.Cross(Vector3.up, w.transform.forward).normalized;
                     if (Vector3.Dot(to, dir) < 0) to = -to;
                     if (NavMesh.SamplePosition(transform.position + to * 4f, out NavMeshHit inh, 3f, -1)) MoveTo(inh.position, 4.5f);
-                    _m = M.Bijeg;
+                    _mode = Mode.Bijeg;
                     _timer = 1.5f;
                     if (_tripod) _tripod.gameObject.SetActive(false);
                     Shout(Fear[Random.Range(0, Fear.Length)]);
@@ -340,7 +340,7 @@ namespace DalriVan
             { danger = true; from = _bangPos; }
             if (!danger) foreach (var e in Enemy.All)
             {
-                if (e && !e.IsDead && (e.state == Enemy.S.Napad || e.state == Enemy.S.Potjera)
+                if (e && !e.IsDead && (e.state == Enemy.State.Napad || e.state == Enemy.State.Potjera)
                     && Vector3.Distance(e.transform.position, transform.position) < 14f)
                 { danger = true; from = e.transform.position; break; }
             }
@@ -352,7 +352,7 @@ namespace DalriVan
                 // Influenceri izdaleka snimaju opasnost (viral!).
                 if (kind != Kind.Prolaznik && de > 7f)
                 {
-                    _m = M.SnimaOpasnost;
+                    _mode = Mode.SnimaOpasnost;
                     Stop();
                     FaceTowards(from, 8f);
                     _filmTarget = from + Vector3.up;
@@ -361,7 +361,7 @@ namespace DalriVan
                 }
                 else
                 {
-                    _m = M.Bijeg; _timer = 0f;
+                    _mode = Mode.Bijeg; _timer = 0f;
                     Vector3 away = transform.position - from; away.y = 0;
                     if (away.sqrMagnitude < 0.01f) away = transform.forward;
                     if (NavMesh.SamplePosition(transform.position + away.normalized * 9f, out NavMeshHit hit, 5f, -1)) MoveTo(hit.position, 4.3f);
@@ -371,25 +371,25 @@ namespace DalriVan
                 return;
             }
 
-            if (_m == M.Bijeg && (_timer -= dt) > 0f) { Finish(dt, 0, 0); return; }   // sklanja se od auta
-            if (_m == M.Bijeg || _m == M.SnimaOpasnost) { _m = M.Cekanje; _wait = Random.Range(1f, 3f); }
+            if (_mode == Mode.Bijeg && (_timer -= dt) > 0f) { Finish(dt, 0, 0); return; }   // sklanja se od auta
+            if (_mode == Mode.Bijeg || _mode == Mode.SnimaOpasnost) { _mode = Mode.Cekanje; _wait = Random.Range(1f, 3f); }
 
             // Influenceri izvlače telefon čim ugledaju igrača.
             if (player && kind != Kind.Prolaznik &&
                 !Powers.Invisible && !player.driving && dist < 9f && _noticeCd <= 0f &&
-                _m != M.Ples && _m != M.Razgovor)
+                _mode != Mode.Ples && _mode != Mode.Razgovor)
             {
                 _noticeCd = 45f;
-                _m = M.SnimaIgraca;
+                _mode = Mode.SnimaIgraca;
                 _timer = 5f;
                 Shout(kind == Kind.Jutjuber ? "Jao, pa to je ANONS! Snimam!" :
                                "OMG, ANONS! Ovo ide na moj profil!");
             }
 
-            switch (_m)
+            switch (_mode)
             {
-                case M.SnimaIgraca:
-                case M.Razgovor:
+                case Mode.SnimaIgraca:
+                case Mode.Razgovor:
                     // Zaustavi se i okreće telefon ka igraču.
                     Stop();
                     if (player)
@@ -400,27 +400,27 @@ namespace DalriVan
                             ? player.transform.position + Vector3.up * 1.4f
                             : playerPos + Vector3.up;
                     }
-                    filmGoal = (_m == M.SnimaIgraca || kind != Kind.Prolaznik) ? 1f : (phoneUser ? 0.45f : 0f);
+                    filmGoal = (_mode == Mode.SnimaIgraca || kind != Kind.Prolaznik) ? 1f : (phoneUser ? 0.45f : 0f);
                     _timer -= dt;
-                    if (_timer <= 0) { _m = M.Cekanje; _wait = 1f; }
+                    if (_timer <= 0) { _mode = Mode.Cekanje; _wait = 1f; }
                     break;
-                case M.Ples:
+                case Mode.Ples:
                     Stop();
                     FaceTowards(_tripodPos, 6f);
                     danceGoal = 1f;
                     _timer -= dt;
                     if (_timer <= 0)
                     {
-                        _m = M.Cekanje; _wait = 1.5f;
+                        _mode = Mode.Cekanje; _wait = 1.5f;
                         if (_tripod) _tripod.gameObject.SetActive(false);
                         Say("Hvala što gledate! ♥", 2.5f);
                     }
                     break;
-                case M.Hodanje:
+                case Mode.Hodanje:
                     filmGoal = kind == Kind.Jutjuber ? 1f : (phoneUser ? 0.45f : 0f);
                     if (!agent.pathPending && (!agent.hasPath || agent.remainingDistance < 0.6f))
                     {
-                        _m = M.Cekanje; _wait = Random.Range(1f, 5f);
+                        _mode = Mode.Cekanje; _wait = Random.Range(1f, 5f);
                         if (kind == Kind.Tiktoker && Random.value < 0.5f) StartDance(9f);
                         else if (kind == Kind.Jutjuber && Random.value < 0.4f) Say(InfluencerFilm2());
                     }
@@ -436,7 +436,7 @@ namespace DalriVan
                         // samo tačke približno na visini kuće
                         if (NavMesh.SamplePosition(home + new Vector3(Random.Range(-r, r), 0f, Random.Range(-r, r)),
                             out NavMeshHit hit, 3f, -1) && hit.position.y < home.y + 0.8f && hit.position.y > home.y - 6f)
-                        { MoveTo(hit.position, vip ? 0.95f : Random.Range(1.05f, 1.45f)); _m = M.Hodanje; }
+                        { MoveTo(hit.position, vip ? 0.95f : Random.Range(1.05f, 1.45f)); _mode = Mode.Hodanje; }
                         else _wait = 0.5f;
                     }
                     break;
@@ -457,7 +457,7 @@ namespace DalriVan
         static string InfluencerFilm2() => VlogStuff[Random.Range(0, VlogStuff.Length)];
 
         /// <summary>Kratko stoji na mjestu.</summary>
-        public void Hold(float t) { _m = M.Cekanje; _wait = t; Stop(); }
+        public void Hold(float t) { _mode = Mode.Cekanje; _wait = t; Stop(); }
 
         /// <summary>TikToker postavi stativ i zapleše svoj trend.</summary>
         public void StartDance(float time)
@@ -468,7 +468,7 @@ namespace DalriVan
             _tripod.position = _tripodPos;
             _tripod.rotation = Quaternion.LookRotation(new Vector3(transform.position.x - _tripodPos.x, 0f, transform.position.z - _tripodPos.z));
             _tripod.gameObject.SetActive(true);
-            _m = M.Ples;
+            _mode = Mode.Ples;
             _timer = time;
             Say(new[] { "Novi trend! 3, 2, 1…", "Ovaj ples je sad hit!", "Snimam, ne gledaj u kameru!" }[Random.Range(0, 3)]);
         }
@@ -489,8 +489,8 @@ namespace DalriVan
 
         public void Talk(PlayerController p)
         {
-            if (_m == M.Pao) return;
-            _m = M.Razgovor; _timer = 4f;
+            if (_mode == Mode.Pao) return;
+            _mode = Mode.Razgovor; _timer = 4f;
             if (vip)
             {
                 // nagrada samo za prvi selfie

@@ -346,7 +346,7 @@ namespace DalriVan
             if (invisActive) { EndInvisible("Nevidljivost isključena."); return; }
             if (!Spend("nevidljivost")) return;
             invisActive = true;
-            _invisT = 8f;
+            _invisT = InvisDuration;
             foreach (var e in Enemy.All) if (e && !e.IsDead) e.LoseTarget();
             SetGhost(true);
             GameState.Say("NEVIDLJIVOST: stražari te ne vide 8 s. Napad će te otkriti.");

@@ -871,14 +871,14 @@ namespace DalriVan
             }
 
             bool mobile = Settings.IsMobile;
-            int people = t.kind == 2 ? (mobile ? 5 : 12) : t.kind == 1 ? (mobile ? 3 : 6) : (mobile ? 2 : 3);
-            int animals = t.kind == 2 ? 3 : 2;
+            int people = t.kind == TownKind.Grad ? (mobile ? 5 : 12) : t.kind == TownKind.Varos ? (mobile ? 3 : 6) : (mobile ? 2 : 3);
+            int animals = t.kind == TownKind.Grad ? 3 : 2;
 
             for (int i = 0; i < people; i++)
             {
                 var p = Spot(t.R * 0.6f);
                 if (p == null) continue;
-                var kind = i == 0 && t.kind == 2 ? Pedestrian.Kind.Prodavac : i == 1 && t.kind == 2 ? Pedestrian.Kind.Prodavacica : Pedestrian.Kind.Civil;
+                var kind = i == 0 && t.kind == TownKind.Grad ? Pedestrian.Kind.Prodavac : i == 1 && t.kind == TownKind.Grad ? Pedestrian.Kind.Prodavacica : Pedestrian.Kind.Civil;
                 Pedestrian.Create(lt.root.transform, p.Value, kind);
             }
 
@@ -908,7 +908,7 @@ namespace DalriVan
                 else Animal.Spawn(lt.root.transform, Animal.Kind.Pas, p.Value, dogNames[(t.id + i) % dogNames.Length]);
             }
 
-            if (t.kind == 2) // Golubovi na trgu
+            if (t.kind == TownKind.Grad) // Golubovi na trgu
             {
                 var p = Spot(t.R * .3f);
                 if (p != null)

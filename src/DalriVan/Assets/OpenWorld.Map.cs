@@ -117,7 +117,7 @@ namespace DalriVan
                 for (int i = 0; i < size; i++)
                 {
                     float x = r.xMax - (i + 0.5f) * mpp, z = r.yMax - (j + 0.5f) * mpp;
-                    hgt[j * size + i] = HubDist(x, z) <= 0f ? 0f : Natural2(x, z);
+                    hgt[j * size + i] = HubDist(x, z) <= 0f ? 0f : NaturalTowns(x, z);
                 }
 
             for (int j = 0; j < size; j++)

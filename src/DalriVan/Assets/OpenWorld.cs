@@ -104,7 +104,7 @@ namespace DalriVan
         }
 
         /// Prirodni teren + ravna zaravan u naseljima.
-        public float Natural2(float x, float z)
+        public float NaturalTowns(float x, float z)
         {
             float hub = HubDist(x, z);
             if (hub <= 0f) return -0.08f;
@@ -149,7 +149,7 @@ namespace DalriVan
         /// Teren plus blaga rampa prema putu da nema stepenica.
         public float Height(float x, float z, out float roadEdge)
         {
-            float h = Natural2(x, z);
+            float h = NaturalTowns(x, z);
             RoadAt(x, z, out roadEdge, out float rh, out bool bridge, out _);
             if (!bridge && HubDist(x, z) > 0f)
             {
@@ -230,8 +230,8 @@ namespace DalriVan
                         slope = Mathf.Max(slope, Mathf.Abs(NaturalHub(x + ox, z + oz) - size));
                     if (slope > 20f) continue;
                     float roll = WNoise.Rand(gx, gz, 3);
-                    int kind = roll < 0.22f && size < 90f ? 2 : roll < 0.55f ? 1 : 0;
-                    cand.Add(new Town(){ kind = kind, c = new Vector2(x, z), R = kind == 2 ? 230f : kind == 1 ? 140f : 80f, baseH = Mathf.Max(size, 0.5f) });
+                    int kind = roll < 0.22f && size < 90f ? TownKind.Grad : roll < 0.55f ? TownKind.Varos : TownKind.Selo;
+                    cand.Add(new Town(){ kind = kind, c = new Vector2(x, z), R = kind == TownKind.Grad ? 230f : kind == TownKind.Varos ? 140f : 80f, baseH = Mathf.Max(size, 0.5f) });
                 }
 
             foreach (var t in cand.OrderByDescending(t => t.kind).ThenBy(t => t.c.sqrMagnitude))
@@ -241,7 +241,7 @@ namespace DalriVan
             foreach (var t in Towns.OrderBy(t => t.c.sqrMagnitude))
             {
                 t.id = Towns.IndexOf(t);
-                if (t.kind == 2 && cities < CityNames.Length) t.name = CityNames[cities++];
+                if (t.kind == TownKind.Grad && cities < CityNames.Length) t.name = CityNames[cities++];
                 else
                 {
                     t.name = SmallNames[small % SmallNames.Length] + (small >= SmallNames.Length ? " II" : "");
@@ -372,7 +372,7 @@ namespace DalriVan
             bool[] br = new bool[M], lockedZ = new bool[M];
             for (int i = 0; i < M; i++)
             {
-                float h = Natural2(km[i].x, km[i].y);
+                float h = NaturalTowns(km[i].x, km[i].y);
                 br[i] = h < -1.7f;
                 rh[i] = br[i] ? 0.5f : h;
                 if (_townIdx.TryGetValue(Key(CI(km[i].x), CI(km[i].y)), out var list))
@@ -407,7 +407,7 @@ namespace DalriVan
             for (int i = 0; i < M; i++)
             {
                 r.pts.Add(new Vector3(km[i].x, rh[i], km[i].y));
-                r.bridge.Add(br[i] && rh[i] > Natural2(km[i].x, km[i].y) + 0.5f);
+                r.bridge.Add(br[i] && rh[i] > NaturalTowns(km[i].x, km[i].y) + 0.5f);
                 if (i > 0) r.length += Vector2.Distance(km[i], km[i - 1]);
             }
             return r;
@@ -418,9 +418,9 @@ namespace DalriVan
         {
             foreach (var t in Towns)
             {
-                if (t.kind == 0) continue;
+                if (t.kind == TownKind.Selo) continue;
                 float R = t.R * 0.86f;
-                if (t.kind == 2)
+                if (t.kind == TownKind.Grad)
                 {
                     for (int i = -3; i <= 3; i++)
                     {
@@ -482,7 +482,7 @@ namespace DalriVan
         bool LotFree(Vector2 c, float clearance)
         {
             RoadAt(c.x, c.y, out float d, out _, out _, out _);
-            return d > clearance && Natural2(c.x, c.y) > -1f;
+            return d > clearance && NaturalTowns(c.x, c.y) > -1f;
         }
 
         void GenProps(Town t)
@@ -491,7 +491,7 @@ namespace DalriVan
             float Rf(float a, float b) { return a + (float)rnd.NextDouble() * (b - a); }
 
             // --- Zgrade ---
-            if (t.kind == 2)
+            if (t.kind == TownKind.Grad)
             {
                 // 6x6 blokova od 70 m, po četiri zgrade u bloku
                 float R = t.R * 0.8f;
@@ -512,7 +512,7 @@ namespace DalriVan
                             }
                     }
             }
-            else if (t.kind == 1) // Varoš — niz zgrada uz ulicu
+            else if (t.kind == TownKind.Varos) // Varoš — niz zgrada uz ulicu
             {
                 float R = t.R * 0.8f;
                 foreach (var dir in new[] { new Vector2(1, 0), new Vector2(0, 1) })
@@ -568,13 +568,13 @@ namespace DalriVan
                     var perp = new Vector3(dir.z, 0, -dir.x);
                     float yaw = Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg;
 
-                    if (t.kind > 0 && rnd.NextDouble() < 0.9)
+                    if (t.kind > TownKind.Selo && rnd.NextDouble() < 0.9)
                         t.props.Add(new Prop { type = 3, p = mid + perp * (road.width * 0.5f + 1.2f), rot = yaw + 90f, style = (cars++ % 3 == 0) ? 1 : 0 });
 
-                    double chance = t.kind == 2 ? 0.5 : t.kind == 1 ? 0.3 : 0.18;
+                    double chance = t.kind == TownKind.Grad ? 0.5 : t.kind == TownKind.Varos ? 0.3 : 0.18;
                     if (rnd.NextDouble() < chance)
                     {
-                        int max = t.kind == 2 ? 14 : t.kind == 1 ? 6 : 2;
+                        int max = t.kind == TownKind.Grad ? 14 : t.kind == TownKind.Varos ? 6 : 2;
                         if (shops >= max) continue;
                         var p = Vector3.Lerp(a, b, (float)rnd.NextDouble()) - perp * (road.width * 0.5f - 1.3f);
                         t.props.Add(new Prop { type = 2, p = p, rot = yaw + (rnd.NextDouble() < 0.5 ? 180f : 0f), index = shops++ });
@@ -635,8 +635,8 @@ namespace DalriVan
 
                 PlaceKind k = t.kind switch
                 {
-                    2 => n switch { 0 => PlaceKind.Hotel, 1 => PlaceKind.Prodavnica, 2 => PlaceKind.Agencija, 3 => PlaceKind.Policija, 4 => PlaceKind.Kladionica, 5 => PlaceKind.Kafana, 6 => PlaceKind.AutoSalon, 7 => PlaceKind.Autoskola, 8 => PlaceKind.Prodavnica, 9 => PlaceKind.Kafana, _ => PlaceKind.Zgrada },
-                    1 => n switch { 0 => PlaceKind.Prodavnica, 1 => PlaceKind.Kafana, 2 => PlaceKind.Kladionica, 3 => PlaceKind.Agencija, 4 => PlaceKind.AutoSalon, _ => PlaceKind.Zgrada },
+                    TownKind.Grad => n switch { 0 => PlaceKind.Hotel, 1 => PlaceKind.Prodavnica, 2 => PlaceKind.Agencija, 3 => PlaceKind.Policija, 4 => PlaceKind.Kladionica, 5 => PlaceKind.Kafana, 6 => PlaceKind.AutoSalon, 7 => PlaceKind.Autoskola, 8 => PlaceKind.Prodavnica, 9 => PlaceKind.Kafana, _ => PlaceKind.Zgrada },
+                    TownKind.Varos => n switch { 0 => PlaceKind.Prodavnica, 1 => PlaceKind.Kafana, 2 => PlaceKind.Kladionica, 3 => PlaceKind.Agencija, 4 => PlaceKind.AutoSalon, _ => PlaceKind.Zgrada },
                     _ => n switch { 0 => PlaceKind.Prodavnica, 1 => PlaceKind.Kafana, 2 => PlaceKind.Kladionica, _ => PlaceKind.Zgrada },
                 };
                 pr.door = (int)k; pr.doorPos = pos; pr.doorYaw = yaw;
@@ -680,7 +680,7 @@ namespace DalriVan
             if (t != null) return t.name;
             float h = Natural(p.x, p.z);
             if (Mathf.Sqrt(p.x * p.x + p.z * p.z) > 10500 || h < -20) return "Otvoreno more";
-            if (Natural2(p.x, p.z) < -2f) return "Jezero";
+            if (NaturalTowns(p.x, p.z) < -2f) return "Jezero";
             if (h > 200) return "Planine";
             if (Scorch(p.x, p.z) > 0.5f) return "Spaljena ravnica";
             if (Forest(p.x, p.z) > 0.5f) return "Šuma";
@@ -696,7 +696,7 @@ namespace DalriVan
             public Vector2 c;
             public float R;
             public float baseH;
-            public string KindName => kind == 2 ? "Grad" : kind == 1 ? "Varoš" : "Selo";
+            public string KindName => kind == TownKind.Grad ? "Grad" : kind == TownKind.Varos ? "Varoš" : "Selo";
             public readonly List<Prop> props = new List<Prop>();
         }
 

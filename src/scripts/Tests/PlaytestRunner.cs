@@ -144,7 +144,7 @@ namespace DalriVan
 
         // ------------------------- OTVORENI SVIJET ---------------------------
 
-        static OpenWorld.Town Grad(int kind, int nth = 0)
+        static OpenWorld.Town Naselje(int kind, int nth = 0)
         {
             var ow = OpenWorld.I;
             if (ow == null) return null;
@@ -154,7 +154,7 @@ namespace DalriVan
         /// <summary>Grad iz svijeta, s visine.</summary>
         public static void PogledSvijetGrad()
         {
-            var t = Grad((int)TownKind.Grad);
+            var t = Naselje(TownKind.Grad);
             if (t == null) return;
             var c = new Vector3(t.c.x, t.baseH, t.c.y);
             var pos = c + new Vector3(170, 75, 140);
@@ -164,7 +164,7 @@ namespace DalriVan
         /// <summary>Gradska ulica iz svijeta.</summary>
         public static void PogledSvijetUlica()
         {
-            var t = Grad((int)TownKind.Grad);
+            var t = Naselje(TownKind.Grad);
             if (t == null) return;
             // gleda u ulicu prizemno
             var kuca = new Vector3(t.c.x + 35f, t.baseH, t.c.y + 3f);
@@ -174,7 +174,7 @@ namespace DalriVan
         /// <summary>Seosko naselje iz svijeta.</summary>
         public static void PogledSelo()
         {
-            var t = Grad((int)TownKind.Selo);
+            var t = Naselje(TownKind.Selo);
             if (t == null) return;
             var c = new Vector3(t.c.x, t.baseH, t.c.y);
             Foto(c + Vector3.up * 2f, c + new Vector3(60, 22, 45), 3f);
@@ -261,7 +261,7 @@ namespace DalriVan
             {
                 float pH, hh;
                 pH = ow.Height(x, pos.z, out hh);
-                sb.AppendLine($"x={x:0} nat={OpenWorld.Natural(x, pos.z):0.0} nat2={ow.Natural2(x, pos.z):0.0} h={pH:0.0} put={hh:0.0}");
+                sb.AppendLine($"x={x:0} nat={OpenWorld.Natural(x, pos.z):0.0} nat2={ow.NaturalTowns(x, pos.z):0.0} h={pH:0.0} put={hh:0.0}");
             }
             File.WriteAllText(Path.Combine(Application.dataPath, "..", "DevPilot", "dijagnoza2.txt"), sb.ToString());
         }
@@ -405,13 +405,13 @@ namespace DalriVan
             if (guard)
             {
                 int tries = 0;
-                while (tries < 3 && guard.state == Enemy.S.Patrola)
+                while (tries < 3 && guard.state == Enemy.State.Patrola)
                 {
                     yield return Teleport(guard.transform.position + guard.transform.forward * 3f);
                     yield return Seconds(1.5f);
                     tries++;
                 }
-                Check("Neprijatelj primjećuje igrača", guard.state != Enemy.S.Patrola, guard.state.ToString());
+                Check("Neprijatelj primjećuje igrača", guard.state != Enemy.State.Patrola, guard.state.ToString());
 
                 int hits = 0;
                 while (guard != null && !guard.IsDead && hits < 12)
@@ -446,7 +446,7 @@ namespace DalriVan
             p.powers.energy = 100; p.powers.cooldown.Clear();
             p.powers.Hack();
             yield return Seconds(0.3f);
-            Check("HAKER ometa stražara", e2.state != Enemy.S.Napad && e2.anim != null, "");
+            Check("HAKER ometa stražara", e2.state != Enemy.State.Napad && e2.anim != null, "");
 
             // ===== Vatra: gorenje =====
             {
@@ -503,7 +503,7 @@ namespace DalriVan
             e3.uid = "test_nevid";
             e3.Configure("Stražar");
             yield return Seconds(1.5f);
-            Check("Stražar ne vidi nevidljivog Amara", e3.state == Enemy.S.Patrola || e3.state == Enemy.S.Povratak, e3.state.ToString());
+            Check("Stražar ne vidi nevidljivog Amara", e3.state == Enemy.State.Patrola || e3.state == Enemy.State.Povratak, e3.state.ToString());
             // napad diže Amara iz nevidljivosti
             p.Attack();
             Check("Napad prekida nevidljivost", !pw.invisActive, "");
@@ -1023,7 +1023,7 @@ namespace DalriVan
                 GameState.Health = GameState.MaxHealth;
                 var d1 = hunters.Count > 0 ? hunters.Where(h => h).Select(h => Vector3.Distance(h.transform.position, p.transform.position)).DefaultIfEmpty(0).Min() : 0f;
                 Check("Plaćenici: kreću prema igraču",
-                    hunters.Any(h => h && (h.state == Enemy.S.Potjera || h.state == Enemy.S.Napad)) && d1 <= d0 + 30f,
+                    hunters.Any(h => h && (h.state == Enemy.State.Potjera || h.state == Enemy.State.Napad)) && d1 <= d0 + 30f,
                     d0.ToString("0") + " → " + d1.ToString("0") + " m");
                 foreach (var h in hunters) if (h) h.TakeDamage(9999, p.transform.position);
                 yield return Seconds(0.5f);
@@ -1106,7 +1106,7 @@ namespace DalriVan
 
                     // Brzo putovanje
                     GameState.Discover(far.name);
-                    foreach (var e in Enemy.All) if (e && !e.IsDead) { e.Stun(30f); e.state = Enemy.S.Patrola; }
+                    foreach (var e in Enemy.All) if (e && !e.IsDead) { e.Stun(30f); e.state = Enemy.State.Patrola; }
                     bool travelled = ow.FastTravel(ow.TownTravelPoint(far), far.name);
                     yield return Seconds(3f);
                     var pos = p.transform.position;
@@ -1190,7 +1190,7 @@ namespace DalriVan
             if (market)
             {
                 // umiri neprijatelje prije ulaska
-                foreach (var e in Enemy.All) if (e && !e.IsDead) { e.Stun(30f); e.state = Enemy.S.Patrola; }
+                foreach (var e in Enemy.All) if (e && !e.IsDead) { e.Stun(30f); e.state = Enemy.State.Patrola; }
                 yield return Teleport(market.transform.position + market.transform.forward * 1.2f + Vector3.up * 0.1f);
                 var dvToIn = p.transform.position;
                 market.Interact(p);

@@ -12,7 +12,7 @@ namespace DalriVan
         void Start()
         {
             Setup("Lejla", "Lejla", new Color(1, .85f, .95f), "Amar");
-            gameObject.AddComponent<GenericTalk>().npc = this;
+            gameObject.AddComponent<LejlaTalk>().npc = this;
             agent.enabled = false;
             if (GameState.Flag("lejla_spasena"))
                 transform.position = new Vector3(-7, .05f, 9);
@@ -53,7 +53,7 @@ namespace DalriVan
         }
     }
 
-    public class GenericTalk : Interactable
+    public class LejlaTalk : Interactable
     {
         public NpcLejla npc;
         public override bool CanInteract => npc != null && !npc.talking;

@@ -100,8 +100,8 @@ namespace DalriVan
                           float[][] south = null, float[][] north = null, bool endWalls = true)
         {
             float cx = (x0 + x1) / 2f, cz = (z0 + z1) / 2f;
-            b.Box(new Vector3(cx, -0.1f, cz), new Vector3(x1 - x0 + 0.6f, 0.2f, z1 - z0 + 0.6f), "beton_tamni", true, mat2: "beton"); // pod
-            b.Box(new Vector3(cx, h + 0.1f, cz), new Vector3(x1 - x0 + 0.6f, 0.2f, z1 - z0 + 0.6f), "beton", true, mat2: "beton"); // plafon
+            b.Box(new Vector3(cx, -0.1f, cz), new Vector3(x1 - x0 + 0.6f, 0.2f, z1 - z0 + 0.6f), "beton_tamni", true, surface: "beton"); // pod
+            b.Box(new Vector3(cx, h + 0.1f, cz), new Vector3(x1 - x0 + 0.6f, 0.2f, z1 - z0 + 0.6f), "beton", true, surface: "beton"); // plafon
             if (endWalls)
             {
                 b.Wall(new Vector3(x0, 0f, z0), x1 - x0, h, horiz: true, mat, south); // južni zid
@@ -114,16 +114,16 @@ namespace DalriVan
         // mala neonska lampa koja osvjetljuje prostoriju
         static void Lamp(Builder b, Vector3 pos, Color c, float intensity, float range)
         {
-            b.Box(pos + Vector3.up * 0.15f, new Vector3(1.2f, 0.06f, 0.4f), "svjetlo", false, mat2: "beton");
+            b.Box(pos + Vector3.up * 0.15f, new Vector3(1.2f, 0.06f, 0.4f), "svjetlo", false, surface: "beton");
             b.PointLight(pos, c, intensity, range);
         }
 
         // server-ormar uz zid
         static void Rack(Builder b, Vector3 pos, bool faceEast)
         {
-            b.Box(pos + Vector3.up * 1.2f, new Vector3(faceEast ? 0.9f : 1f, 2.4f, faceEast ? 1f : 0.9f), "metal_tamni", true, mat2: "beton");
+            b.Box(pos + Vector3.up * 1.2f, new Vector3(faceEast ? 0.9f : 1f, 2.4f, faceEast ? 1f : 0.9f), "metal_tamni", true, surface: "beton");
             var led = b.Box(pos + Vector3.up * 1.6f + (faceEast ? Vector3.right : Vector3.left) * 0.47f,
-                new Vector3(0.04f, 0.5f, 0.5f), "svjetlo", false, mat2: "beton");
+                new Vector3(0.04f, 0.5f, 0.5f), "svjetlo", false, surface: "beton");
             led.GetComponent<MeshRenderer>().sharedMaterial = Mats.Solid(new Color(0.1f, 0.7f, 1f), 0.2f, 0f, emissive: true);
         }
 
@@ -165,8 +165,8 @@ namespace DalriVan
             Sign(R, "KOMORA SUBJEKTA · NIVO 2", new Vector3(0f, 2.7f, 42.4f), new Color(1f, 0.45f, 0.4f), 0.07f);
 
             // stolovi u holu i izlaz u grad
-            b.Box(new Vector3(-6f, 0.45f, 6f), new Vector3(1.4f, 0.9f, 3f), "drvo", true, mat2: "beton");
-            b.Box(new Vector3(6f, 0.45f, 3f), new Vector3(2.4f, 0.9f, 1f), "drvo", true, mat2: "beton");
+            b.Box(new Vector3(-6f, 0.45f, 6f), new Vector3(1.4f, 0.9f, 3f), "drvo", true, surface: "beton");
+            b.Box(new Vector3(6f, 0.45f, 3f), new Vector3(2.4f, 0.9f, 1f), "drvo", true, surface: "beton");
             Usable.Create(R, "lab_izlaz", new Vector3(0f, 1f, 0.9f), "Popni se u grad",
                 (PlayerController p) => { Exit(p); return false; }, false);
 
@@ -183,9 +183,9 @@ namespace DalriVan
                 Rack(b, new Vector3(9f, 0f, 25f + i * 3.4f), false);   // desni red
             }
             // stol kartice i stolovi u serverskoj
-            b.Box(new Vector3(7.2f, 0.45f, 38f), new Vector3(2f, 0.9f, 1.2f), "drvo", true, mat2: "beton");
-            b.Box(new Vector3(-3f, 0.45f, 33f), new Vector3(3f, 0.9f, 1.2f), "drvo", true, mat2: "beton");
-            b.Box(new Vector3(-3f, 0.45f, 27f), new Vector3(3f, 0.9f, 1.2f), "drvo", true, mat2: "beton");
+            b.Box(new Vector3(7.2f, 0.45f, 38f), new Vector3(2f, 0.9f, 1.2f), "drvo", true, surface: "beton");
+            b.Box(new Vector3(-3f, 0.45f, 33f), new Vector3(3f, 0.9f, 1.2f), "drvo", true, surface: "beton");
+            b.Box(new Vector3(-3f, 0.45f, 27f), new Vector3(3f, 0.9f, 1.2f), "drvo", true, surface: "beton");
 
             // KARTICA NIVO 2 je na stolu uz desni zid
             Pickup.Create(R, "kartica_lab", "lab_kartica_p", CardPos, 1);
@@ -215,8 +215,8 @@ namespace DalriVan
             b.PointLight(new Vector3(-7f, 2f, 66f), new Color(0.3f, 0.9f, 1f), 2f, 6f);
             b.PointLight(new Vector3(7f, 2f, 66f), new Color(0.3f, 0.9f, 1f), 2f, 6f);
             // terminal na kraju komore
-            b.Box(new Vector3(0f, 0.55f, 73.4f), new Vector3(6f, 1.1f, 1.4f), "metal_tamni", true, mat2: "beton"); // sto OD ZIDA na kraju
-            var termSc = b.Box(new Vector3(0f, 2f, 74.6f), new Vector3(5f, 1.6f, 0.1f), "svjetlo", false, mat2: "beton");
+            b.Box(new Vector3(0f, 0.55f, 73.4f), new Vector3(6f, 1.1f, 1.4f), "metal_tamni", true, surface: "beton"); // sto OD ZIDA na kraju
+            var termSc = b.Box(new Vector3(0f, 2f, 74.6f), new Vector3(5f, 1.6f, 0.1f), "svjetlo", false, surface: "beton");
             termSc.GetComponent<MeshRenderer>().sharedMaterial = Mats.Solid(new Color(0.15f, 0.8f, 1f), 0.3f, 0f, emissive: true);
 
             // zavoj + energetski napitak u komori
@@ -290,7 +290,7 @@ namespace DalriVan
 
         static void Note(Builder b, Transform t, Vector3 pos, string uid, string prompt, string text)
         {
-            b.Box(pos + Vector3.up * 0.01f, new Vector3(0.22f, 0.01f, 0.3f), "papir", false, mat2: "beton");
+            b.Box(pos + Vector3.up * 0.01f, new Vector3(0.22f, 0.01f, 0.3f), "papir", false, surface: "beton");
             Usable.Create(t, uid, pos, prompt, (PlayerController p) =>
             {
                 var h = GameController.I ? GameController.I.hud : null;

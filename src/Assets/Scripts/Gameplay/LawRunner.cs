@@ -101,7 +101,7 @@ namespace DalriVan
             _hunters.RemoveAll(c => c == null || c.IsDead);
 
             bool seen = _cops.Any(c => c && (c.transform.position - at).sqrMagnitude < 28f * 28f
-                        && c.state != Enemy.S.Patrola);
+                        && c.state != Enemy.State.Patrola);
             Law.Tick(0.5f, seen, inside || Lab.Active);
 
             if (inside || Lab.Active) return;
@@ -131,7 +131,7 @@ namespace DalriVan
                     _carT = 30f;
                 }
                 foreach (var c in _cops)
-                    if (c && c.state == Enemy.S.Patrola && stars >= 2) c.Alert(at);
+                    if (c && c.state == Enemy.State.Patrola && stars >= 2) c.Alert(at);
             }
 
             // plaćenici / lovac na glavu

@@ -72,7 +72,7 @@ namespace DalriVan
                             int.TryParse(p[2], out info.players);
                             int.TryParse(p[3], out info.max);
                             info.password = p[4] == "1";
-                            info.versionOk = p[5] == "2";
+                            info.versionOk = p[5] == Net.Protocol.ToString();
                             info.dedicated = p.Length > 6 && p[6] == "1";
                             info.status = !info.versionOk ? "druga verzija igre"
                                         : info.players >= info.max ? "pun" : "online";
@@ -99,7 +99,7 @@ namespace DalriVan
             if (Array.IndexOf(args, "-server") < 0) return false;
             string Arg(string key, string def)
             { int i = Array.IndexOf(args, key); return i >= 0 && i + 1 < args.Length ? args[i + 1] : def; }
-            int.TryParse(Arg("-port", 7777.ToString()), out int port);
+            int.TryParse(Arg("-port", Net.DefaultPort.ToString()), out int port);
             int.TryParse(Arg("-max", "16"), out int max);
             Application.targetFrameRate = 30;
             QualitySettings.vSyncCount = 0;

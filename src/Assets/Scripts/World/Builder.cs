@@ -9,7 +9,7 @@ namespace DalriVan
     public class Builder
     {
         public Transform root;
-        const float T = 0.3f; // debljina zida
+        const float WallThickness = 0.3f;
 
         // registar dijeljenih mreža (drveće) — nova scena ih gradi iznova
         static readonly Dictionary<string, Mesh> _meshes = new Dictionary<string, Mesh>();
@@ -30,11 +30,11 @@ namespace DalriVan
             return go;
         }
 
-        /// <summary>Kutija; mat2 je podloga za korake (Surface).</summary>
-        public GameObject Box(Vector3 center, Vector3 size, string mat, bool collider = true, string mat2 = "", float rotY = 0f)
+        /// <summary>Kutija; surface je podloga za korake (Surface).</summary>
+        public GameObject Box(Vector3 center, Vector3 size, string mat, bool collider = true, string surface = "", float rotY = 0f)
         {
             var go = Prim(PrimitiveType.Cube, center, size, mat, collider, rotY);
-            if (mat2 != "") go.AddComponent<Surface>().kind = mat2;
+            if (surface != "") go.AddComponent<Surface>().kind = surface;
             return go;
         }
 
@@ -42,7 +42,7 @@ namespace DalriVan
             => Prim(PrimitiveType.Cylinder, center, new Vector3(r * 2f, h / 2f, r * 2f), mat, collider);
 
         /// <summary>Zid od start-a duž x (horiz) ili z; otvori su {pomak, širina, dno, vrh}.</summary>
-        public void Wall(Vector3 start, float length, float height, bool horiz = false, string mat = "zid", float[][] holes = null, float thick = T)
+        public void Wall(Vector3 start, float length, float height, bool horiz = false, string mat = "zid", float[][] holes = null, float thick = WallThickness)
         {
             Vector3 dir = horiz ? Vector3.right : Vector3.forward;
             void Piece(float a, float b, float lo, float hi)
@@ -70,7 +70,7 @@ namespace DalriVan
         {
             void Side(Vector3 start, float len, bool horiz, float[][] holes, Vector3 outward)
             {
-                Wall(start, len, h, horiz, mat, holes, T);
+                Wall(start, len, h, horiz, mat, holes, WallThickness);
                 Vector3 dir = horiz ? Vector3.right : Vector3.forward;
                 int n = Mathf.FloorToInt(len / 3.5f);
                 for (float y = 4.5f; y + 1f < h; y += 3f)
@@ -79,7 +79,7 @@ namespace DalriVan
                         float o = (i + 0.5f) * len / n;
                         if (holes != null && holes.Any(w => Mathf.Abs(w[0] - o) < w[1] / 2f + 0.6f && w[2] < y + 0.7f && w[3] > y - 0.7f)) continue;
                         bool lit = emissive && Random.value < 0.3f;
-                        Box(start + dir * o + Vector3.up * y + outward * (T / 2f + 0.03f),
+                        Box(start + dir * o + Vector3.up * y + outward * (WallThickness / 2f + 0.03f),
                             horiz ? new Vector3(1.2f, 1.4f, 0.05f) : new Vector3(0.05f, 1.4f, 1.2f), lit ? "svjetlo" : "staklo", false)
                             .name = lit ? "Fasada_prozor_svjetlo" : "Fasada_prozor_tamni";
                     }
@@ -89,8 +89,8 @@ namespace DalriVan
             Side(new Vector3(x1, 0f, z0), z1 - z0, false, eastWalls, Vector3.right);
             Side(new Vector3(x0, 0f, z0), z1 - z0, false, westWalls, Vector3.left);
             foreach (var c in new[] { new Vector3(x0, 0f, z0), new Vector3(x1, 0f, z0), new Vector3(x0, 0f, z1), new Vector3(x1, 0f, z1) })
-                Box(c + Vector3.up * h / 2f, new Vector3(T, h, T), mat); // uglovi
-            Box(new Vector3((x0 + x1) / 2f, h + 0.1f, (z0 + z1) / 2f), new Vector3(x1 - x0 + T, 0.2f, z1 - z0 + T), "beton_tamni"); // krov
+                Box(c + Vector3.up * h / 2f, new Vector3(WallThickness, h, WallThickness), mat); // uglovi
+            Box(new Vector3((x0 + x1) / 2f, h + 0.1f, (z0 + z1) / 2f), new Vector3(x1 - x0 + WallThickness, 0.2f, z1 - z0 + WallThickness), "beton_tamni"); // krov
         }
 
         public GameObject Crate(Vector3 bottom, float size = 0.9f, float rotY = 0f)

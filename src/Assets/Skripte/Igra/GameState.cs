@@ -95,7 +95,7 @@ namespace DalriVan
         }
 
         // ---- Inventar ----
-        const float MaxTezina = 25f;
+        public const float MaxTezina = 25f;
         public static readonly Dictionary<string, int> Inventory = new Dictionary<string, int>();
         public static float InventoryWeight => Inventory.Sum(kv => ItemDB.Items[kv.Key].weight * kv.Value);
 

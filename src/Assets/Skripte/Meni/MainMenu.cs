@@ -318,7 +318,7 @@ namespace DalriVan
             UiKit.Btn(t, "NAPRAVI IGRU (DOMAĆIN)", () =>
             {
                 Remember(name.text, null);
-                string err = Net.Host(name.text, 7777, pass.text);
+                string err = Net.Host(name.text, Net.DefaultPort, pass.text);
                 if (err != "") { _status.text = err; return; }
                 StartOnline();
             }, 560, 44);

@@ -7,7 +7,7 @@ namespace DalriVan
     /// <summary>Neprijatelji: Straža (oružana), Stražar sobe, Teško naoružani, KOMANDANT.</summary>
     public class Enemy : NpcBase
     {
-        public enum S { Patrola, Sumnja, Potjera, Napad, Trazenje, Povratak, Povlacenje, Mrtav }
+        public enum State { Patrola, Sumnja, Potjera, Napad, Trazenje, Povratak, Povlacenje, Mrtav }
 
         public static readonly List<Enemy> All = new List<Enemy>();
         public string uid;
@@ -24,7 +24,7 @@ namespace DalriVan
         public bool canRetreat = true;
         float SightRange = 13f;
         public float awareness;
-        public S state;
+        public State state;
         public bool police;
         public bool ranged;     // puca na daljinu
         public bool hunter;     // plaćeni lovac na glave
@@ -41,7 +41,7 @@ namespace DalriVan
         Vector3 _last;
         TextMesh _alert;
 
-        public bool IsDead => state == S.Mrtav;
+        public bool IsDead => state == State.Mrtav;
 
         public Enemy Configure(string type)
         {
@@ -113,10 +113,10 @@ namespace DalriVan
                 player = FindAnyObjectByType<PlayerController>(FindObjectsInactive.Exclude);
                 if (player == null) return;      // čeka pokretanje igre
             }
-            if (state == S.Mrtav) return;
+            if (state == State.Mrtav) return;
             Effects();
-            if (state == S.Mrtav) return;
-            if (_stunT > 0) { _stunT -= Time.deltaTime; Stop(); _alert.text = "⚡"; _alert.color = new Color(.3f, .9f, 1f); if (_stunT <= 0f) { _alert.text = ""; SetState(S.Trazenje); _last = player.transform.position; } Animate(); return; }
+            if (state == State.Mrtav) return;
+            if (_stunT > 0) { _stunT -= Time.deltaTime; Stop(); _alert.text = "⚡"; _alert.color = new Color(.3f, .9f, 1f); if (_stunT <= 0f) { _alert.text = ""; SetState(State.Trazenje); _last = player.transform.position; } Animate(); return; }
 
             float dist = Vector3.Distance(transform.position, player.transform.position);
             if (dist > SleepDistance) return;        // daleko — miruje da ne smeta
@@ -125,48 +125,48 @@ namespace DalriVan
             bool see = CanSee(dist), hear = CanHear(dist);
 
             // Policajac bez potjernice (bez zvjezdica) ne obraća pažnju na igrača.
-            if (police && Law.Stars == 0 && (state == S.Patrola || state == S.Povratak || state == S.Sumnja))
+            if (police && Law.Stars == 0 && (state == State.Patrola || state == State.Povratak || state == State.Sumnja))
             {
                 see = hear = false; awareness = 0;
-                if (state == S.Sumnja) SetState(S.Povratak);
+                if (state == State.Sumnja) SetState(State.Povratak);
             }
-            if (police && Law.Stars >= 1 && dist < 40f && state != S.Napad && state != S.Potjera)
+            if (police && Law.Stars >= 1 && dist < 40f && state != State.Napad && state != State.Potjera)
             {
                 if (see || Law.Stars >= 2)
                 {
-                    awareness = 1f; _last = player.transform.position; SetState(S.Potjera);
+                    awareness = 1f; _last = player.transform.position; SetState(State.Potjera);
                 }
             }
 
             switch (state)
             {
-                case S.Patrola:
-                case S.Povratak:
+                case State.Patrola:
+                case State.Povratak:
                     if (see) awareness += Time.deltaTime * (dist < 6 ? 2.5f : 1.2f) * (player.crouching ? .5f : 1f);
                     else if (hear) awareness += Time.deltaTime * 0.8f;
                     else awareness = Mathf.Max(0, awareness - Time.deltaTime * 0.3f);
-                    if (awareness > 0.4f) { SetState(S.Sumnja); _last = player.transform.position; }
+                    if (awareness > 0.4f) { SetState(State.Sumnja); _last = player.transform.position; }
                     else if (patrol.Count > 0)
                     {
                         if (_wait > 0) { _wait -= Time.deltaTime; Stop(); }
-                        else if (MoveTo(patrol[_pi], 1.5f)) { _pi = (_pi + 1) % patrol.Count; _wait = 1.5f; if (state == S.Povratak) SetState(S.Patrola); }
+                        else if (MoveTo(patrol[_pi], 1.5f)) { _pi = (_pi + 1) % patrol.Count; _wait = 1.5f; if (state == State.Povratak) SetState(State.Patrola); }
                     }
                     break;
 
-                case S.Sumnja:
+                case State.Sumnja:
                     FaceTowards(_last, 6f);
                     if (see) { awareness += Time.deltaTime * 1.5f; _last = player.transform.position; }
                     else awareness -= Time.deltaTime * 0.4f;
-                    if (awareness >= 1f) SetState(S.Potjera);
-                    else if (awareness <= 0f) SetState(S.Povratak);
+                    if (awareness >= 1f) SetState(State.Potjera);
+                    else if (awareness <= 0f) SetState(State.Povratak);
                     else MoveTo(_last, 1f);
                     break;
 
-                case S.Potjera:
+                case State.Potjera:
                     if (see || dist < 3f || (police && Law.Stars >= 2)) { _last = player.transform.position; _timer = 0; }
                     else _timer += Time.deltaTime;
-                    if (dist < AttackRange && see) SetState(S.Napad);
-                    else if (_timer > (hunter ? 6f : 1.5f)) SetState(S.Trazenje);
+                    if (dist < AttackRange && see) SetState(State.Napad);
+                    else if (_timer > (hunter ? 6f : 1.5f)) SetState(State.Trazenje);
                     else if (ranged && see && dist > 6f && dist < 17f)
                     {
                         Stop();
@@ -181,42 +181,42 @@ namespace DalriVan
                     else MoveTo(_last, chaseSpeed);
                     break;
 
-                case S.Napad:
+                case State.Napad:
                     // Komandant povremeno udara o tlo
                     if (boss) BossSlam(dist);
                     Stop();
                     FaceTowards(player.transform.position, 10f);
-                    if (dist > 2f) SetState(S.Potjera);
+                    if (dist > 2f) SetState(State.Potjera);
                     else if (_attackCd <= 0f && !player.dead)
                     {
                         _attackCd = 1.3f; anim.DoAttack(); Invoke(nameof(Strike), .25f);
                     }
                     break;
 
-                case S.Trazenje:
+                case State.Trazenje:
                     _timer += Time.deltaTime;
-                    if (see) SetState(S.Potjera);
+                    if (see) SetState(State.Potjera);
                     else if (MoveTo(_last, 2f) || _timer > 6f)
                     { FaceTowards(_last + new Vector3(Mathf.Sin(_timer * 2f), 0, Mathf.Cos(_timer * 2f)) * 3f, 2f);
-                      if (_timer > 7f) { awareness = 0; SetState(S.Povratak); } }
+                      if (_timer > 7f) { awareness = 0; SetState(State.Povratak); } }
                     break;
 
-                case S.Povlacenje:
+                case State.Povlacenje:
                     _timer += Time.deltaTime;
                     var away = transform.position - player.transform.position; away.y = 0;
                     MoveTo(transform.position + away.normalized * 4f, 3.5f);
                     if (_timer > 3)
-                    { hp = Mathf.Min(hp + 15f, maxHp); SetState(S.Potjera); }
+                    { hp = Mathf.Min(hp + 15f, maxHp); SetState(State.Potjera); }
                     break;
             }
             Animate();
         }
 
-        public void SetState(S s)
+        public void SetState(State s)
         {
             if (s == state) return;
             // Nova uzbuna — jedina glasna najava, s čitljivom porukom
-            if (s == S.Potjera && (state == S.Patrola || state == S.Sumnja || state == S.Povratak || state == S.Trazenje))
+            if (s == State.Potjera && (state == State.Patrola || state == State.Sumnja || state == State.Povratak || state == State.Trazenje))
             {
                 Audio.I.Play3D("uzbuna", transform.position + Vector3.up * 2f, 0.8f, 1f);
                 if (!GameState.Flag("uocen_prvi_put"))
@@ -230,9 +230,9 @@ namespace DalriVan
             {
                 switch (s)
                 {
-                    case S.Sumnja: _alert.text = "?"; _alert.color = new Color(1f, .85f, .2f); break;
-                    case S.Potjera: case S.Napad: _alert.text = "!"; _alert.color = new Color(1f, .15f, .1f); break;
-                    case S.Trazenje: _alert.text = "?"; _alert.color = new Color(1f, .5f, .2f); break;
+                    case State.Sumnja: _alert.text = "?"; _alert.color = new Color(1f, .85f, .2f); break;
+                    case State.Potjera: case State.Napad: _alert.text = "!"; _alert.color = new Color(1f, .15f, .1f); break;
+                    case State.Trazenje: _alert.text = "?"; _alert.color = new Color(1f, .5f, .2f); break;
                     default: _alert.text = ""; break;
                 }
             }
@@ -269,7 +269,7 @@ namespace DalriVan
         {
             if (IsDead) return;
             awareness = Mathf.Min(awareness, 0.3f);
-            if (state == S.Potjera || state == S.Napad) { _timer = 0; SetState(S.Trazenje); }
+            if (state == State.Potjera || state == State.Napad) { _timer = 0; SetState(State.Trazenje); }
         }
 
         public void Stun(float t) { if (IsDead) return; _stunT = Mathf.Max(_stunT, t); awareness = 0; }
@@ -311,7 +311,7 @@ namespace DalriVan
         {
             if (IsDead || _stunT > 0 || Powers.Invisible) return;
             awareness = 1f; _last = pos; _timer = 0;
-            if (state != S.Napad) SetState(S.Potjera);
+            if (state != State.Napad) SetState(State.Potjera);
         }
 
         // ---------- Percepcija ----------
@@ -339,7 +339,7 @@ namespace DalriVan
         // ---------- Napadi ----------
         void Shoot()
         {
-            if (state == S.Mrtav || player == null || player.dead) return;
+            if (state == State.Mrtav || player == null || player.dead) return;
             Vector3 from = transform.position + Vector3.up * 1.5f;
             Vector3 to = player.transform.position + Vector3.up * 1.2f;
             // Grafički trag metka (brz, nije prava kinematika)
@@ -358,7 +358,7 @@ namespace DalriVan
 
         void Strike()
         {
-            if (state == S.Mrtav || player == null) return;
+            if (state == State.Mrtav || player == null) return;
             if (police) { if (Vector3.Distance(transform.position, player.transform.position) < 2.2f) Law.OfficerHit(this); return; }
             if (Vector3.Distance(transform.position, player.transform.position) < 2.1f)
                 player.TakeDamage(damage, transform.position);
@@ -367,18 +367,18 @@ namespace DalriVan
         // ---------- Primanje udarca ----------
         public void TakeDamage(float amount, Vector3 from)
         {
-            if (state == S.Mrtav) return;
+            if (state == State.Mrtav) return;
             if (police) { Law.Report("Napad na policajca", 40, transform.position); Law.Escalate(2); }
             hp -= amount;
             if (!boss) anim.DoHit();
             Audio.I.Play3D("udarac", transform.position + Vector3.up, 1f, 1f);
             _last = from; awareness = 1f;
             if (hp <= 0) { Die(); return; }
-            if (canRetreat && hp < maxHp * .3f && state != S.Povlacenje) SetState(S.Povlacenje);
-            else if (state != S.Napad)
+            if (canRetreat && hp < maxHp * .3f && state != State.Povlacenje) SetState(State.Povlacenje);
+            else if (state != State.Napad)
             {
-                if (Powers.Invisible) { _last = from; _timer = 0; SetState(S.Trazenje); }
-                else SetState(S.Potjera);
+                if (Powers.Invisible) { _last = from; _timer = 0; SetState(State.Trazenje); }
+                else SetState(State.Potjera);
             }
         }
 
@@ -387,9 +387,9 @@ namespace DalriVan
 
         void Die()
         {
-            if (state == S.Mrtav) return;
+            if (state == State.Mrtav) return;
             if (_burnFx) Destroy(_burnFx);
-            state = S.Mrtav; _alert.text = ""; Stop(); agent.enabled = false;
+            state = State.Mrtav; _alert.text = ""; Stop(); agent.enabled = false;
             GetComponent<Collider>().enabled = false;
             anim.SetDead(true);
             if (!isTemp) GameState.Flags.Add("porazen_" + uid);
