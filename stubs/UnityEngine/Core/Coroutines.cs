@@ -48,23 +48,11 @@ namespace UnityEngine
         internal AsyncOperation(bool done) { m_isDone = done; progress = done ? 1f : 0f; }
         public bool isDone => m_isDone;
         public float progress { get; internal set; }
-
-        Action<AsyncOperation> m_completed;
-
-        /// <summary>Marks the operation done (progress 1) and raises completed; other subsystems call this.</summary>
-        internal void Complete()
-        {
-            if (m_isDone) return;
-            m_isDone = true; progress = 1f;
-            var c = m_completed; m_completed = null;
-            try { c?.Invoke(this); } catch (Exception e) { Engine.ReportException(e); }
-        }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_root;
         readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
 
@@ -76,7 +64,7 @@ namespace UnityEngine
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            m_owner = owner; m_root = routine;
+            m_owner = owner;
             m_stack.Push(routine);
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Debug (messages to the console; drawing does nothing).
+// Stand-in for the Unity engine: Debug (messages to the console).
 using System;
 
 namespace UnityEngine

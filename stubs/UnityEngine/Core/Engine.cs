@@ -11,9 +11,7 @@ namespace UnityEngine
     {
         // ---------- scenes ----------
         static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
-        static readonly List<string> s_sceneOrder = new List<string>();
         static string s_pendingScene;
-        static AsyncOperation s_pendingOp;
 
         /// <summary>The scene loaded last (null before the first load).</summary>
         public static string SceneName { get; private set; }
@@ -30,12 +28,11 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build)
         {
             if (name == null || build == null) throw new ArgumentNullException(name == null ? nameof(name) : nameof(build));
-            if (!s_scenes.ContainsKey(name)) s_sceneOrder.Add(name);
             s_scenes[name] = build;
         }
 
         internal static bool HasScene(string name) => name != null && s_scenes.ContainsKey(name);
-        internal static void RequestSceneLoad(string name, AsyncOperation op) { s_pendingScene = name; s_pendingOp = op; }
+        internal static void RequestSceneLoad(string name) { s_pendingScene = name; }
 
         /// <summary>Loads a registered scene now: every object not kept by DontDestroyOnLoad is destroyed, then the scene's factory runs.</summary>
         public static void LoadScene(string name)
@@ -45,7 +42,6 @@ namespace UnityEngine
                 if (!g.m_destroyed && g.m_transform != null && g.m_transform.m_parent == null && !g.m_dontDestroyOnLoad)
                     Object.DestroyNow(g);
             SceneName = name;
-            Time.s_levelLoadTime = Time.s_time;
             try { build(); }
             catch (Exception e) { ReportException(e); }
             SceneManager.RaiseSceneLoaded(name);
@@ -120,10 +116,9 @@ namespace UnityEngine
                 ProcessDestroys();
                 if (s_pendingScene != null)
                 {
-                    string name = s_pendingScene; var op = s_pendingOp;
-                    s_pendingScene = null; s_pendingOp = null;
+                    string name = s_pendingScene;
+                    s_pendingScene = null;
                     LoadScene(name);
-                    op?.Complete();
                 }
                 InputSystem.InputState.EndFrame();
             }
@@ -144,7 +139,7 @@ namespace UnityEngine
             s_engineUpdate.Clear(); s_engineFixedUpdate.Clear();
             s_start.Clear(); s_coroutines.Clear(); s_invokes.Clear();
             s_destroyQueue.Clear(); s_queued.Clear(); s_delayed.Clear();
-            s_pendingScene = null; s_pendingOp = null;
+            s_pendingScene = null;
             s_fixedAccumulator = 0;
             SceneName = null; QuitRequested = false; ExitCode = 0;
             ErrorCount = 0; LastError = null;
@@ -333,12 +328,12 @@ namespace UnityEngine
         sealed class InvokeEntry
         {
             public MonoBehaviour owner; public string name; public MethodInfo method;
-            public double due; public float repeat; public bool cancelled;
+            public double due; public bool cancelled;
         }
         static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
         static readonly Dictionary<(System.Type, string), MethodInfo> s_invokeMethods = new Dictionary<(System.Type, string), MethodInfo>();
 
-        internal static void AddInvoke(MonoBehaviour mb, string methodName, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour mb, string methodName, float time)
         {
             var key = (mb.GetType(), methodName);
             if (!s_invokeMethods.TryGetValue(key, out var mi))
@@ -347,7 +342,7 @@ namespace UnityEngine
                 s_invokeMethods[key] = mi;
             }
             if (mi == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + methodName + " couldn't be called."); return; }
-            s_invokes.Add(new InvokeEntry { owner = mb, name = methodName, method = mi, due = Time.timeAsDouble + Math.Max(0f, time), repeat = repeat });
+            s_invokes.Add(new InvokeEntry { owner = mb, name = methodName, method = mi, due = Time.timeAsDouble + Math.Max(0f, time) });
         }
 
         internal static void CancelInvokes(MonoBehaviour mb, string name)
@@ -366,7 +361,7 @@ namespace UnityEngine
                 if (e.cancelled) continue;
                 if (e.owner.m_destroyed || e.owner.m_destroying) { e.cancelled = true; continue; }
                 if (e.due > now) continue;
-                if (e.repeat > 0f) e.due += Math.Max(e.repeat, 0.001f); else e.cancelled = true;
+                e.cancelled = true;
                 try { e.method.Invoke(e.owner, null); }
                 catch (Exception ex) { ReportException(ex); }
             }

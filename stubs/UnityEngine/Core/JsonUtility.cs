@@ -32,17 +32,15 @@ namespace UnityEngine
             if (ti.Kind != JsonTypeInfoKind.Object) return;
             for (int i = ti.Properties.Count - 1; i >= 0; i--)
             {
-                var member = ti.Properties[i].AttributeProvider as MemberInfo;
-                if (!(member is FieldInfo f) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsStatic) ti.Properties.RemoveAt(i);
+                if (!(ti.Properties[i].AttributeProvider is FieldInfo f) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsStatic) ti.Properties.RemoveAt(i);
             }
             for (var t = ti.Type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-                    var field = f;
                     var p = ti.CreateJsonPropertyInfo(f.FieldType, f.Name);
-                    p.Get = o => field.GetValue(o);
-                    p.Set = (o, v) => field.SetValue(o, v);
+                    p.Get = o => f.GetValue(o);
+                    p.Set = (o, v) => f.SetValue(o, v);
                     ti.Properties.Add(p);
                 }
         }

@@ -62,7 +62,7 @@ namespace UnityEngine
         }
 
         // ---------- Invoke ----------
-        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
+        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
         public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
 
         /// <summary>The messages a MonoBehaviour type has, found once by name (private or public, inherited).</summary>

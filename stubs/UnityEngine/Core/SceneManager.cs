@@ -18,7 +18,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (!Engine.HasScene(sceneName)) { Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings."); return; }
-            Engine.RequestSceneLoad(sceneName, null);
+            Engine.RequestSceneLoad(sceneName);
         }
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;

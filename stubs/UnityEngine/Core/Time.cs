@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public static class Time
     {
-        internal static double s_time, s_unscaledTime, s_fixedTime, s_realtime, s_levelLoadTime;
+        internal static double s_time, s_unscaledTime, s_fixedTime, s_realtime;
         internal static float s_deltaTime, s_unscaledDeltaTime, s_smoothDeltaTime = 1f / 60f;
         internal static int s_frameCount;
         internal static bool s_inFixedStep;
@@ -23,7 +23,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_time = s_unscaledTime = s_fixedTime = s_realtime = s_levelLoadTime = 0;
+            s_time = s_unscaledTime = s_fixedTime = s_realtime = 0;
             s_deltaTime = s_unscaledDeltaTime = 0f; s_smoothDeltaTime = 1f / 60f;
             s_frameCount = 0; s_inFixedStep = false;
             s_timeScale = 1f; s_fixedDeltaTime = 0.02f; s_maximumDeltaTime = 1f / 3f;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: ColorUtility, colours to and from HTML strings.
+// Stand-in for the Unity engine: ColorUtility, colours to HTML strings.
 using System;
 using System.Globalization;
 

@@ -46,8 +46,7 @@ namespace UnityEngine
         // min..max, both ends included.
         public static float Range(float minInclusive, float maxInclusive)
         {
-            float t = value;
-            return minInclusive + (maxInclusive - minInclusive) * t;
+            return minInclusive + (maxInclusive - minInclusive) * value;
         }
 
         // min..max-1 (max excluded); when max < min the range is (max, min].

@@ -98,7 +98,6 @@ namespace UnityEngine
                 float f = e[i] > 1e-6f ? Math.Abs(p[i] - c[i]) / e[i] : 1f;
                 if (f > best) { best = f; axis = i; }
             }
-            normal = Vector3.zero;
             normal[axis] = p[axis] >= c[axis] ? 1f : -1f;
             return true;
         }

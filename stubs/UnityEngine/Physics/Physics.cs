@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Physics queries (rays, casts taken as rays, overlaps), RaycastHit, LayerMask.
+// Stand-in for the Unity engine: Physics queries (rays, casts taken as rays, overlaps), RaycastHit.
 using System;
 using System.Collections.Generic;
 

@@ -24,7 +24,7 @@ namespace UnityEngine
         // Module values (the module structs read and write these).
         float _duration = 5f;
         bool _loop = true, _size3D, _emissionOn = true, _colorOn, _sizeOn, _forceOn;
-        MinMaxCurve _lifetime = 5f, _speed = 5f, _size = 1f, _sizeX = 1f, _sizeY = 1f, _sizeZ = 1f, _rate = 10f, _lifeSize = 1f, _gravity, _fx;
+        MinMaxCurve _lifetime = 5f, _speed = 5f, _size = 1f, _sizeX = 1f, _sizeY = 1f, _sizeZ = 1f, _rate = 10f, _lifeSize = 1f, _gravity, _forceX;
         MinMaxGradient _startColor = Color.white, _lifeColor = Color.white;
         int _maxParticles = 1000;
         ParticleSystemSimulationSpace _space;
@@ -125,7 +125,7 @@ namespace UnityEngine
             readonly ParticleSystem s;
             internal ForceOverLifetimeModule(ParticleSystem ps) { s = ps; }
             public bool enabled { get => s._forceOn; set => s._forceOn = value; }
-            public MinMaxCurve x { get => s._fx; set => s._fx = value; }
+            public MinMaxCurve x { get => s._forceX; set => s._forceX = value; }
         }
 
         public struct MinMaxCurve

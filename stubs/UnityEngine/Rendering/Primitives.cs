@@ -33,7 +33,7 @@ namespace UnityEngine
     }
 
     /// <summary>Unity's unit primitives: cube 1 m, sphere diameter 1, capsule and cylinder 2 m tall with
-    /// radius 0.5, plane 10x10 m facing up, quad 1x1 m facing -z.</summary>
+    /// radius 0.5, plane 10x10 m facing up.</summary>
     static class PrimitiveMeshes
     {
         sealed class Builder
@@ -139,11 +139,6 @@ namespace UnityEngine
                             int a = z * 11 + x;
                             b.Quad(a, a + 1, a + 12, a + 11);
                         }
-                    break;
-                default: // Quad
-                    int q0 = b.Add(new Vector3(-0.5f, -0.5f, 0), Vector3.back, new Vector2(0, 0)), q1 = b.Add(new Vector3(0.5f, -0.5f, 0), Vector3.back, new Vector2(1, 0));
-                    int q2 = b.Add(new Vector3(-0.5f, 0.5f, 0), Vector3.back, new Vector2(0, 1)), q3 = b.Add(new Vector3(0.5f, 0.5f, 0), Vector3.back, new Vector2(1, 1));
-                    b.Quad(q0, q1, q3, q2);
                     break;
             }
             return b.Build(type.ToString());

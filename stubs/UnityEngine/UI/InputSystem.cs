@@ -221,7 +221,7 @@ namespace UnityEngine.InputSystem
         public Mouse()
         {
             name = "Mouse";
-            position.value = new Vector2(960f, 540f);   // the middle of the 1920x1080 screen
+            position.value = new Vector2(Screen.width / 2f, Screen.height / 2f);   // the middle of the 1920x1080 screen
         }
     }
 
