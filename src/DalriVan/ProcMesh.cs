@@ -56,10 +56,9 @@ namespace DalriVan
                     int i0 = b0 + r * cols + k, i1 = i0 + 1, i2 = i0 + cols, i3 = i2 + 1;
                     // Außenrichtung ~ von der Mittelachse weg
                     Vector3 mid = (_v[i0] + _v[i3]) * .5f;
-                    Vector3 outard = new Vector3(0, (st[r].yLo + st[r].yHi) * .5f, mid.z) ;
-                    outard = mid - outard;
-                    Tri(t, i0, i2, i1, outard);
-                    Tri(t, i1, i2, i3, outard);
+                    Vector3 outward = mid - new Vector3(0, (st[r].yLo + st[r].yHi) * .5f, mid.z);
+                    Tri(t, i0, i2, i1, outward);
+                    Tri(t, i1, i2, i3, outward);
                 }
             if (!caps) return;
             for (int e = 0; e < 2; e++)
@@ -81,16 +80,16 @@ namespace DalriVan
         {
             var t = _tris[Sub(m)];
             var q = rot ?? Quaternion.identity;
-            var sx = size / 2f;
+            var half = size / 2f;
             Vector3[] dirs = { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
             foreach (var d in dirs)
             {
                 var up = Mathf.Abs(d.y) > .5f ? Vector3.forward : Vector3.up;
                 var right = Vector3.Cross(d, up);
                 int b = _v.Count;
-                var xc = Vector3.Scale(d, sx);
-                var xr = Vector3.Scale(right, sx);
-                var xu = Vector3.Scale(up, sx);
+                var xc = Vector3.Scale(d, half);
+                var xr = Vector3.Scale(right, half);
+                var xu = Vector3.Scale(up, half);
                 foreach (var p in new[] { xc - xr - xu, xc + xr - xu, xc + xr + xu, xc - xr + xu })
                     _v.Add(c + q * p);
                 _uv.Add(Vector2.zero); _uv.Add(Vector2.right); _uv.Add(Vector2.one); _uv.Add(Vector2.up);

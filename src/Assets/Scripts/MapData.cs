@@ -11,7 +11,7 @@ namespace DalriVan
     /// </summary>
     public static class MapData
     {
-        public static readonly Rect Hub = new Rect(-145, -178, 290, 266);
+        public static readonly Rect Hub = OpenWorld.HubRect;
         public static readonly List<Vector3> Route = new List<Vector3>();
 
         public static readonly (string name, Rect r)[] Areas =

@@ -41,16 +41,16 @@ namespace DalriVan
 
         static bool InWorld(int cx, int cz)
         {
-            return cx * 256f >= -12000f - 256 && (cx + 1) * 256f <= 12000f + 256
-                && cz * 256f >= -12000f - 256 && (cz + 1) * 256f <= 12000f + 256;
+            return cx * CS >= -Half - CS && (cx + 1) * CS <= Half + CS
+                && cz * CS >= -Half - CS && (cz + 1) * CS <= Half + CS;
         }
 
         // ---------- Chunkovi ----------
         /// <summary>Izračuna sve podatke za jedan segment — radi u pozadini.</summary>
         ChunkData Compute(int cx, int cz)
         {
-            const int G = 64; const int V = G + 3; // rub od jedne ćelije za normale
-            float ox = cx * 256f, oz = cz * 256f, step = 256f / G;
+            const int V = N + 3; // rub od jedne ćelije za normale
+            float ox = cx * CS, oz = cz * CS, step = CS / N;
             var d = new ChunkData { cx = cx, cz = cz, h = new float[V * V], road = new float[V * V], town = new float[V * V], forest = new float[V * V], scorch = new float[V * V], minH = float.MaxValue, maxH = float.MinValue };
             for (int zi = 0; zi < V; zi++)
             {
@@ -79,14 +79,14 @@ namespace DalriVan
             for (int k = 0; k < ts; k++)
                 for (int i = 0; i < ts; i++)
                 {
-                    float fx = (i + 0.5f) / ts * G + 1f, fz = (k + 0.5f) / ts * G + 1f;
+                    float fx = (i + 0.5f) / ts * N + 1f, fz = (k + 0.5f) / ts * N + 1f;
                     int ix = Mathf.Min((int)fx, V - 2), iz = Mathf.Min((int)fz, V - 2);
                     float tx = fx - ix, tz = fz - iz;
                     float S(float[] a) { return Mathf.Lerp(Mathf.Lerp(a[iz * V + ix], a[iz * V + ix + 1], tx), Mathf.Lerp(a[(iz + 1) * V + ix], a[(iz + 1) * V + ix + 1], tx), tz); }
                     float h = S(d.h);
                     float sx = (d.h[iz * V + ix + 1] - d.h[iz * V + ix]) / step, sz = (d.h[(iz + 1) * V + ix] - d.h[iz * V + ix]) / step;
                     float slope = Mathf.Sqrt(sx * sx + sz * sz);
-                    float wx = ox + (i + 0.5f) / ts * 256f, wz = oz + (k + 0.5f) / ts * 256f;
+                    float wx = ox + (i + 0.5f) / ts * CS, wz = oz + (k + 0.5f) / ts * CS;
                     d.tex[k * ts + i] = GroundColor(wx, wz, h, slope, S(d.road), S(d.town), S(d.forest), S(d.scorch));
                 }
 
@@ -97,7 +97,7 @@ namespace DalriVan
             d.rocks = new List<Matrix4x4>();
 
             // Segment unutar huba nema šume.
-            if (HubDist(ox + 128, oz + 128) > 0f || HubDist(ox, oz) > 0f || HubDist(ox + 256, oz + 256) > 0f)
+            if (HubDist(ox + 128, oz + 128) > 0f || HubDist(ox, oz) > 0f || HubDist(ox + CS, oz + CS) > 0f)
             {
                 int placed = 0;
                 for (int j = 0; j < 32; j++)
@@ -187,11 +187,11 @@ namespace DalriVan
             float patch = WNoise.Noise(x * 0.05f, z * 0.05f);
 
             Color col;
-            if (h < W - 0.5f)
+            if (h < WaterH - 0.5f)
             {
                 col = new Color(0.22f, 0.2f, 0.16f); // dno
             }
-            else if (h < W + 1.6f)
+            else if (h < WaterH + 1.6f)
             {
                 col = new Color(0.56f, 0.5f, 0.38f); // obala
             }
@@ -231,7 +231,7 @@ namespace DalriVan
 
             c.go = new GameObject($"Teren_{d.cx}_{d.cz}");
             c.go.transform.SetParent(transform, false);
-            c.go.transform.position = new Vector3(d.cx * 256f, 0f, d.cz * 256f);
+            c.go.transform.position = new Vector3(d.cx * CS, 0f, d.cz * CS);
 
             if (!_terrainBase) MakeMaterials();
             c.tex = new Texture2D(d.texSize, d.texSize, TextureFormat.RGBA32, true) { wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Trilinear, anisoLevel = 4, name = "teren" };
@@ -244,13 +244,13 @@ namespace DalriVan
             var mr = c.go.AddComponent<MeshRenderer>();
             mr.sharedMaterial = c.mat;
             c.go.AddComponent<Surface>().kind = "trava";
-            c.bounds = new Bounds(new Vector3(d.cx * 256 + 128, (d.minH + d.maxH) / 2 + 6, d.cz * 256 + 128), new Vector3(276, d.maxH - d.minH + 40, 276));
+            c.bounds = new Bounds(new Vector3(d.cx * CS + 128, (d.minH + d.maxH) / 2 + 6, d.cz * CS + 128), new Vector3(276, d.maxH - d.minH + 40, 276));
 
             // Vodena ploha samo gdje teren ide ispod razine vode.
-            if (d.minH < W && HubDist(d.cx * CS + 128f, d.cz * CS + 128f) > 0f)
+            if (d.minH < WaterH && HubDist(d.cx * CS + 128f, d.cz * CS + 128f) > 0f)
             {
                 var mesh = new Mesh { name = "voda" };
-                mesh.SetVertices(new List<Vector3> { new Vector3(0, W, 0), new Vector3(CS, W, 0), new Vector3(CS, W, CS), new Vector3(0, W, CS) });
+                mesh.SetVertices(new List<Vector3> { new Vector3(0, WaterH, 0), new Vector3(CS, WaterH, 0), new Vector3(CS, WaterH, CS), new Vector3(0, WaterH, CS) });
                 mesh.SetTriangles(new[] { 0, 2, 1, 0, 3, 2 }, 0);
                 mesh.RecalculateNormals(); mesh.RecalculateBounds();
                 var wgo = new GameObject("voda"); wgo.transform.SetParent(c.go.transform, false);
@@ -417,7 +417,7 @@ namespace DalriVan
         void QueueProps(Chunk c)
         {
             if (c.go == null) return;
-            var seg = new Rect(c.cx * 256f, c.cz * 256f, 256, 256);
+            var seg = new Rect(c.cx * CS, c.cz * CS, CS, CS);
             if (!_townIdx.TryGetValue(Key(c.cx, c.cz), out var list)) return;
             foreach (var t in list)
             {
@@ -559,67 +559,63 @@ namespace DalriVan
         void BuildTreeMeshes()
         {
             Material Inst(Material src) { var m = new Material(src); m.enableInstancing = true; return m; }
-            var madeSrc = Mats.Solid(new Color(0.22f, 0.16f, 0.11f), 0.15f);
-            var made = Inst(madeSrc);
-            var leafDe = Inst(Mats.Solid(new Color(0.16f, 0.14f, 0.13f), 0.1f));
-            var conSrc = Mats.Solid(new Color(0.07f, 0.15f, 0.08f), 0.12f);
-            var conifer = Inst(conSrc);
-            var leafSrc = Mats.Solid(new Color(0.16f, 0.25f, 0.09f), 0.12f);
-            var leaf = Inst(leafSrc);
-            var autSrc = Mats.Solid(new Color(0.42f, 0.11f, 0.05f), 0.15f);
-            var autumn = Inst(autSrc);
+            var bark = Inst(Mats.Solid(new Color(0.22f, 0.16f, 0.11f), 0.15f));
+            var deadWood = Inst(Mats.Solid(new Color(0.16f, 0.14f, 0.13f), 0.1f));
+            var conifer = Inst(Mats.Solid(new Color(0.07f, 0.15f, 0.08f), 0.12f));
+            var leaf = Inst(Mats.Solid(new Color(0.16f, 0.25f, 0.09f), 0.12f));
+            var autumn = Inst(Mats.Solid(new Color(0.42f, 0.11f, 0.05f), 0.15f));
 
             _treeMesh = new Mesh[4][];
             _treeMats = new Material[4][];
 
             // 0: bor
             var b1 = new ProcMesh();
-            b1.Limb(made, Vector3.zero, new Vector3(0, 3.2f, 0), 0.26f, 0.12f, 6);
+            b1.Limb(bark, Vector3.zero, new Vector3(0, 3.2f, 0), 0.26f, 0.12f, 6);
             b1.Cone(conifer, new Vector3(0, 1.4f, 0), 2.3f, 3.6f, 10);
             b1.Cone(conifer, new Vector3(0, 3.0f, 0), 1.8f, 3.4f, 10);
             b1.Cone(conifer, new Vector3(0, 4.6f, 0), 1.2f, 3.2f, 9);
             var b1d = new ProcMesh();
-            b1d.Cone(made, new Vector3(0, -0.2f, 0), 0.3f, 2, 4);
+            b1d.Cone(bark, new Vector3(0, -0.2f, 0), 0.3f, 2, 4);
             b1d.Cone(conifer, new Vector3(0, 1.3f, 0), 2.3f, 6.5f, 6);
             _treeMesh[0] = new[] { b1.BuildMesh("bor"), b1d.BuildMesh("bor_d") };
-            _treeMats[0] = new[] { made, conifer };
+            _treeMats[0] = new[] { bark, conifer };
 
             // 1: listopadno
             var b2 = new ProcMesh();
-            b2.Limb(made, Vector3.zero, new Vector3(0.1f, 3.4f, 0), 0.32f, 0.18f, 6);
-            b2.Limb(made, new Vector3(0.05f, 2.4f, 0), new Vector3(1.1f, 3.6f, 0.3f), 0.12f, 0.06f, 5);
+            b2.Limb(bark, Vector3.zero, new Vector3(0.1f, 3.4f, 0), 0.32f, 0.18f, 6);
+            b2.Limb(bark, new Vector3(0.05f, 2.4f, 0), new Vector3(1.1f, 3.6f, 0.3f), 0.12f, 0.06f, 5);
             b2.Ellipsoid(leaf, new Vector3(0, 4.6f, 0), new Vector3(2.2f, 1.7f, 2.2f), null, 10, 6);
             b2.Ellipsoid(leaf, new Vector3(1.1f, 4.0f, 0.5f), new Vector3(1.5f, 1.2f, 1.5f), null, 9, 6);
             b2.Ellipsoid(leaf, new Vector3(-0.9f, 4.2f, -0.6f), new Vector3(1.5f, 1.3f, 1.4f), null, 9, 6);
             b2.Ellipsoid(leaf, new Vector3(0.2f, 5.6f, -0.2f), new Vector3(1.3f, 1.0f, 1.3f), null, 9, 6);
             var b2d = new ProcMesh();
-            b2d.Cone(made, new Vector3(0, -0.2f, 0), 0.32f, 3.5f, 4);
+            b2d.Cone(bark, new Vector3(0, -0.2f, 0), 0.32f, 3.5f, 4);
             b2d.Ellipsoid(leaf, new Vector3(0, 4.5f, 0), new Vector3(2.6f, 2.1f, 2.6f), null, 6, 4);
             _treeMesh[1] = new[] { b2.BuildMesh("listopadno"), b2d.BuildMesh("listopadno_d") };
-            _treeMats[1] = new[] { made, leaf };
+            _treeMats[1] = new[] { bark, leaf };
 
             // 2: golo stablo
             var b3 = new ProcMesh();
-            b3.Limb(leafDe, Vector3.zero, new Vector3(0, 4.2f, 0.2f), 0.28f, 0.10f, 6);
-            b3.Limb(leafDe, new Vector3(0, 2.2f, 0), new Vector3(1.4f, 3.6f, 0.2f), 0.10f, 0.03f, 5);
-            b3.Limb(leafDe, new Vector3(0, 2.8f, 0.1f), new Vector3(-1.2f, 4.1f, -0.4f), 0.09f, 0.03f, 5);
-            b3.Limb(leafDe, new Vector3(0, 3.5f, 0.15f), new Vector3(0.6f, 4.8f, -0.9f), 0.07f, 0.02f, 5);
+            b3.Limb(deadWood, Vector3.zero, new Vector3(0, 4.2f, 0.2f), 0.28f, 0.10f, 6);
+            b3.Limb(deadWood, new Vector3(0, 2.2f, 0), new Vector3(1.4f, 3.6f, 0.2f), 0.10f, 0.03f, 5);
+            b3.Limb(deadWood, new Vector3(0, 2.8f, 0.1f), new Vector3(-1.2f, 4.1f, -0.4f), 0.09f, 0.03f, 5);
+            b3.Limb(deadWood, new Vector3(0, 3.5f, 0.15f), new Vector3(0.6f, 4.8f, -0.9f), 0.07f, 0.02f, 5);
             var b3d = new ProcMesh();
-            b3d.Cone(leafDe, new Vector3(0, -0.2f, 0), 0.3f, 4.6f, 4);
+            b3d.Cone(deadWood, new Vector3(0, -0.2f, 0), 0.3f, 4.6f, 4);
             _treeMesh[2] = new[] { b3.BuildMesh("suho"), b3d.BuildMesh("suho_d") };
-            _treeMats[2] = new[] { leafDe, leafDe };
+            _treeMats[2] = new[] { deadWood, deadWood };
 
             // 3: spaljeno narančasto
             var b4 = new ProcMesh();
-            b4.Limb(leafDe, Vector3.zero, new Vector3(0, 3, 0), 0.28f, 0.15f, 6);
+            b4.Limb(deadWood, Vector3.zero, new Vector3(0, 3, 0), 0.28f, 0.15f, 6);
             b4.Ellipsoid(autumn, new Vector3(0, 4, 0), new Vector3(2, 1.5f, 2), null, 10, 6);
             b4.Ellipsoid(autumn, new Vector3(0.8f, 3.5f, 0.6f), new Vector3(1.3f, 1, 1.3f), null, 9, 6);
             b4.Ellipsoid(autumn, new Vector3(-0.7f, 3.7f, -0.5f), new Vector3(1.3f, 1.1f, 1.2f), null, 9, 6);
             var b4d = new ProcMesh();
-            b4d.Cone(leafDe, new Vector3(0, -0.2f, 0), 0.3f, 3, 4);
+            b4d.Cone(deadWood, new Vector3(0, -0.2f, 0), 0.3f, 3, 4);
             b4d.Ellipsoid(autumn, new Vector3(0, 4, 0), new Vector3(2.3f, 1.8f, 2.3f), null, 6, 4);
             _treeMesh[3] = new[] { b4.BuildMesh("crveno"), b4d.BuildMesh("crveno_d") };
-            _treeMats[3] = new[] { leafDe, autumn };
+            _treeMats[3] = new[] { deadWood, autumn };
 
             _rockMesh = new[] { RockMesh.Get(0), RockMesh.Get(1), RockMesh.Get(2) };
             _rockMat = Inst(Mats.Get("kamen"));
@@ -886,8 +882,8 @@ namespace DalriVan
             var startP = Spot(t.R * 0.25f);
             if (startP != null)
             {
-                string[] people2 = { "Hasan", "Emina", "Mujo", "Fata", "Suljo", "Zlata", "Edo", "Dženana" };
-                string name = people2[t.id % people2.Length];
+                string[] clerkNames = { "Hasan", "Emina", "Mujo", "Fata", "Suljo", "Zlata", "Edo", "Dženana" };
+                string name = clerkNames[t.id % clerkNames.Length];
                 var town = t;
                 var clerk = Clerk.Create(lt.root.transform, startP.Value, UnityEngine.Random.Range(0f, 360f), name + " · POSLOVI", "Pitaj za posao",
                      p =>  {

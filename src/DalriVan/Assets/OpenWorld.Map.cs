@@ -130,9 +130,9 @@ namespace DalriVan
                     float shade = Mathf.Clamp((dx - dz) / mpp * 0.9f, -0.35f, 0.35f);
 
                     Color col;
-                    if (h < W)
+                    if (h < WaterH)
                     {
-                        float deep = Mathf.Clamp01((W - h) / 30f);
+                        float deep = Mathf.Clamp01((WaterH - h) / 30f);
                         col = Color.Lerp(new Color(0.28f, 0.45f, 0.58f), new Color(0.13f, 0.24f, 0.38f), deep);
                     }
                     else
@@ -141,7 +141,7 @@ namespace DalriVan
                         float fo = Forest(x, z) * (1f - sc * 0.6f);
                         col = Color.Lerp(new Color(0.45f, 0.53f, 0.33f), new Color(0.52f, 0.33f, 0.24f), sc);
                         col = Color.Lerp(col, new Color(0.27f, 0.4f, 0.24f), fo * 0.8f);
-                        if (h < W + 1.6f) col = new Color(0.75f, 0.7f, 0.55f);
+                        if (h < WaterH + 1.6f) col = new Color(0.75f, 0.7f, 0.55f);
                         col = Color.Lerp(col, new Color(0.62f, 0.6f, 0.57f), WNoise.Smooth(170f, 260f, h));
                         col = Color.Lerp(col, new Color(0.95f, 0.96f, 0.98f), WNoise.Smooth(290f, 330f, h));
                         col *= 1f + shade;

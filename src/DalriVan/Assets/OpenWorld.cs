@@ -16,7 +16,7 @@ namespace DalriVan
 
         public const float Half = 12000f;
         public const float CS = 256f;
-        public const float W = -2f;
+        public const float WaterH = -2f;
         const int N = 64;
 
         public static readonly Rect WorldRect = new Rect(-12000, -12000, 24000, 24000);
@@ -170,7 +170,7 @@ namespace DalriVan
         }
 
         /// <summary>Razina vode. Vraća <c>-9999</c> ako svijet ne postoji.</summary>
-        public static float WaterLevel => I ? W : -9999f;
+        public static float WaterLevel => I ? WaterH : -9999f;
 
         // ---------- Izgradnja ----------
         public static OpenWorld Create(Transform parent)
@@ -201,8 +201,8 @@ namespace DalriVan
             BuildIndex();
             foreach (var t in Towns) GenProps(t);
 
-            RoadKm = System.Linq.Enumerable.Sum(Roads, r => r.length) / 1000f;
-            Debug.Log($"[PB] Otvoreni svijet: {Towns.Count} naselja, {System.Linq.Enumerable.Count(Roads, r => !r.street)} puteva ({RoadKm:0} km), {sw.ElapsedMilliseconds} ms");
+            RoadKm = Roads.Sum(r => r.length) / 1000f;
+            Debug.Log($"[PB] Otvoreni svijet: {Towns.Count} naselja, {Roads.Count(r => !r.street)} puteva ({RoadKm:0} km), {sw.ElapsedMilliseconds} ms");
 
             _texSize = Settings.IsMobile ? 128 : 256;
             _radius = Settings.IsMobile ? 2 : 3;
@@ -357,38 +357,38 @@ namespace DalriVan
             float bend = Mathf.Min(160f, len * 0.07f);
             int n = Mathf.Max(2, Mathf.CeilToInt(len / 40f));
             float salt = (a * 13 + b * 7) % 97;
-            var km = new List<Vector2>();
-            foreach (var p in pts) km.Add(p);
+            var path = new List<Vector2>();
+            foreach (var p in pts) path.Add(p);
             for (int k = 1; k <= n; k++)
             {
                 float s = k / (float)n;
                 float off = (WNoise.Fbm(salt + s * len * 0.0015f, 3.3f + salt * 0.1f, 2) - 0.5f) * 2f * bend * Mathf.Sin(Mathf.PI * s);
-                km.Add(Vector2.Lerp(last, to, s) + sep * off);
+                path.Add(Vector2.Lerp(last, to, s) + sep * off);
             }
 
             // visine i mostovi
-            int M = km.Count;
+            int M = path.Count;
             float[] rh = new float[M];
-            bool[] br = new bool[M], lockedZ = new bool[M];
+            bool[] br = new bool[M], locked = new bool[M];
             for (int i = 0; i < M; i++)
             {
-                float h = NaturalTowns(km[i].x, km[i].y);
+                float h = NaturalTowns(path[i].x, path[i].y);
                 br[i] = h < -1.7f;
                 rh[i] = br[i] ? 0.5f : h;
-                if (_townIdx.TryGetValue(Key(CI(km[i].x), CI(km[i].y)), out var list))
+                if (_townIdx.TryGetValue(Key(CI(path[i].x), CI(path[i].y)), out var list))
                     foreach (var t in list)
-                        if (Vector2.Distance(t.c, km[i]) < t.R * 0.95f) { rh[i] = t.baseH; lockedZ[i] = true; br[i] = false; }
+                        if (Vector2.Distance(t.c, path[i]) < t.R * 0.95f) { rh[i] = t.baseH; locked[i] = true; br[i] = false; }
             }
             float aH = a < HubExits.Length ? 0f : na.y, bH = nb.y;
             rh[0] = aH; rh[M - 1] = bH;
-            lockedZ[0] = lockedZ[M - 1] = true;
-            if (a < HubExits.Length && M > 2) { rh[1] = aH; lockedZ[1] = true; }
+            locked[0] = locked[M - 1] = true;
+            if (a < HubExits.Length && M > 2) { rh[1] = aH; locked[1] = true; }
             for (int pass = 0; pass < 3; pass++)
             {
                 var prev = (float[])rh.Clone();
                 for (int i = 0; i < M; i++)
                 {
-                    if (lockedZ[i]) continue;
+                    if (locked[i]) continue;
                     // izglađivanje prosjekom susjednih točaka
                     float sum = 0f; int cnt = 0;
                     for (int o = -4; o <= 4; o++) { sum += prev[Mathf.Clamp(i + o, 0, M - 1)]; cnt++; }
@@ -399,16 +399,16 @@ namespace DalriVan
             // ograniči strmost za vozila
             for (int pass = 0; pass < 6; pass++)
             {
-                for (int i = 1; i < M; i++) if (!lockedZ[i]) rh[i] = Mathf.Clamp(rh[i], rh[i - 1] - 4.8f, rh[i - 1] + 4.8f);
-                for (int i = M - 2; i >= 0; i--) if (!lockedZ[i]) rh[i] = Mathf.Clamp(rh[i], rh[i + 1] - 4.8f, rh[i + 1] + 4.8f);
+                for (int i = 1; i < M; i++) if (!locked[i]) rh[i] = Mathf.Clamp(rh[i], rh[i - 1] - 4.8f, rh[i - 1] + 4.8f);
+                for (int i = M - 2; i >= 0; i--) if (!locked[i]) rh[i] = Mathf.Clamp(rh[i], rh[i + 1] - 4.8f, rh[i + 1] + 4.8f);
             }
             for (int i = 0; i < M; i++) if (br[i]) rh[i] = Mathf.Max(rh[i], 0f);
 
             for (int i = 0; i < M; i++)
             {
-                r.pts.Add(new Vector3(km[i].x, rh[i], km[i].y));
-                r.bridge.Add(br[i] && rh[i] > NaturalTowns(km[i].x, km[i].y) + 0.5f);
-                if (i > 0) r.length += Vector2.Distance(km[i], km[i - 1]);
+                r.pts.Add(new Vector3(path[i].x, rh[i], path[i].y));
+                r.bridge.Add(br[i] && rh[i] > NaturalTowns(path[i].x, path[i].y) + 0.5f);
+                if (i > 0) r.length += Vector2.Distance(path[i], path[i - 1]);
             }
             return r;
         }
@@ -549,7 +549,7 @@ namespace DalriVan
 
             // --- Svjetiljke i parkirana vozila uz ulice ---
             int H = HubExits.Length;
-            int cars = 0, shops = 0;
+            int lamps = 0, cars = 0;
             foreach (var road in Roads)
             {
                 bool ours = road.street
@@ -569,15 +569,15 @@ namespace DalriVan
                     float yaw = Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg;
 
                     if (t.kind > TownKind.Selo && rnd.NextDouble() < 0.9)
-                        t.props.Add(new Prop { type = 3, p = mid + perp * (road.width * 0.5f + 1.2f), rot = yaw + 90f, style = (cars++ % 3 == 0) ? 1 : 0 });
+                        t.props.Add(new Prop { type = 3, p = mid + perp * (road.width * 0.5f + 1.2f), rot = yaw + 90f, style = (lamps++ % 3 == 0) ? 1 : 0 });
 
                     double chance = t.kind == TownKind.Grad ? 0.5 : t.kind == TownKind.Varos ? 0.3 : 0.18;
                     if (rnd.NextDouble() < chance)
                     {
                         int max = t.kind == TownKind.Grad ? 14 : t.kind == TownKind.Varos ? 6 : 2;
-                        if (shops >= max) continue;
+                        if (cars >= max) continue;
                         var p = Vector3.Lerp(a, b, (float)rnd.NextDouble()) - perp * (road.width * 0.5f - 1.3f);
-                        t.props.Add(new Prop { type = 2, p = p, rot = yaw + (rnd.NextDouble() < 0.5 ? 180f : 0f), index = shops++ });
+                        t.props.Add(new Prop { type = 2, p = p, rot = yaw + (rnd.NextDouble() < 0.5 ? 180f : 0f), index = cars++ });
                     }
                 }
             }
@@ -664,7 +664,6 @@ namespace DalriVan
         static readonly string[] BetNames = { "Kladionica Sretna Ruka", "Tiket Plus", "Kladionica Golman", "Kladionica Penal", "Sretni Tiket", "Kladionica Zicer" };
         static readonly string[] CafeNames = { "Kafana Kod Muje", "Kafana Džezva", "Kafana Sevdah", "Kafana Žar", "Kafana Avlija", "Caffe Plamen" };
         static readonly string[] HotelNames = { "Bosna", "Panorama", "Centar", "Una", "Drina", "Bor", "Igman", "Sunce", "Neretva", "Vrbas" };
-        static readonly string[] Shops = { "PEKARA", "MARKET", "APOTEKA", "ĆEVABDŽINICA", "KAFANA", "BUREGDŽINICA", "SALON", "KNJIŽARA", "BRICO", "TRAFIKA" };
 
         /// <summary>Naselje u kojem je točka, ili null.</summary>
         public Town TownAt(Vector3 p, float margin = 1.15f)

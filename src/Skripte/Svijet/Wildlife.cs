@@ -52,9 +52,9 @@ namespace DalriVan
 
                 Animal.Kind kind = Random.value < 0.55f ? Animal.Kind.Jazavac : Animal.Kind.Porpa;
 
-                Animal a2 = Animal.Spawn(ow.VehiclesRoot.parent ? ow.VehiclesRoot.parent : ow.VehiclesRoot,
+                Animal animal = Animal.Spawn(ow.VehiclesRoot.parent ? ow.VehiclesRoot.parent : ow.VehiclesRoot,
                     kind, new Vector3(x, y, z), "", 1f, null, true);
-                if (a2) { _mine.Add(a2); return; }
+                if (animal) { _mine.Add(animal); return; }
                 break; // ne uspije li — opet za četiri sekunde
             }
         }
