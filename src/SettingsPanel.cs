@@ -91,7 +91,7 @@ namespace DalriVan
                 all.Insert(0, (0, 0));
                 foreach (var r in all)
                 {
-                    int w = r.Item1, h = r.Item2;
+                    int w = r.width, h = r.height;
                     UiKit.Btn(list,
                         (Settings.ResW == w && Settings.ResH == h ? "● " : "") +
                         (w == 0 ? $"Izvorna ({Display.main.systemWidth}×{Display.main.systemHeight})" : $"{w}×{h}"),

@@ -43,8 +43,8 @@ namespace DalriVan
 
             // dugmad desno
             Btn("SKOK", new Vector2(1, 0), new Vector2(-170, 170), 120, () => Controls.PressFromTouch("skok"));
-            Btn("E", new Vector2(1, 0), new Vector2(-310, StickR), StickR, () => Controls.PressFromTouch("interakcija"));
-            Btn("UDARAC", new Vector2(1, 0), new Vector2(-170, 310), StickR, () => Controls.PressFromTouch("napad"));
+            Btn("E", new Vector2(1, 0), new Vector2(-310, 110), 110, () => Controls.PressFromTouch("interakcija"));
+            Btn("UDARAC", new Vector2(1, 0), new Vector2(-170, 310), 110, () => Controls.PressFromTouch("napad"));
 
             // dodatne radnje — prebacivanje
             Text sprintLabel = null, crouchLabel = null;

@@ -41,10 +41,10 @@ namespace DalriVan
 
         public static Hud Create(GameController g)
         {
-            var go = UiKit.MakeCanvas("HUD", 10);
-            var h = go.gameObject.AddComponent<Hud>();
+            var canvas = UiKit.MakeCanvas("HUD", 10);
+            var h = canvas.gameObject.AddComponent<Hud>();
             h.game = g;
-            h.root = go.transform;
+            h.root = canvas.transform;
             h.Build();
             return h;
         }
@@ -86,11 +86,11 @@ namespace DalriVan
 
             // Obavijesti — lijevo ispod statistike (da ne zaklanjaju pomjeranje)
             var notesBox = UiKit.VBox(root, 4, 0, "obavijesti");
-            var nr2 = (RectTransform)notesBox.transform;
-            nr2.anchorMax = nr2.anchorMin = new Vector2(0, 0.5f);
-            nr2.pivot = new Vector2(0, 0.5f);
-            nr2.anchoredPosition = new Vector2(24, 40);
-            nr2.sizeDelta = new Vector2(480, 220);
+            var nr = (RectTransform)notesBox.transform;
+            nr.anchorMax = nr.anchorMin = new Vector2(0, 0.5f);
+            nr.pivot = new Vector2(0, 0.5f);
+            nr.anchoredPosition = new Vector2(24, 40);
+            nr.sizeDelta = new Vector2(480, 220);
             _notes = notesBox.transform;
 
             // Online info + chat log lijevo dolje
@@ -169,7 +169,7 @@ namespace DalriVan
                 bg.color = new Color(0.10f, 0.05f, 0.05f, 0.75f);
                 var txt = Settings.IsMobile
                     ? ""
-                    : "[" + (id == "haker" || id == "brzina" || id == "um" ? key : key) + "] ";
+                    : "[" + key + "] ";
                 var label = UiKit.Label(go.transform, txt + name, 13, UiKit.TextC, TextAnchor.MiddleCenter);
                 var rr = (RectTransform)label.transform;
                 rr.anchorMin = Vector2.zero; rr.anchorMax = Vector2.one; rr.offsetMax = rr.offsetMin = Vector2.zero;
@@ -202,12 +202,12 @@ namespace DalriVan
                 bool active = (id == "brzina" && P.speedActive) || (id == "um" && P.focusActive) || (id == "nevidljivost" && P.invisActive) || (id == "lampa" && P.lampOn);
                 bg.color = active ? new Color(0.9f, 0.35f, 0.05f, 0.9f) : (ready ? new Color(0.35f, 0.06f, 0.04f, 0.85f) : new Color(0.08f, 0.06f, 0.06f, 0.6f));
                 txt.color = (ready || active) ? UiKit.TextC : UiKit.Muted;
-                var def = System.Array.Find(Powers.Defs, x => x.Item1 == id);
+                var def = System.Array.Find(Powers.Defs, x => x.id == id);
                 string key = "[" + Settings.Binding("moc_" + id).ToString().Replace("Digit", "") + "] ";
                 string extra = id == "lampa"
                     ? $"\n{P.lampBattery:0}% {(P.lampOn ? "UPALJ." : "")}"
-                    : (cd > 0.05f ? $"\n{cd:0.0}s" : $"\n{def.Item4:0}⚡");
-                txt.text = (Settings.IsMobile ? "" : key) + def.Item3 + extra;
+                    : (cd > 0.05f ? $"\n{cd:0.0}s" : $"\n{def.cost:0}⚡");
+                txt.text = (Settings.IsMobile ? "" : key) + def.name + extra;
             }
             _hintIq.text = P.focusActive ? "UM: " + P.tacticalHint : (P.invisActive ? "NEVIDLJIV — stražari te ne vide" : "");
         }
@@ -422,7 +422,6 @@ namespace DalriVan
             if (string.IsNullOrEmpty(id) || !_dialog.ContainsKey(id))
             {
                 Close(false);
-                overlayName = "";
                 if (!Settings.IsMobile)
                 {
                     Cursor.lockState = CursorLockMode.Locked;

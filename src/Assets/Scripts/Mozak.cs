@@ -131,7 +131,7 @@ namespace DalriVan
                 {
                     string rest = goal.Substring(nl + 1);
                     int col = rest.IndexOf("<color=#BDB5A8>");
-                    if (col >= 0) { rest = rest.Substring(col + 15); int e2 = rest.IndexOf("</color>"); if (e2 > 0) _goal += "\n" + rest.Substring(0, e2); }
+                    if (col >= 0) { rest = rest.Substring(col + 15); int end = rest.IndexOf("</color>"); if (end > 0) _goal += "\n" + rest.Substring(0, end); }
                 }
             }
 
@@ -335,7 +335,7 @@ namespace DalriVan
                 // 7.5 s demo: duh priđe stvari, zatim mahne rukom i pokaže radnju
                 _demoT += Time.deltaTime;
                 if (_demoT > 7.5f) _demoT = 0f;
-                Vector3 fp = _focus.Point; fp.y = Ground(new Vector3(fp.x, fp.y, fp.z)).y;
+                Vector3 fp = _focus.Point; fp.y = Ground(fp).y;
                 Vector3 dir = pp - fp; dir.y = 0f;
                 if (dir.sqrMagnitude < 0.01f) dir = Vector3.back;
                 dir.Normalize();
@@ -433,8 +433,7 @@ namespace DalriVan
                     float walk = 0f;
                     for (int i = near; i < route.Count - 1 && walk < 10f; i++)
                     {
-                        Vector3 sv = route[i + 1] - route[i];
-                        walk += sv.magnitude;
+                        walk += (route[i + 1] - route[i]).magnitude;
                         anchor = route[i + 1];
                     }
                 }
@@ -445,8 +444,7 @@ namespace DalriVan
                 _ghost.SetActive(true);
                 Vector3 prev = _ghostPos;
                 _ghostPos = Vector3.MoveTowards(_ghostPos, anchor, 12f * Time.deltaTime);   // puna brzina hoda
-                Vector3 e2 = _ghostPos - pp;
-                if (e2.sqrMagnitude > 25f * 25f) _ghostPos = anchor;  // predaleko od igrača: odmah na mjesto
+                if ((_ghostPos - pp).sqrMagnitude > 25f * 25f) _ghostPos = anchor;  // predaleko od igrača: odmah na mjesto
                 float bob = Mathf.Abs(Mathf.Sin(Time.time * 9f)) * 0.08f;
                 _ghost.transform.position = _ghostPos + Vector3.up * bob;
                 _ghost.transform.localScale = Vector3.one;
@@ -492,7 +490,7 @@ namespace DalriVan
 
             float s = Mathf.Clamp(Screen.height / 1080f * Settings.UiScale, 0.6f, 2f);
             GUI.matrix = Matrix4x4.Scale(new Vector3(s, s, 1f));
-            float w = Screen.height / s;               // koordinate poslije skaliranja
+            float screenH = Screen.height / s;               // koordinate poslije skaliranja
             float panelW = 600f, pad = 18f;
             string main = "<b><color=#7FE9FF>ŠTA JE OVO?</color></b>\n" + _what +
                           "\n\n<b><color=#FFD24A>KAKO:</color></b>\n" + _how;
@@ -503,7 +501,7 @@ namespace DalriVan
 
             float h1 = _body.CalcHeight(new GUIContent(main + "\n\n" + cel + tip + what), panelW - 24f);
             float panelH = 50f + h1 + 10f;
-            Rect panel = new Rect(pad, w - panelH - 18f, panelW, panelH);
+            Rect panel = new Rect(pad, screenH - panelH - 18f, panelW, panelH);
             GUI.Box(panel, GUIContent.none, _box);
             GUI.Label(new Rect(panel.x + 12f, panel.y + 6f, panelW - 24f, 30f), "MOZAK  ·  vodič", _title);
             GUI.Label(new Rect(panel.x + 12f, panel.y + 42f, panelW - 24f, h1 + 6f), main + "\n\n" + cel + tip + what, _body);

@@ -302,8 +302,7 @@ namespace DalriVan
             if (player && player.driving)
             {
                 var w = player.driving;
-                var wp = w.transform.position;
-                Vector3 dir = transform.position - wp; dir.y = 0;
+                Vector3 dir = transform.position - w.transform.position; dir.y = 0;
                 float carSpeed = Mathf.Abs(w.Speed);
                 if (carSpeed > 5f && dir.magnitude < 2.1f)
                 {
@@ -323,7 +322,7 @@ namespace DalriVan
                 {
                     Vector3 to = Vector3.Cross(Vector3.up, w.transform.forward).normalized;
                     if (Vector3.Dot(to, dir) < 0) to = -to;
-                    if (NavMesh.SamplePosition(transform.position + to * 4f, out NavMeshHit inh, 3f, -1)) MoveTo(inh.position, 4.5f);
+                    if (NavMesh.SamplePosition(transform.position + to * 4f, out NavMeshHit hit, 3f, -1)) MoveTo(hit.position, 4.5f);
                     _mode = Mode.Bijeg;
                     _timer = 1.5f;
                     if (_tripod) _tripod.gameObject.SetActive(false);
@@ -422,7 +421,7 @@ namespace DalriVan
                     {
                         _mode = Mode.Cekanje; _wait = Random.Range(1f, 5f);
                         if (kind == Kind.Tiktoker && Random.value < 0.5f) StartDance(9f);
-                        else if (kind == Kind.Jutjuber && Random.value < 0.4f) Say(InfluencerFilm2());
+                        else if (kind == Kind.Jutjuber && Random.value < 0.4f) Say(VlogLine());
                     }
                     break;
                 default:
@@ -454,7 +453,7 @@ namespace DalriVan
 
         /// <summary>Šta jutjuber priča dok snima vlog.</summary>
         static readonly string[] VlogStuff = { "Ćao ekipa, danas istražujemo grad!", "Ne zaboravite se pretplatiti!", "Pogledajte ovaj pogled!" };
-        static string InfluencerFilm2() => VlogStuff[Random.Range(0, VlogStuff.Length)];
+        static string VlogLine() => VlogStuff[Random.Range(0, VlogStuff.Length)];
 
         /// <summary>Kratko stoji na mjestu.</summary>
         public void Hold(float t) { _mode = Mode.Cekanje; _wait = t; Stop(); }
