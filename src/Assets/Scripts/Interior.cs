@@ -421,7 +421,7 @@ namespace DalriVan
                 Clerk ch = Clerk.Create(t, Origin + new Vector3(-W / 2 + 2.5f + i * 4 + 0.9f, 0, -1.6f), 0f, "", "Razgovaraj", p =>
                 {
                     string[] lines = { "Gost: Čuo si za onu zvijezdu s obezbjeđenjem? Ne daju nikom blizu!", "Gost: Najbolji burek je u pekari kod kapije.", "Gost: Ako tražiš posao, pitaj ljude s uzvičnikom iznad glave." };
-                    GameState.Say(lines[Random.Range(0, 3)]);
+                    GameState.Say(lines[Random.Range(0, lines.Length)]);
                 }, chatF);
                 ch.chatting = true;
             }
@@ -491,8 +491,8 @@ namespace DalriVan
             b.Box(new Vector3(0, 0.01f, 1.5f), new Vector3(W - 2f, 0.02f, 5f), "beton", false).GetComponent<MeshRenderer>().sharedMaterial = Mats.Solid(new Color(0.85f, 0.85f, 0.88f), 0.85f);
             Furniture(b, new Vector3(W / 2 - 2.5f, 0.5f, -D / 2 + 3f), new Vector3(2.4f, 1f, 1f), new Color(0.2f, 0.25f, 0.35f));
             bool fem = rnd.NextDouble() < 0.4;
-            string num = fem ? FemaleNames[rnd.Next(FemaleNames.Length)] : MaleNames[rnd.Next(MaleNames.Length)];
-            Clerk.Create(t, Origin + new Vector3(W / 2 - 2.5f, 0, -D / 2 + 3.8f), 180f, num + " (prodavač auta)", "Kupi auto", p => Ui.CarShop(name), fem);
+            string sellerName = fem ? FemaleNames[rnd.Next(FemaleNames.Length)] : MaleNames[rnd.Next(MaleNames.Length)];
+            Clerk.Create(t, Origin + new Vector3(W / 2 - 2.5f, 0, -D / 2 + 3.8f), 180f, sellerName + " (prodavač auta)", "Kupi auto", p => Ui.CarShop(name), fem);
         }
 
         public static void BuyCar(int type, int price, string name)

@@ -74,9 +74,9 @@ namespace DalriVan
                 foreach (float z in new[] { 27f, 33f })
                     b.Box(new Vector3(x, 3.5f, z), new Vector3(0.5f, 7f, 0.5f), "beton", collider: true, surface: "beton");
             // ležaj + stvari
-            b.Box(new Vector3(-7, 0.0f + 0.3f, 32), new Vector3(1, 0.25f, 2.1f), "metal_tamni", collider: true, surface: "beton");
-            b.Box(new Vector3(-7, 0.0f + 0.5f, 32), new Vector3(0.9f, 0.15f, 2f), "tkanina");
-            b.Box(new Vector3(-7, 0.0f + 0.62f, 32.8f), new Vector3(0.6f, 0.1f, 0.35f), "tkanina");
+            b.Box(new Vector3(-7, 0.3f, 32), new Vector3(1, 0.25f, 2.1f), "metal_tamni", collider: true, surface: "beton");
+            b.Box(new Vector3(-7, 0.5f, 32), new Vector3(0.9f, 0.15f, 2f), "tkanina");
+            b.Box(new Vector3(-7, 0.62f, 32.8f), new Vector3(0.6f, 0.1f, 0.35f), "tkanina");
             Usable.Create(transform, "krevet", new Vector3(-7, 0.5f, 32), "Odmori se (vraća zdravlje)", p =>
             { GameState.Heal(GameState.MaxHealth); GameState.Say("Odmorio si se. Zdravlje je puno."); return false; });
             foreach (var p in new[] { new Vector3(8, 0, 35), new Vector3(9, 0, 35), new Vector3(8.5f, 0.9f, 35), new Vector3(9.5f, 0, 25), new Vector3(-10, 0, 24) })
@@ -157,7 +157,7 @@ namespace DalriVan
                 new[] { O(9, 2, 0f, 2.4f) });
             // natpis
             b.Box(new Vector3(-15, 4.6f, -9.8f), new Vector3(5f, 0.8f, 0.15f), "crvena");
-            Sign("SKL-3", new Vector3(-15f, 4.6f - 0f, -9.7f), 0, Color.white, 0.12f);
+            Sign("SKL-3", new Vector3(-15f, 4.6f, -9.7f), 0, Color.white, 0.12f);
             // metalna vrata (zaključana)
             var door = Door.Create(transform, "skladiste", new Vector3(-15, 0, -10), 2, 2.4f, "kljuc_skladista", true, new Color(0.3f, 0.32f, 0.34f));
             door.lockedText = "Zaključano. Na bravi piše SKL-3. Ključ je možda u garaži.";
@@ -344,15 +344,15 @@ namespace DalriVan
             // Krov hale
             b.Box(new Vector3(0, 7.4f, 30), new Vector3(24.6f, 0.5f, 16.6f), "beton_tamni");
             // Stubovi sa žicama
-            var bentPole = new[] { new Vector3(5, 0, 18), new Vector3(5, 0, 2), new Vector3(5, 0, -14), new Vector3(5, 0, -30) };
-            for (int i = 0; i < bentPole.Length; i++)
+            var poles = new[] { new Vector3(5, 0, 18), new Vector3(5, 0, 2), new Vector3(5, 0, -14), new Vector3(5, 0, -30) };
+            for (int i = 0; i < poles.Length; i++)
             {
-                b.Cylinder(bentPole[i] + Vector3.up * 4.5f, 0.12f, 9f, "drvo", true);
-                b.Box(bentPole[i] + Vector3.up * 8.4f, new Vector3(1.6f, 0.1f, 0.1f), "drvo");
+                b.Cylinder(poles[i] + Vector3.up * 4.5f, 0.12f, 9f, "drvo", true);
+                b.Box(poles[i] + Vector3.up * 8.4f, new Vector3(1.6f, 0.1f, 0.1f), "drvo");
                 if (i > 0) // žice između stubova
                     foreach (float dx in new[] { -0.7f, 0.7f })
                     {
-                        var pa = bentPole[i - 1] + new Vector3(dx, 8.45f, 0); var pb = bentPole[i] + new Vector3(dx, 8.45f, 0);
+                        var pa = poles[i - 1] + new Vector3(dx, 8.45f, 0); var pb = poles[i] + new Vector3(dx, 8.45f, 0);
                         b.Box((pa + pb) / 2f - Vector3.up * 0.35f, new Vector3(0.02f, 0.02f, Vector3.Distance(pa, pb)), "metal_tamni");
                     }
             }

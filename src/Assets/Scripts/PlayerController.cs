@@ -82,7 +82,7 @@ namespace DalriVan
             // Zoom (third person) and camera mode toggle
             if (!Locked)
             {
-                _zoom = Mathf.Clamp(_zoom - Controls.Zoom() * 0.004f, CrouchSpeed, 7f);
+                _zoom = Mathf.Clamp(_zoom - Controls.Zoom() * 0.004f, 1.6f, 7f);
                 if (Controls.Pressed("kamera"))
                 {
                     firstPerson = !firstPerson;

@@ -37,8 +37,7 @@ namespace DalriVan
             var shape = ps.shape;
             shape.shapeType = ParticleSystemShapeType.Sphere;
             shape.radius = 0.12f;
-            var lightTrail = Resources.Load<Material>("Materijali/vatra_cestice");
-            go.GetComponent<ParticleSystemRenderer>().sharedMaterial = lightTrail;
+            go.GetComponent<ParticleSystemRenderer>().sharedMaterial = Resources.Load<Material>("Materijali/vatra_cestice");
             ps.Play();
 
             var l = go.AddComponent<Light>();

@@ -38,7 +38,6 @@ namespace DalriVan
         public static Job Active;
         public static int Completed;
 
-        private static readonly string[] GiverNames = { "Hasan", "Emina", "Mujo", "Fata", "Suljo", "Zlata", "Edo", "Dženana", "Kemo", "Sabina" };
         private static readonly string[] CatNames = { "Mrvica", "Tigar", "Pahulja", "Garo", "Mica", "Snježa" };
 
         public static void Reset()
@@ -111,8 +110,7 @@ namespace DalriVan
                     var s = spots[rnd.Next(spots.Count)];
                     // 18 m od tačke na putu, u nasumičnom pravcu
                     var away = new Vector3((float)rnd.NextDouble() - 0.5f, 0f, (float)rnd.NextDouble() - 0.5f);
-                    var a = away.normalized * 18f;
-                    var spot = s + a;
+                    var spot = s + away.normalized * 18f;
                     spot.y = w.Height(spot.x, spot.z);
                     return new Job
                     {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace DalriVan
 {
-    public static partial class Poi
+    public static class Poi
     {
         public static readonly PlaceKind[] Shown =
         {
@@ -278,12 +278,11 @@ namespace DalriVan
                 if (root) go.transform.SetParent(root, true);
                 var g = go.AddComponent<HiredGuard>();
                 g.slot = i;
-                Vector3 sp = p.transform.position + p.transform.right * (i % 2 == 0 ? 1.5f : -1.5f) - p.transform.forward * (1.5f + i);
-                go.transform.position = sp;
+                go.transform.position = p.transform.position + p.transform.right * (i % 2 == 0 ? 1.5f : -1.5f) - p.transform.forward * (1.5f + i);
                 Guards.Add(g);
             }
             _until = Time.time + minutes * 60f;
-            GameState.Say($"Angažovao si {n} {(n == 1 ? "čuvara" : "čuvara")} na {minutes:0} min. Prate te i brane od napadača.");
+            GameState.Say($"Angažovao si {n} čuvara na {minutes:0} min. Prate te i brane od napadača.");
             return true;
         }
 
@@ -319,12 +318,12 @@ namespace DalriVan
             int fee = online ? 20 : 0;
             UiKit.Label(w, $"Novac: {GameState.Money} KM   ·   " + (Count > 0 ? Status() : "nemaš angažovanih čuvara"), 19, new Color(0.5f, 1f, 0.6f));
             UiKit.Label(w, "Čuvari te prate, brane od plaćenika i stražara, ali ne diraju policiju. Ugovor ističe nakon zadanog vremena.", 16, UiKit.Muted);
-            Void(w, "1 čuvar, 10 min", 1, 10f, 120);
-            Void(w, "2 čuvara, 10 min", 2, 10f, 220);
-            Void(w, "3 čuvara, 15 min", 3, 15f, 420);
+            Offer(w, "1 čuvar, 10 min", 1, 10f, 120);
+            Offer(w, "2 čuvara, 10 min", 2, 10f, 220);
+            Offer(w, "3 čuvara, 15 min", 3, 15f, 420);
             if (Count > 0) UiKit.Btn(w, "Otpusti čuvare", () => { DismissAll(); h.Close(true); }, 260f, 38f, 17);
             UiKit.Btn(w, "Zatvori", () => h.Close(true), 200f, 44f, 19);
-            void Void(Transform par, string text, int n, float min, int price)
+            void Offer(Transform par, string text, int n, float min, int price)
                 => UiKit.Btn(par, $"{text} — {price + fee} KM", () => { if (Hire(p, n, min, price + fee)) Talk(p, online); }, 560f, 44f, 19);
         }
     }

@@ -25,7 +25,7 @@ namespace DalriVan
 
         readonly Dictionary<string, AudioClip> _clips = new Dictionary<string, AudioClip>();
         AudioSource _music, _ambient;
-        AudioSource _ambient2;
+        AudioSource _rain;
         string _musicName = "";
 
         void Init()
@@ -34,8 +34,8 @@ namespace DalriVan
             _music.loop = true;
             _ambient = gameObject.AddComponent<AudioSource>();
             _ambient.loop = true;
-            _ambient2 = gameObject.AddComponent<AudioSource>();
-            _ambient2.loop = true;
+            _rain = gameObject.AddComponent<AudioSource>();
+            _rain.loop = true;
             ApplyVolumes();
         }
 
@@ -87,16 +87,16 @@ namespace DalriVan
         public void StopAmbient()
         {
             _ambient.Stop();
-            _ambient2.Stop();
+            _rain.Stop();
         }
 
         /// Sloj kiše iznad ambijenta — jačina 0..1.
         public void Rain(float amount)
         {
-            if (_ambient2.clip == null) _ambient2.clip = Clip("kisa");
-            if (amount > 0.01f && !_ambient2.isPlaying) _ambient2.Play();
-            _ambient2.volume = amount * Settings.VolSfx * 0.6f;
-            if (amount <= 0.01f && _ambient2.isPlaying) _ambient2.Stop();
+            if (_rain.clip == null) _rain.clip = Clip("kisa");
+            if (amount > 0.01f && !_rain.isPlaying) _rain.Play();
+            _rain.volume = amount * Settings.VolSfx * 0.6f;
+            if (amount <= 0.01f && _rain.isPlaying) _rain.Stop();
         }
 
         public void Play(string name, float volume = 1f, float pitch = 1f)

@@ -18,7 +18,7 @@ namespace DalriVan
             if (_t < delay) return;
             float a = 1f - (_t - delay) / duration;
             foreach (var g in _g)
-                if ((bool)g)
+                if (g)
                 {
                     var c = g.color; c.a = Mathf.Min(c.a, a); g.color = c;
                 }

@@ -33,7 +33,6 @@ namespace DalriVan
         public bool boss;
         const float SightCos = 0.45f, HearRange = 7f, AttackRange = 1.6f, SleepDistance = 70f;
         float _slamT = 6f;
-        GameObject _slamFx;
         int _pi;
         float _wait, _timer, _attackCd, _stunT, _burnT;
         Vector3 _knock;
@@ -377,7 +376,7 @@ namespace DalriVan
             if (canRetreat && hp < maxHp * .3f && state != State.Povlacenje) SetState(State.Povlacenje);
             else if (state != State.Napad)
             {
-                if (Powers.Invisible) { _last = from; _timer = 0; SetState(State.Trazenje); }
+                if (Powers.Invisible) { _timer = 0; SetState(State.Trazenje); }
                 else SetState(State.Potjera);
             }
         }
