@@ -8,7 +8,7 @@ namespace DalriVan
     /// Autoškola: ljekarsko → upis+školarina → teorija na terminalu (poligon pitanja) →
     /// praktična vožnja s instruktorom (brzina -> STOP -> parkiranje) → vozačka dozvola B.
     /// </summary>
-    public static partial class Autoskola
+    public static class Autoskola
     {
         public const int PriceMedical = 30;
         public const int PriceSchool = 250;
@@ -46,7 +46,7 @@ namespace DalriVan
         public static void OpenTheory(bool graded)
         {
             var rnd = new System.Random();
-            _test = Bank.OrderBy(_ => rnd.Next()).Take(PriceRetakeTheory).ToList();
+            _test = Bank.OrderBy(_ => rnd.Next()).Take(10).ToList();
             _qi = 0; _score = 0; _graded = graded;
             TheoryQuestion();
         }

@@ -94,7 +94,7 @@ namespace DalriVan
             if (pick == res)
             {
                 int win = Mathf.RoundToInt(Stake * odd);
-                GameState.AddMoney(win, $"tiket je prošao");
+                GameState.AddMoney(win, "tiket je prošao");
                 line = $"✔ {score} — DOBITAK {win} KM";
             }
             else
@@ -166,7 +166,7 @@ namespace DalriVan
     {
         static Hud H { get { return GameController.I ? GameController.I.hud : null; } }
 
-        public static void Shop(string title, (string item, int kupovina)[] items)
+        public static void Shop(string title, (string item, int price)[] items)
         {
             var hud = H; if (hud == null) return;
             var p = hud.OpenWindow("prodavnica", new Vector2(640, 600), title.ToUpperInvariant(), true);
@@ -174,8 +174,8 @@ namespace DalriVan
             foreach (var e in items)
             {
                 if (!ItemDB.Items.TryGetValue(e.item, out var it)) continue;
-                var row = UiKit.Row(p, $"{it.name}  —  {e.kupovina} KM");
-                int pr = e.kupovina;
+                var row = UiKit.Row(p, $"{it.name}  —  {e.price} KM");
+                int pr = e.price;
                 string iid = e.item;
                 UiKit.Btn(row, "Kupi", () =>
                 {

@@ -470,7 +470,7 @@ namespace DalriVan
             }
             var neckTex = type == 2 ? body : Mats.Solid(new Color(0.2f, 0.45f, 0.4f), 0.85f, 0.55f);
             var red = Mats.Solid(new Color(0.85f, 0.38f, 0.35f), 0.3f);
-            var pink = Mats.Solid(new Color(0.95f, 0.95f, 0.93f), 0.3f);
+            var white = Mats.Solid(new Color(0.95f, 0.95f, 0.93f), 0.3f);
             var beak = Mats.Solid(new Color(0.25f, 0.22f, 0.22f), 0.5f);
             var orange = Mats.Solid(new Color(1f, 0.5f, 0.1f), 0.9f);
             // trup: pljosnat, izdužen, lagano nagnut unazad
@@ -483,7 +483,7 @@ namespace DalriVan
             hm.Ellipsoid(neckTex, new Vector3(0, 0f, 0f), new Vector3(0.038f, 0.045f, 0.038f));
             hm.Ellipsoid(body, new Vector3(0, 0.045f, 0.022f), new Vector3(0.028f, 0.028f, 0.032f));
             hm.Limb(beak, new Vector3(0f, 0.042f, 0.05f), new Vector3(0f, 0.036f, 0.073f), 0.0065f, 0.0020f, 6);
-            hm.Ellipsoid(pink, new Vector3(0f, 0.05f, 0.05f), new Vector3(0.006f, 0.004f, 0.006f));
+            hm.Ellipsoid(white, new Vector3(0f, 0.05f, 0.05f), new Vector3(0.006f, 0.004f, 0.006f));
             foreach (float s in new float[] { -1, 1 })
                 hm.Ellipsoid(orange, new Vector3(s * 0.021f, 0.05f, 0.035f), new Vector3(0.006f, 0.006f, 0.005f));
             hm.Build("glava_mesh", _head);

@@ -10,7 +10,7 @@ namespace DalriVan
     /// Automatski test igre: igra provjere u stvarnoj sceni s pravim pokretima, kamerom i fizikom,
     /// i upisuje rezultat u DevPilot/testovi.txt.
     /// </summary>
-    public partial class PlaytestRunner : MonoBehaviour
+    public class PlaytestRunner : MonoBehaviour
     {
         public static string RequestFile => Path.Combine(Application.dataPath, "..", "DevPilot", "test_zahtjev.txt");
         static string ResultFile => Path.Combine(Application.dataPath, "..", "DevPilot", "testovi.txt");
@@ -101,11 +101,11 @@ namespace DalriVan
                 .OrderBy(x => x.size < 0.8f ? 1 : 0).FirstOrDefault();
             if (!a) return;
             a.Hold(25f);
-            float back = k == 3 ? 4.2f : (k == 2 ? 1.1f : (k == 4 ? 1.2f : 1.6f));
-            float up = k == 3 ? 1.3f : (k == 1 ? 0.7f : 0.45f);
+            float back = k == (int)Animal.Kind.Jelen ? 4.2f : (k == (int)Animal.Kind.Golub ? 1.1f : (k == (int)Animal.Kind.Zec ? 1.2f : 1.6f));
+            float up = k == (int)Animal.Kind.Jelen ? 1.3f : (k == (int)Animal.Kind.Pas ? 0.7f : 0.45f);
             var fwd = a.transform.forward; var ri = a.transform.right;
             var pos = a.transform.position + (fwd * 0.8f + ri * 0.6f).normalized * back + Vector3.up * up;
-            Foto(a.transform.position + Vector3.up * (k == 3 ? 1.1f : (k == 1 ? 0.4f : 0.18f)), pos, k == 3 ? 30f : 7f);
+            Foto(a.transform.position + Vector3.up * (k == (int)Animal.Kind.Jelen ? 1.1f : (k == (int)Animal.Kind.Pas ? 0.4f : 0.18f)), pos, k == (int)Animal.Kind.Jelen ? 30f : 7f);
         }
         public static void PogledMacka() => PogledZivotinja(0);
         public static void PogledPas() => PogledZivotinja(1);
@@ -492,9 +492,9 @@ namespace DalriVan
             pw.energy = 100; pw.cooldown.Clear();
             pw.Invisibility();
             Check("NEVIDLJIVOST se aktivira", pw.invisActive && Powers.Invisible, "");
-            var karo = p.Anim.model.GetComponentsInChildren<Renderer>();
+            var rends = p.Anim.model.GetComponentsInChildren<Renderer>();
             Check("Nevidljiv lik je providan",
-                karo.Any(r => r.sharedMaterial != null && r.sharedMaterial.name.Contains("staklo")), "");
+                rends.Any(r => r.sharedMaterial != null && r.sharedMaterial.name.Contains("staklo")), "");
             // Stražar ga ne može primijetiti
             var g2 = new GameObject("TestStrazarNevid");
             g2.transform.position = p.transform.position + p.transform.forward * 5f;
@@ -562,12 +562,12 @@ namespace DalriVan
                 Animal.AllAnimals.Count(a => a.size < 0.8f) + " mladunaca");
 
             // Životinje imaju glatke modele (zglobovi, krzno) – nisu štapići
-            var karoLen = cat ? cat.GetComponentsInChildren<MeshFilter>().Sum(m => m.sharedMesh ? m.sharedMesh.vertexCount : 0) : 0;
+            var catVerts = cat ? cat.GetComponentsInChildren<MeshFilter>().Sum(m => m.sharedMesh ? m.sharedMesh.vertexCount : 0) : 0;
             Check("Životinje imaju glatke modele (zglobovi, krzno)",
                 cat && (cat.HasImportedModel ||
-                (karoLen > 1500 && cat.GetComponentsInChildren<Transform>().Count(t => t.name == "koljeno") == 4 &&
+                (catVerts > 1500 && cat.GetComponentsInChildren<Transform>().Count(t => t.name == "koljeno") == 4 &&
                  cat.GetComponentsInChildren<Renderer>().Any(r => r.sharedMaterial && r.sharedMaterial.name == "krzno"))),
-                cat && cat.HasImportedModel ? "uvezen model" : karoLen + " tačaka (mačka)");
+                cat && cat.HasImportedModel ? "uvezen model" : catVerts + " tačaka (mačka)");
 
             // ===== Prolaznici i njihovo ponašanje =====
             Check("Prolaznici postoje (obični, jutjuberi, tiktokeri)",
@@ -808,9 +808,8 @@ namespace DalriVan
             Check("Misija Radio u mraku: u svijetu ima bar 3 baterije", battsList.Count >= 3, battsList.Count + " kom");
             if (mirza && GameState.GetQuest("sporedna_baterije") == QuestState.Dostupna)
                 mirza.BuildDialog()["radio"].options[0].action();
-            foreach (var b in battsList.Take(3))
+            foreach (var pkb in battsList.Take(3))
             {
-                var pkb = b;
                 yield return Teleport(pkb.transform.position + Vector3.up * 0.1f);
                 InteractWith(pkb);
                 yield return Frames(2);
@@ -829,9 +828,8 @@ namespace DalriVan
             var trag = Object.FindObjectsByType<Pickup>().Where(x => x && x.itemId == "trag_projekta" && x.gameObject.activeInHierarchy).ToList();
             int imaTragova = GameState.Count("trag_projekta");
             Check("Misija Tragovi projekta: ima ih bar 6 u svijetu", trag.Count + imaTragova >= 6, (trag.Count + imaTragova) + " kom");
-            foreach (var t in trag)
+            foreach (var pkt in trag)
             {
-                var pkt = t;
                 yield return Teleport(pkt.transform.position + Vector3.up * 0.1f);
                 InteractWith(pkt);
                 yield return Frames(2);
@@ -891,9 +889,8 @@ namespace DalriVan
                 GameState.Health = GameState.MaxHealth;
                 komandant.TakeDamage(99999, p.transform.position);
                 yield return Seconds(1.5f);
-                foreach (var pku in Object.FindObjectsByType<Pickup>().Where(x => x && x.itemId == "osigurac" && x.gameObject.activeInHierarchy).ToList())
+                foreach (var pkt in Object.FindObjectsByType<Pickup>().Where(x => x && x.itemId == "osigurac" && x.gameObject.activeInHierarchy).ToList())
                 {
-                    var pkt = pku;
                     yield return Teleport(pkt.transform.position + Vector3.up * 0.1f);
                     InteractWith(pkt);
                     yield return Frames(2);
@@ -1042,8 +1039,7 @@ namespace DalriVan
             foreach (var i in Enumerable.Range(0, kinds.Length))
             {
                 PlaceKind vrsta = kinds[i];
-                var homeBeforePos = p.transform.position;
-                Interior.Enter(vrsta, "Test " + vrsta, 77, homeBeforePos, 0.0f, p);
+                Interior.Enter(vrsta, "Test " + vrsta, 77, p.transform.position, 0.0f, p);
                 yield return Seconds(1.0f);
                 var clerk = Interactable.All.OfType<Clerk>().FirstOrDefault(c => c && c.gameObject.activeInHierarchy && c.title != "");
                 Check("Zgrada " + vrsta + ": unutrašnjost i osoblje", Interior.Inside && clerk != null, clerk != null ? clerk.title : "nema osoblja");
@@ -1192,7 +1188,7 @@ namespace DalriVan
                 // umiri neprijatelje prije ulaska
                 foreach (var e in Enemy.All) if (e && !e.IsDead) { e.Stun(30f); e.state = Enemy.State.Patrola; }
                 yield return Teleport(market.transform.position + market.transform.forward * 1.2f + Vector3.up * 0.1f);
-                var dvToIn = p.transform.position;
+                var posBefore = p.transform.position;
                 market.Interact(p);
                 yield return Seconds(1.0f);
                 Check("Ulazak u zgradu (unutrašnjost s prodavačem)", Interior.Inside && p.transform.position.y < -2000 &&
@@ -1213,7 +1209,7 @@ namespace DalriVan
                 var ex = Object.FindObjectsByType<ExitDoor>().FirstOrDefault();
                 if (ex) ex.Interact(p);
                 yield return Seconds(0.8f);
-                Check("Izlazak iz zgrade (ispred vrata)", !Interior.Inside && Vector3.Distance(p.transform.position, dvToIn) < 3f, "");
+                Check("Izlazak iz zgrade (ispred vrata)", !Interior.Inside && Vector3.Distance(p.transform.position, posBefore) < 3f, "");
 
                 // Poslovi
                 var offers = Jobs.Offers(new Vector3(-40, 0, -180), 991);

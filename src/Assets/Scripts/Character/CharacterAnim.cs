@@ -46,7 +46,7 @@ namespace DalriVan
                     Mats.Solid(new Color(0.15f, 0.15f, 0.17f), 0.3f, 0f, false);
             }
             go.name = "Model_" + name;
-            go.transform.localPosition = prefab != null ? Vector3.zero : go.transform.localPosition;
+            if (prefab != null) go.transform.localPosition = Vector3.zero;
             go.transform.localRotation = Quaternion.identity;
             model = go.transform;
             animator = go.GetComponentInChildren<Animator>();

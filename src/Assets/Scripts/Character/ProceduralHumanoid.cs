@@ -209,13 +209,13 @@ namespace DalriVan
                 float side = i == 0 ? -1 : 1;
                 float sw = (i == 0 ? -s : s) * swing * 0.8f;       // arms oppose legs
                 float drop = 12f + 35f * run * walk + 15f * _crouchW;  // elbow bend
-                float forearm = 0.18f + 0.1f * _airW;              // sideways spread
+                float spread = 0.18f + 0.1f * _airW;               // sideways spread
                 if (i == 1 && _attack >= 0f)    // attacking (right) arm raised
                 {
                     float a = Mathf.Sin(Mathf.Clamp01(_attack / 0.45f) * Mathf.PI);
                     sw = Mathf.Lerp(sw, 85f, a);
                     drop = Mathf.Lerp(drop, 5f, a);
-                    forearm = 0.05f;
+                    spread = 0.05f;
                 }
                 if (i == 1 && _talkW > 0f)      // talking: right arm gestures
                 {
@@ -233,17 +233,17 @@ namespace DalriVan
                 {
                     sw = Mathf.Lerp(sw, 78f, film);
                     drop = Mathf.Lerp(drop, 38f, film);
-                    forearm = Mathf.Lerp(forearm, 0.08f, film);
+                    spread = Mathf.Lerp(spread, 0.08f, film);
                 }
                 if (dance > 0f)
                 {
                     // Arms wave up and down, alternating.
                     sw = Mathf.Lerp(sw, 100f + Mathf.Sin(beat + i * Mathf.PI) * 65f, dance);
                     drop = Mathf.Lerp(drop, 45f + Mathf.Sin(beat * 2f + i) * 35f, dance);
-                    forearm = Mathf.Lerp(forearm, 0.5f, dance);
+                    spread = Mathf.Lerp(spread, 0.5f, dance);
                 }
-                Aim(_uArm[i], _lArm[i], Dir(down, fwd, sw, right * side, forearm));
-                Aim(_lArm[i], _hand[i], Dir(down, fwd, sw + drop, right * side, forearm * 0.5f));
+                Aim(_uArm[i], _lArm[i], Dir(down, fwd, sw, right * side, spread));
+                Aim(_lArm[i], _hand[i], Dir(down, fwd, sw + drop, right * side, spread * 0.5f));
             }
 
             if (_attack >= 0f)

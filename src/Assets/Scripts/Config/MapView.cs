@@ -190,8 +190,8 @@ namespace DalriVan
         void ZoomBy(float f, Vector2 around)
         {
             // The open world is much bigger than the old park, so it allows a much deeper zoom-in.
-            float minZoom = OpenWorld.I != null ? 160f : 7f;
-            float z = Mathf.Clamp(_zoom * f, 1f, minZoom);
+            float maxZoom = OpenWorld.I != null ? 160f : 7f;
+            float z = Mathf.Clamp(_zoom * f, 1f, maxZoom);
             f = z / _zoom;
             _pan = around + (_pan - around) * f;
             _zoom = z;
@@ -272,7 +272,7 @@ namespace DalriVan
             _wp.gameObject.SetActive(MapData.HasWaypoint);
             if (MapData.HasWaypoint) _wp.anchoredPosition = ToView(MapData.Waypoint);
 
-            bool hasObj = MapData.ObjectivePosition(out Vector3 op, out string an);
+            bool hasObj = MapData.ObjectivePosition(out Vector3 op, out string label);
             _obj.gameObject.SetActive(hasObj);
             if (hasObj) _obj.anchoredPosition = ToView(op);
 
@@ -297,7 +297,7 @@ namespace DalriVan
                 float dist = 0; // total route length, km when far
                 for (int i = 0; i + 1 < MapData.Route.Count; i++) dist += Vector3.Distance(MapData.Route[i], MapData.Route[i + 1]);
                 _info.text = "<b>Lokacija:</b> " + here
-                           + "\n<b>Cilj:</b> " + (hasObj ? an : "—")
+                           + "\n<b>Cilj:</b> " + (hasObj ? label : "—")
                            + "\n"
                            + (MapData.Route.Count > 1 ? (dist > 1500 ? $"<b>Ruta:</b> {dist / 1000f:0.0} km" : $"<b>Ruta:</b> {dist:0} m") : "")
                            + (OpenWorld.I != null ? $"\n<b>Otkriveno:</b> {OpenWorld.I.Towns.Count(t => GameState.Discovered.Contains(t.name))}/{OpenWorld.I.Towns.Count} naselja" : "");

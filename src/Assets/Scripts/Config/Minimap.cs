@@ -82,7 +82,7 @@ namespace DalriVan
             for (int i = 0; i < 120; i++)
             {
                 var seg = UiKit.Rect(_content, "ruta", Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero);
-                var si = seg.gameObject.AddComponent<Image>(); si.raycastTarget = false;
+                seg.gameObject.AddComponent<Image>().raycastTarget = false;
                 seg.gameObject.SetActive(false);
                 _segs.Add(seg);
             }

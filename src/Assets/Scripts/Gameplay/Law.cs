@@ -8,13 +8,12 @@ namespace DalriVan
     /// Prekršaji povećavaju toplinu potjere; s vremenom se smiruje,
     /// najbrže kad je igrač skriven, a najsporije pod nadzorom policije.
     /// </summary>
-    public static partial class Law
+    public static class Law
     {
         public static bool Enabled = true;
-        public static float Drunk;     // 0..1 pijanstvo
+        public static float Drunk;     // sekunde pijanstva
         public static float Heat;      // ukupna toplina potjere
         static readonly float[] Thr = { 15f, 45f, 90f, 150f, 230f };  // prag za 1..5★
-        static float _calm;
         static float _arrest;
         static string _lastWhat = "";
         static float _lastMsg = -99f;
@@ -34,7 +33,6 @@ namespace DalriVan
         public static void Reset()
         {
             Heat = 0f;
-            _calm = 0f;
             _arrest = 0f;
             _lastWhat = "";
         }
@@ -55,7 +53,6 @@ namespace DalriVan
             if (!witness && Random.value > 0.35f) return;
             int before = Stars;
             Heat = Mathf.Min(300f, Heat + heat);
-            _calm = 0f;
             if (what != _lastWhat || Time.time - _lastMsg > 6f)
             {
                 GameState.Say("POLICIJA: " + what + "!");
@@ -73,7 +70,6 @@ namespace DalriVan
             {
                 int before = Stars;
                 Heat = Thr[minStars - 1] + 1f;
-                _calm = 0f;
                 if (Stars > before) { Bounty += 80 * (Stars - before); StarsChanged?.Invoke(Stars); }
             }
         }
@@ -81,7 +77,7 @@ namespace DalriVan
         public static void Clear(string msg = null)
         {
             bool had = Heat > 0f;
-            Heat = 0f; _calm = 0f; _arrest = 0f;
+            Heat = 0f; _arrest = 0f;
             if (had) StarsChanged?.Invoke(0);
             if (msg != null) GameState.Say(msg);
         }
@@ -108,9 +104,8 @@ namespace DalriVan
                 if (!e.IsDead && e.isTemp) Object.Destroy(e.gameObject);
             if (Poi.Nearest(PlaceKind.Policija, p.transform.position, out var kp))
             {
-                var cop = kp.pos;
                 p.cc.enabled = false;
-                p.transform.position = cop + Vector3.up * 0.2f;
+                p.transform.position = kp.pos + Vector3.up * 0.2f;
                 p.velocity = Vector3.zero;
                 p.cc.enabled = true;
             }

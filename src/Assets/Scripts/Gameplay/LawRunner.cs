@@ -5,14 +5,13 @@ using UnityEngine;
 namespace DalriVan
 {
     // Zakon: zvijezde tjeralice, potjere, plaćenici, lovac na glave i pijanstvo.
-    public partial class LawRunner : MonoBehaviour
+    public class LawRunner : MonoBehaviour
     {
         private PlayerController _p;
         private float _t;
         private float _spawnT = 3f;
         private float _carT = 20f;
         private float _hunterT;
-        private float _speedT;
         private float _flash;
         private Drivable _lastCar;
         private readonly List<Enemy> _cops = new List<Enemy>();

@@ -6,7 +6,6 @@ namespace DalriVan
     public class PoliceCar : MonoBehaviour
     {
         private Transform _car;
-        private Vector3 _target;
         private LawRunner _runner;
         private float _life = 40f;
         private bool _done;

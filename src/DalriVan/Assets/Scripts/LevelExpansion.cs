@@ -142,8 +142,8 @@ namespace DalriVan
             b.Building(-70, -177, -49, -167, 4.5f, "zid");
             EnterDoor.Create(T, new Vector3(-48.68f, 0, -174.5f), 90f, PlaceKind.Prodavnica, "Market Kod Kapije", 7001);
             EnterDoor.Create(T, new Vector3(-48.68f, 0, -169.5f), 90f, PlaceKind.Kladionica, "Kladionica Zadnja Šansa", 7002);
-            var hp2 = Clerk.Create(T, new Vector3(-46.30f, 0, -166.2f), 210f, "Haris · POSLOVI", "Pitaj za posao", p => Jobs.Talk("Haris", 991, new Vector3(-40, 0, -180)));
-            hp2.marker = "!"; hp2.tagColor = new Color(1, 0.85f, 0.25f);
+            var clerk = Clerk.Create(T, new Vector3(-46.30f, 0, -166.2f), 210f, "Haris · POSLOVI", "Pitaj za posao", p => Jobs.Talk("Haris", 991, new Vector3(-40, 0, -180)));
+            clerk.marker = "!"; clerk.tagColor = new Color(1, 0.85f, 0.25f);
 
             Antenna(L, b, "antena_3", new Vector3(45, 0, -100), 20f);
 
@@ -166,7 +166,7 @@ namespace DalriVan
             TriggerZone.Create(T, new Vector3(0, 2, -170f), new Vector3(16, 6, 12), "Metro stanica M7", "", "");
         }
 
-        // ===================== LOKALITET 3: FABRIKA BAŠTA =====================
+        // ===================== FABRIKA BAŠTA =====================
         static void Industrial(Level01 L, Builder b, bool low)
         {
             var T = L.transform;
@@ -229,7 +229,7 @@ namespace DalriVan
             TriggerZone.Create(T, new Vector3(66f, 3, 43), new Vector3(28, 8, 30), "Neprijateljski kamp", "", "");
         }
 
-        // ===================== LOKALITET 5: ŠUMA =====================
+        // ===================== ŠUMA =====================
         static void Forest(Level01 L, Builder b, bool low)
         {
             var T = L.transform;

@@ -112,14 +112,14 @@ namespace DalriVan
 
             // točkovi i blatobrani
             float hw = width / 2f - 0.12f;
-            foreach (float z in new[] { -hw, hw })
-                foreach (float x in new[] { -axle, axle })
+            foreach (float x in new[] { -hw, hw })
+                foreach (float z in new[] { -axle, axle })
                 {
-                    var wp = new Vector3(z, ride, x);
+                    var wp = new Vector3(x, ride, z);
                     if (rusty && rng.NextDouble() < 0.35) wp.y -= 0.12f; // ulegnuvši amortizer
-                    wheels.Add((wp, x > 0f));
-                    car.Box(dark, new Vector3(z * 0.98f, ride + 0.28f, x), new Vector3(0.30f, 0.08f, ride * 2.3f));
-                    car.Box(Mats.Solid(new Color(0.02f, 0.02f, 0.02f), 0.2f, 0f), new Vector3(z * 1.0f, ride + 0.02f, x), new Vector3(0.02f, ride * 1.7f, ride * 2.3f));
+                    wheels.Add((wp, z > 0f));
+                    car.Box(dark, new Vector3(x * 0.98f, ride + 0.28f, z), new Vector3(0.30f, 0.08f, ride * 2.3f));
+                    car.Box(Mats.Solid(new Color(0.02f, 0.02f, 0.02f), 0.2f, 0f), new Vector3(x * 1.0f, ride + 0.02f, z), new Vector3(0.02f, ride * 1.7f, ride * 2.3f));
                 }
             float limit = width / 2f - 0.005f;
             if (type <= 2) // linije vrata, kvake i prag
@@ -127,23 +127,23 @@ namespace DalriVan
                 float sillTop = type == 2 ? 0.95f : 0.66f, sillH = type == 2 ? 0.8f : 0.55f;
                 float[] doors = type == 2 ? new[] { 1f, 0.1f, -0.9f } : (type == 1 ? new[] { 0.55f, -0.25f } : new[] { 0.6f, -0.1f, -0.9f });
                 var molding = Mats.Solid(new Color(0.03f, 0.03f, 0.035f), 0.3f, 0f);
-                foreach (float zs in new[] { -1f, 1f })
+                foreach (float xs in new[] { -1f, 1f })
                 {
                     foreach (float ds in doors)   // okomita ivica između vrata
-                        car.Box(molding, new Vector3(zs * limit, sillTop, ds), new Vector3(0.012f, sillH, 0.014f));
-                    car.Box(molding, new Vector3(zs * limit, sillTop - sillH / 2f, doors[0] - (doors[0] - doors[doors.Length - 1]) / 2f),
+                        car.Box(molding, new Vector3(xs * limit, sillTop, ds), new Vector3(0.012f, sillH, 0.014f));
+                    car.Box(molding, new Vector3(xs * limit, sillTop - sillH / 2f, doors[0] - (doors[0] - doors[doors.Length - 1]) / 2f),
                             new Vector3(0.012f, 0.014f, doors[0] - doors[doors.Length - 1]));
                     foreach (float ds in new[] { doors[0] - 0.3f, doors[doors.Length - 1] + 0.1f * (doors.Length > 2 ? 1 : -1) })
-                        car.Box(chrome, new Vector3(zs * (limit + 0.008f), sillTop + sillH * 0.32f, ds),
+                        car.Box(chrome, new Vector3(xs * (limit + 0.008f), sillTop + sillH * 0.32f, ds),
                                 new Vector3(0.020f, 0.03f, 0.16f));
-                    car.Box(dark, new Vector3(zs * (limit + 0.01f), 0.34f, 0f), new Vector3(0.03f, 0.08f, length * 0.52f));   // bočni prag
+                    car.Box(dark, new Vector3(xs * (limit + 0.01f), 0.34f, 0f), new Vector3(0.03f, 0.08f, length * 0.52f));   // bočni prag
                     float bagX = type == 2 ? 0.86f : 0.745f, bagTop = type == 2 ? 1.5f : 1.22f, bagZ = type == 2 ? -0.5f : -0.1f;
-                    car.Box(paint, new Vector3(zs * bagX, bagTop, bagZ), new Vector3(0.05f, type == 2 ? 0.62f : 0.46f, 0.09f));
-                    car.Box(dark, new Vector3(zs * (width * 0.30f), type == 2 ? 1.0f : 0.5f, -length / 2f - 0.02f),
+                    car.Box(paint, new Vector3(xs * bagX, bagTop, bagZ), new Vector3(0.05f, type == 2 ? 0.62f : 0.46f, 0.09f));
+                    car.Box(dark, new Vector3(xs * (width * 0.30f), type == 2 ? 1.0f : 0.5f, -length / 2f - 0.02f),
                             new Vector3(0.18f, 0.06f, 0.04f));
                 }
                 // metlice brisača
-                float wwBot = type == 2 ? 1.2f : (type == 1 ? 0.99f : 0.99f), wwZ = type == 2 ? 1.12f : (type == 1 ? 0.90f : 1.0f);
+                float wwBot = type == 2 ? 1.2f : 0.99f, wwZ = type == 2 ? 1.12f : (type == 1 ? 0.90f : 1.0f);
                 foreach (float wx in new[] { -0.3f, 0.2f })
                     car.Box(dark, new Vector3(wx, wwBot + 0.02f, wwZ), new Vector3(0.40f, 0.015f, 0.02f), Quaternion.Euler(0, 0, 8));
                 car.Box(dark, new Vector3(0.6f, type == 2 ? 1.9f : 1.55f, -0.9f), new Vector3(0.012f, 0.3f, 0.012f));
@@ -154,35 +154,34 @@ namespace DalriVan
             if (police)
             {
                 var blue = Mats.Solid(new Color(0.05f, 0.20f, 0.62f), 0.5f, 0f, false);
-                foreach (float zs in new[] { -1f, 1f })   // plave pruge pokraj šasije
+                foreach (float xs in new[] { -1f, 1f })   // plave pruge pokraj šasije
                 {
-                    car.Box(blue, new Vector3(zs * (limit + 0.012f), 0.52f, 0f), new Vector3(0.01f, 0.17f, 3.9f));
-                    car.Box(blue, new Vector3(zs * (limit + 0.012f), 0.74f, 0f), new Vector3(0.01f, 0.03f, 3.9f));
+                    car.Box(blue, new Vector3(xs * (limit + 0.012f), 0.52f, 0f), new Vector3(0.01f, 0.17f, 3.9f));
+                    car.Box(blue, new Vector3(xs * (limit + 0.012f), 0.74f, 0f), new Vector3(0.01f, 0.03f, 3.9f));
                 }
                 car.Box(blue, new Vector3(0f, 0.9f, 1.3f), new Vector3(1.2f, 0.01f, 1.0f));
             }
 
-            float izH = type == 2 ? 0.55f : (type >= 3 ? 0.50f : 0.42f);
-            car.Box(dark, new Vector3(0f, izH, length / 2 + 0.02f), new Vector3(width * 0.92f, 0.2f, 0.18f));     // prednji odbojnik
-            car.Box(dark, new Vector3(0f, izH, -length / 2 - 0.02f), new Vector3(width * 0.92f, 0.2f, 0.18f));    // zadnji
+            float bumperY = type == 2 ? 0.55f : (type >= 3 ? 0.50f : 0.42f);
+            car.Box(dark, new Vector3(0f, bumperY, length / 2 + 0.02f), new Vector3(width * 0.92f, 0.2f, 0.18f));     // prednji odbojnik
+            car.Box(dark, new Vector3(0f, bumperY, -length / 2 - 0.02f), new Vector3(width * 0.92f, 0.2f, 0.18f));    // zadnji
             float headY = type == 4 ? 0.9f : type == 3 ? 0.95f : (type == 2 ? 0.95f : 0.74f);
-            foreach (float zs in new[] { -1f, 1f })
+            foreach (float xs in new[] { -1f, 1f })
             {
-                car.Box(head, new Vector3(zs * width * 0.32f, headY, length / 2 - 0.02f), new Vector3(width * 0.20f, 0.12f, 0.10f));
-                car.Box(tail, new Vector3(zs * width * 0.36f, headY + 0.08f, -length / 2 + 0.02f), new Vector3(width * 0.16f, 0.14f, 0.10f)); // gabariti
+                car.Box(head, new Vector3(xs * width * 0.32f, headY, length / 2 - 0.02f), new Vector3(width * 0.20f, 0.12f, 0.10f));
+                car.Box(tail, new Vector3(xs * width * 0.36f, headY + 0.08f, -length / 2 + 0.02f), new Vector3(width * 0.16f, 0.14f, 0.10f)); // gabariti
                 if (type != 4)    // retrovizor
                 {
-                    float rmX = type == 3 ? 1.35f : (type == 2 ? 1.3f : 1.08f);
+                    float rmY = type == 3 ? 1.35f : (type == 2 ? 1.3f : 1.08f);
                     float rmZ = type == 3 ? 1.50f : (type == 2 ? 1.05f : 0.85f);
-                    car.Box(paint, new Vector3(zs * (width / 2 + 0.06f), rmX, rmZ), new Vector3(0.12f, 0.1f, 0.16f));
+                    car.Box(paint, new Vector3(xs * (width / 2 + 0.06f), rmY, rmZ), new Vector3(0.12f, 0.1f, 0.16f));
                 }
             }
-            car.Box(Mats.Solid(new Color(0.9f, 0.9f, 0.85f), 0.4f, 0f, false), new Vector3(0f, izH + 0.02f, length / 2 + 0.115f), new Vector3(0.5f, 0.12f, 0.01f));   // registarska tablica
-            car.Box(Mats.Solid(new Color(0.9f, 0.9f, 0.85f), 0.4f, 0f, false), new Vector3(0f, izH + 0.02f, -length / 2 - 0.115f), new Vector3(0.5f, 0.12f, 0.01f));
+            car.Box(Mats.Solid(new Color(0.9f, 0.9f, 0.85f), 0.4f, 0f, false), new Vector3(0f, bumperY + 0.02f, length / 2 + 0.115f), new Vector3(0.5f, 0.12f, 0.01f));   // registarska tablica
+            car.Box(Mats.Solid(new Color(0.9f, 0.9f, 0.85f), 0.4f, 0f, false), new Vector3(0f, bumperY + 0.02f, -length / 2 - 0.115f), new Vector3(0.5f, 0.12f, 0.01f));
             if (type <= 2) car.Box(dark, new Vector3(0f, headY + 0.02f, length / 2 + 0.005f), new Vector3(width * 0.36f, 0.14f, 0.04f));  // crna maska sprijeda
             car.Build("karoserija", root, true);
 
-            var hub = rubber;
             var rim = rusty ? dark : chrome;
             var tyreFace = Mats.Solid(new Color(0.05f, 0.05f, 0.055f), 0.3f, 0f);
             var wheelTransforms = new List<Transform>();
@@ -193,7 +192,7 @@ namespace DalriVan
                 tockak.SetParent(root, false);
                 tockak.localPosition = w.local;
                 var wb = new ProcMesh();
-                wb.CylinderX(hub, Vector3.zero, ride, 0.26f, 20);
+                wb.CylinderX(rubber, Vector3.zero, ride, 0.26f, 20);
                 wb.CylinderX(tyreFace, new Vector3(Mathf.Sign(w.local.x) * 0.134f, 0f, 0f), ride * 0.66f, 0.02f, 16); // bok gume
                 wb.CylinderX(rim, new Vector3(Mathf.Sign(w.local.x) * 0.142f, 0f, 0f), ride * 0.50f, 0.02f, 14);    // cirkl
                 for (int i = 0; i < 5; i++)   // žbice
@@ -206,12 +205,12 @@ namespace DalriVan
             }
 
             if (police)   // natpisi na vratima
-                foreach (float zs in new[] { -1f, 1f })
+                foreach (float xs in new[] { -1f, 1f })
                 {
                     var sign = new GameObject("natpis");
                     sign.transform.SetParent(root, false);
-                    sign.transform.localPosition = new Vector3(zs * (width / 2 + 0.025f), 0.52f, 0f);
-                    sign.transform.localRotation = Quaternion.Euler(0f, zs * 90f, 0f);
+                    sign.transform.localPosition = new Vector3(xs * (width / 2 + 0.025f), 0.52f, 0f);
+                    sign.transform.localRotation = Quaternion.Euler(0f, xs * 90f, 0f);
                     var tm = sign.AddComponent<TextMesh>();
                     tm.text = "POLICIJA"; tm.characterSize = 0.07f; tm.fontSize = 64; tm.fontStyle = FontStyle.Bold;
                     tm.anchor = TextAnchor.MiddleCenter; tm.color = new Color(0.02f, 0.05f, 0.25f);
