@@ -101,11 +101,11 @@ namespace DalriVan
                 .OrderBy(x => x.size < 0.8f ? 1 : 0).FirstOrDefault();
             if (!a) return;
             a.Hold(25f);
-            float back = k == (int)Animal.Kind.Jelen ? 4.2f : (k == (int)Animal.Kind.Golub ? 1.1f : (k == (int)Animal.Kind.Zec ? 1.2f : 1.6f));
-            float up = k == (int)Animal.Kind.Jelen ? 1.3f : (k == (int)Animal.Kind.Pas ? 0.7f : 0.45f);
+            float back = a.kind == Animal.Kind.Jelen ? 4.2f : (a.kind == Animal.Kind.Golub ? 1.1f : (a.kind == Animal.Kind.Zec ? 1.2f : 1.6f));
+            float up = a.kind == Animal.Kind.Jelen ? 1.3f : (a.kind == Animal.Kind.Pas ? 0.7f : 0.45f);
             var fwd = a.transform.forward; var ri = a.transform.right;
             var pos = a.transform.position + (fwd * 0.8f + ri * 0.6f).normalized * back + Vector3.up * up;
-            Foto(a.transform.position + Vector3.up * (k == (int)Animal.Kind.Jelen ? 1.1f : (k == (int)Animal.Kind.Pas ? 0.4f : 0.18f)), pos, k == (int)Animal.Kind.Jelen ? 30f : 7f);
+            Foto(a.transform.position + Vector3.up * (a.kind == Animal.Kind.Jelen ? 1.1f : (a.kind == Animal.Kind.Pas ? 0.4f : 0.18f)), pos, a.kind == Animal.Kind.Jelen ? 30f : 7f);
         }
         public static void PogledMacka() => PogledZivotinja(0);
         public static void PogledPas() => PogledZivotinja(1);
